@@ -1,0 +1,53 @@
+using System;
+using System.Windows.Forms;
+
+using DevExpress.XtraPrinting;
+using DevExpress.XtraGrid;
+using DevExpress.XtraEditors;
+
+using KonvToolbox.Data;
+using KonvToolbox.LayoutControls;
+using KonvToolbox.Charts;
+using KonvToolbox.Dialogs;
+using KonvToolbox.Bars;
+using KonvToolbox.Docking;
+using KonvToolbox.Grid;
+using KonvToolbox.Excel;
+using KonvUiToolbox.Charts;
+
+using RennoBex.App;
+using RennoBex.Data.Dtos;
+using RennoBex.Docking;
+using RennoBex.Forms;
+using RennoBex.Forms.Generic;
+using RennoBex.Forms.Dialogs;
+
+namespace Opkraevningstjek.DisplayClasses
+{
+	/// <summary>
+	/// A tenant's comment for one year and month. Every key is non-nullable, so each one defaults
+	/// to zero when it is not set.
+	/// </summary>
+	public class LejerGodkendelseData
+	{
+		public int selskab { get; set; }
+
+		public int ejendom { get; set; }
+
+		public int lejemaal { get; set; }
+
+		public int lejer { get; set; }
+
+		public string Kommentaraf { get; set; }
+
+		public DateTime? Kommentardato { get; set; }
+
+		public string Kommentar { get; set; }
+
+		public int aar { get; set; }
+
+		public int maaned { get; set; }
+
+		public string maanedtekst { get; set; }
+	}
+}

@@ -1,0 +1,72 @@
+using System;
+using System.Windows.Forms;
+
+using DevExpress.XtraPrinting;
+using DevExpress.XtraGrid;
+using DevExpress.XtraEditors;
+
+using KonvToolbox.Data;
+using KonvToolbox.LayoutControls;
+using KonvToolbox.Charts;
+using KonvToolbox.Dialogs;
+using KonvToolbox.Bars;
+using KonvToolbox.Docking;
+using KonvToolbox.Grid;
+using KonvToolbox.Excel;
+using KonvUiToolbox.Charts;
+
+using RennoBex.App;
+using RennoBex.Data.Dtos;
+using RennoBex.Docking;
+using RennoBex.Forms;
+using RennoBex.Forms.Generic;
+using RennoBex.Forms.Dialogs;
+
+namespace Opkraevningstjek.DisplayClasses
+{
+	/// <summary>
+	/// One charge type's approval row. Every key is nullable, so a row may omit company, property,
+	/// tenancy or tenant.
+	/// </summary>
+	public class OpkrtypeDisplayData
+	{
+		#region Datafields
+
+		public int? selskab { get; set; }
+
+		public int? ejendom { get; set; }
+
+		public int? lejemaal { get; set; }
+
+		public int? lejer { get; set; }
+
+		/// <summary>
+		/// A string, so comparisons with the other keys must not assume it is numeric.
+		/// </summary>
+		public string OpkrtypeNr { get; set; }
+
+		public string godkendtaf { get; set; }
+
+		public DateTime? godkendt { get; set; }
+
+		public string godkendttekst { get; set; }
+
+		public string acceptaf { get; set; }
+
+		public DateTime? accept { get; set; }
+
+		public string accepttekst { get; set; }
+
+		public int aar { get; set; }
+
+		public int maaned { get; set; }
+
+		public string maanedtekst { get; set; }
+
+		public int? boligposid { get; set; }
+
+		public string GodkendtStatus { get; set; }
+
+		#endregion
+	}
+}

@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+using DevExpress.XtraPrinting;
+using DevExpress.XtraGrid;
+using DevExpress.XtraEditors;
+
+using KonvToolbox.Data;
+using KonvToolbox.LayoutControls;
+using KonvToolbox.Charts;
+using KonvToolbox.Dialogs;
+using KonvToolbox.Bars;
+using KonvToolbox.Docking;
+using KonvToolbox.Grid;
+using KonvToolbox.Excel;
+using KonvUiToolbox.Charts;
+
+using RennoBex.App;
+using RennoBex.Data.Dtos;
+using RennoBex.Docking;
+using RennoBex.Forms;
+using RennoBex.Forms.Generic;
+using RennoBex.Forms.Dialogs;
+
+namespace Opkraevningstjek.DisplayClasses
+{
+	/// <summary>
+	/// Unlike the sibling classes, this one has no constructor, so Lejemaal stays null until a
+	/// caller assigns it.
+	/// </summary>
+	public class UdvidetGodkendelsesDisplayData
+	{
+		#region Datafields
+
+		public List<LejemaalGodkendelseData> Lejemaal { get; set; } = null;
+
+		public int selskab { get; set; }
+
+		public int ejendom { get; set; }
+
+		public int lejemaalnr { get; set; }
+
+		public string godkendtaf { get; set; }
+
+		public DateTime? godkendt { get; set; }
+
+		public string godkendttekst { get; set; }
+
+		public string acceptaf { get; set; }
+
+		public DateTime? accept { get; set; }
+
+		public string accepttekst { get; set; }
+
+		public int aar { get; set; }
+
+		public int maaned { get; set; }
+
+		public string maanedtekst { get; set; }
+
+		public int boligposid { get; set; }
+
+		public int godkendelsesniveau { get; set; }
+
+		#endregion
+
+	}
+}
