@@ -48,34 +48,14 @@ namespace TalbeTix
         }
 
         /// <summary>
-        /// Branches on the weekday index of 1 January, where Sunday is 0 and Thursday is 4, and
-        /// builds a day in January of AktAar from it.
+        /// The Monday of week 1, the week that holds the year's first Thursday; it can fall in late
+        /// December of the year before.
         /// </summary>
         private DateTime MandagUge1(int AktAar)
         {
-            DayOfWeek l, m, n, o;
-            int p;
-
             DateTime k = new System.DateTime(AktAar, 1, 1);
-            DayOfWeek j = k.DayOfWeek;
-            if ((System.Int32)(j) <= 4)
-            {
-                l = j;
-                m = j;
-                n = System.DayOfWeek.Monday;
-                o = (System.DayOfWeek)((System.Int32)l - ((System.Int32)m - (System.Int32)n));
-                p = Convert.ToInt32(o);
-                return new System.DateTime(AktAar, 1, p);
-            }
-            else
-            {
-                l = j;
-                m = j;
-                n = System.DayOfWeek.Sunday;
-                o = (System.DayOfWeek)((System.Int32)l - ((System.Int32)n - (System.Int32)m) + 1);
-                p = Convert.ToInt32(o);
-                return new System.DateTime(AktAar, 1, p);
-            }
+            int p = ((System.Int32)k.DayOfWeek + 6) % 7;
+            return p <= 3 ? k.AddDays(-p) : k.AddDays(7 - p);
         }
 
         private DateTime PrimoNextYear(DateTime aDate)
@@ -138,8 +118,8 @@ namespace TalbeTix
                 l = MandagUge1(i);
                 // Integer division makes a week out of each full 7 days. Example: a date 10 days
                 // after the week-1 Monday gives 10 / 7 + 1 = 2.
-                if ((j == 1) & (AktDato < l)) return (AktDato.DayOfYear - MandagUge1(i - 1).DayOfYear) / 7 + (1);
-                else return (AktDato.DayOfYear - l.DayOfYear) / 7 + (1);
+                if ((j == 1) & (AktDato < l)) return (AktDato - MandagUge1(i - 1)).Days / 7 + (1);
+                else return (AktDato - l).Days / 7 + (1);
             }
         }
 

@@ -367,7 +367,7 @@ public class SecEjendom : ISecEjendom
 
     private string GetEjendommeAsCommaList(Selskab selskab)
     {
-        var returnValue = string.Join(",", selskab.Ejendomme.Select(c => c.EjendomNr));
+        var returnValue = string.Join(",", selskab.Ejendomme.Where(c => c.CompareDirection == Direction.Equals).Select(c => c.EjendomNr));
         if (string.IsNullOrWhiteSpace(returnValue))
         {
             // "-1" keeps "in ()" valid SQL when the list holds no exact numbers.
@@ -405,7 +405,7 @@ public class SecEjendom : ISecEjendom
                     var sqlLevel1 = GetCompareSql(selskab, false, sqlAlias);
                     if (!string.IsNullOrWhiteSpace(sqlLevel1))
                     {
-                        sb.AppendLine(binder + "(" + sqlLevel1 + ")");
+                        sb.AppendLine(binder + "(" + sqlLevel1 + " Or " + sqlAlias + "EjendomNr in (" + GetEjendommeAsCommaList(selskab) + "))");
                     }
                     else
                     {
@@ -424,8 +424,9 @@ public class SecEjendom : ISecEjendom
                     break;
                 case 3:
                     var sqlLevel3 = GetCompareSql(selskab, true, sqlAlias);
-                    sb.AppendLine(binder + "( " + sqlLevel3 + " and " + sqlAlias + "EjendomNr in (" +
-                                  GetEjendommeAsCommaList(selskab) + "))");
+                    var selskabSql = GetSelskabCompareSql(selskab, sqlAlias);
+                    sb.AppendLine(binder + "( " + selskabSql + " and " + sqlAlias + "EjendomNr in (" +
+                                  GetEjendommeAsCommaList(selskab) + ")" + (sqlLevel3 == selskabSql ? "" : " Or " + sqlLevel3) + ")");
                     validConditionApplied = true;
                     break;
             }
@@ -534,9 +535,7 @@ public class SecEjendom : ISecEjendom
                     return true;
                 }
 
-                // Only exact numbers are checked here, so open-ended property bounds do not make a
-                // property visible.
-                return fromBackdoor.Ejendomme.Exists(e => e.EjendomNr == ejendomNr);
+                return fromBackdoor.Ejendomme.Exists(e => IsCovered(e, ejendomNr));
             }
         }
         else
@@ -549,12 +548,19 @@ public class SecEjendom : ISecEjendom
                     return true;
                 }
 
-                return selskab.Ejendomme.Exists(e => e.EjendomNr == ejendomNr);
+                return selskab.Ejendomme.Exists(e => IsCovered(e, ejendomNr));
             }
         }
 
         return false;
     }
+
+    private static bool IsCovered(Ejendom ejendom, int ejendomNr) => ejendom.CompareDirection switch
+    {
+        Direction.Larger => ejendomNr >= ejendom.EjendomNr,
+        Direction.Smaller => ejendomNr <= ejendom.EjendomNr,
+        _ => ejendomNr == ejendom.EjendomNr
+    };
 
     public bool IsVisible(int selskabNr)
     {
