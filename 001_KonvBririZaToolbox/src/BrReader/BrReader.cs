@@ -7,7 +7,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using KeyFileValidator.Controllers;
 using KonvToolbox;
 
 namespace KonvBririZaToolbox.BrReader

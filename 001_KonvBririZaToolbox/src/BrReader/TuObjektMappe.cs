@@ -354,7 +354,7 @@ namespace KonvBririZaToolbox.BrReader
             DataList dl = ForrStatDataList;
             foreach (DataItem dataItem in dl)
             {
-                sb.AppendLine(dataItem.PropName + "=" + dataItem.PropValue?.ToString());
+                sb.Append(dataItem.PropName + "=" + dataItem.PropValue?.ToString() + "\r\n");
             }
             ValdafenDelphiSysStream.StreamWriteStrAsciiNoLength(memoryStream, sb.ToString());
             return memoryStream;

@@ -335,7 +335,7 @@ namespace KonvBririZaToolbox.BrReader
             Int16 slen = Convert.ToInt16(n.Length);
             StreamWriteByte(aStream, slen);
 
-            byte[] aByte = Encoding.ASCII.GetBytes(aStr);
+            byte[] aByte = Encoding.GetEncoding(1252).GetBytes(aStr);
             var buf = new byte[slen * 2];
             for (int i = 0; i < slen; i++)
             {

@@ -8,7 +8,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Xml;
 using Microsoft.Win32;
-using KeyFileValidator;
+using ModuleHandling;
 
 namespace KonvBririZaToolbox.Db
 {
@@ -278,8 +278,8 @@ END";
 		}
 
 		/// <summary>
-		/// Throws when the DBSERVER value is missing. An empty DBSERVER still counts as existing,
-		/// because ReadString returns "" when the key exists but the value does not.
+		/// Throws when the profile's key is missing. A missing or empty DBSERVER still counts as
+		/// existing, because ReadString returns "" when the key exists but the value does not.
 		/// </summary>
 		private void LoadDbId(string dbid)
 		{
@@ -341,7 +341,7 @@ END";
 
 		private static bool KeyExists(string dbid)
 		{
-		  return ReadString(dbid, "DBSERVER") != null;
+		  return Registry.CurrentUser.OpenSubKey(@"Software\Valdafen System Design\" + dbid) != null;
 		}
 
 		private static bool IsIntegrated(string dbid)

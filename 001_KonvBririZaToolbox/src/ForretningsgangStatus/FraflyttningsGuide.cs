@@ -59,7 +59,7 @@ namespace KonvBririZaToolbox.ForretningsgangStatus
                     // 2024-03-31 becomes 2024-04-01; the tenant record itself gets the
                     // undated-shifted FraflytningDato in UpdateLejer.
                     var fraflytDato = (DateTime)(data.FraflytningDato?.AddDays(1)); 
-                    var id = service.CreateFraflytGuideCopy(data.LejerId, fraflytDato, data.BrugerInit);
+                    var id = service.CreateFraflytGuideCopy(data.LejerId, fraflytDato, data.BrugerInit,null);
 
                     var forretningsgangStatus = new ForretningsgangStatus(db.Server, db.Database, db.UserName, db.Password, false);
 

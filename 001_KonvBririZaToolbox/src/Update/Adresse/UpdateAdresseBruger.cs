@@ -362,17 +362,7 @@ namespace KonvBririZaToolbox.Update.Adresse
         /// </summary>
         public static string FlattenException(Exception exception)
         {
-            var stringBuilder = new StringBuilder();
-
-            while (exception != null)
-            {
-                stringBuilder.AppendLine(exception.Message);
-                stringBuilder.AppendLine(exception.StackTrace);
-
-                exception = exception.InnerException;
-            }
-
-            return stringBuilder.ToString();
+            return KonvToolbox.WinApiHelper.FlattenException(exception);
         }
     }
 }

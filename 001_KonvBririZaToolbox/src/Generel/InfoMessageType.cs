@@ -1,0 +1,10 @@
+namespace KonvBririZaToolbox.Generel
+{
+	public enum InfoMessageType
+	{
+		ImtError,
+		ImtWarning,
+		ImtInformation,
+		ImtSucces
+	}
+}
