@@ -22,7 +22,7 @@ namespace Libs.Tests
             return new SecurityItem(encoded, cascading, "test");
         }
 
-        private static string Flat(string sql) => string.Join(" ", sql.Split(new[] { ' ', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+        internal static string Flat(string sql) => string.Join(" ", sql.Split(new[] { ' ', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
 
         private static SecEjendom Ejendom(params string[] rights)
         {

@@ -705,7 +705,7 @@ END";
     /// Rows for which readerfunction throws are skipped silently, so the result may have fewer rows
     /// than the query returned.
     /// </summary>
-    public static List<T> GetData<T>(SqlConnection connection, string sql, Func<SqlDataReader, T> readerfunction, bool openclose)
+    public static List<T> GetData<T>(SqlConnection connection, string sql, Func<SqlDataReader, T> readerfunction, bool openclose = true)
 		{
 			var result = new List<T>();
 			
@@ -860,6 +860,21 @@ END";
 			return result;
 		}
 		
+    /// <summary>
+    /// The same as GetData and GetDataAsync on a connection of their own, opened and closed here.
+    /// </summary>
+    public static List<T> GetData<T>(string connectionString, string sql, Func<SqlDataReader, T> readerfunction)
+		{
+			using (var connection = new SqlConnection(connectionString))
+				return GetData(connection, sql, readerfunction, true);
+		}
+
+		public static async Task<List<T>> GetDataAsync<T>(string connectionString, string sql, Func<SqlDataReader, T> readerfunction)
+		{
+			using (var connection = new SqlConnection(connectionString))
+				return await GetDataAsync(connection, sql, readerfunction, true);
+		}
+
     public static XmlDocument GetDataAsXml(SqlConnection connection, string sql, bool openclose)
 		{
 			using (var query = connection.CreateCommand())

@@ -2,14 +2,14 @@ using System;
 
 namespace KonvBririZaToolbox.Db
 {
-    public class SqlHelper
+    public static class SqlHelper
     {
         /// <summary>
         /// This builds a SQL literal. null becomes NULL, DateTime becomes a style-121 convert, and
         /// string becomes a quoted value. Any other type uses ToString(), which for decimals and
         /// doubles follows the current culture.
         /// </summary>
-        public static string ConvertToSqlString(object value)
+        public static string ConvertToSqlString(this object value)
         {
             if (value == null)
                 return "NULL";

@@ -10,5 +10,6 @@ namespace KonvBririZaToolbox.Kode
         public int KodeTabelGruppe { get; set; }
         public string KodeTekst { get; set; }
         public string TagTekst { get; set; }
+        public bool KodeDefault { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Data.SqlClient;
 using KonvBririZaToolbox.Db;
 
@@ -8,6 +9,7 @@ namespace KonvBririZaToolbox.Kode
     /// </summary>
     public class Koder
     {
+        private const string Columns = "select KodeId, KodeTabelGruppe, KodeTekst, TagTekst, KodeDefault from Kode (NOLOCK) ";
         private readonly string _connectionString;
 
         public Koder(string connectionString)
@@ -20,23 +22,38 @@ namespace KonvBririZaToolbox.Kode
         /// </summary>
         public Kode GetKoderByKodeId(int kodeId)
         {
+            var koder = Read(Columns + "where KodeId = @KodeId", new SqlParameter("@KodeId", kodeId));
+            return koder.Count == 0 ? null : koder[0];
+        }
+
+        /// <summary>
+        /// The codes of one code table, such as "BOLIGTYPE", in id order.
+        /// </summary>
+        public List<Kode> GetKoderByKodeTabel(string kodeTabel)
+        {
+            return Read(Columns + "where KodeTabel = @KodeTabel order by KodeId", new SqlParameter("@KodeTabel", kodeTabel));
+        }
+
+        private List<Kode> Read(string sql, SqlParameter parameter)
+        {
+            var koder = new List<Kode>();
             using (var connection = new SqlConnection(_connectionString))
-            using (var cmd = new SqlCommand("select KodeId, KodeTabelGruppe, KodeTekst, TagTekst from Kode (NOLOCK) where KodeId = @KodeId", connection))
+            using (var cmd = new SqlCommand(sql, connection))
             {
-                cmd.Parameters.AddWithValue("KodeId", kodeId);
+                cmd.Parameters.Add(parameter);
                 connection.Open();
                 using (var reader = cmd.ExecuteReader())
-                {
-                    if (!reader.Read()) return null;
-                    return new Kode
-                    {
-                        KodeId = reader.SafeGet<int>("KodeId"),
-                        KodeTabelGruppe = reader.SafeGet<int>("KodeTabelGruppe"),
-                        KodeTekst = reader.SafeGet<string>("KodeTekst"),
-                        TagTekst = reader.SafeGet<string>("TagTekst")
-                    };
-                }
+                    while (reader.Read())
+                        koder.Add(new Kode
+                        {
+                            KodeId = reader.SafeGet<int>("KodeId"),
+                            KodeTabelGruppe = reader.SafeGet<int>("KodeTabelGruppe"),
+                            KodeTekst = reader.SafeGet<string>("KodeTekst"),
+                            TagTekst = reader.SafeGet<string>("TagTekst"),
+                            KodeDefault = reader.SafeGet<bool>("KodeDefault")
+                        });
             }
+            return koder;
         }
     }
 }
