@@ -277,8 +277,7 @@ namespace KonvBririZaToolbox.BrReader
                     // transaction, so two callers with the same id can both reach the insert.
                     if (existis == 0)
                     {
-                        // A new row gets @navn in the second column and @fg in the third;
-                        // CreateCopy inserts them in the opposite order.
+                        // A new row gets @navn in the second column and @fg in the third.
                         string sqlUpdate = string.Format("insert into ForrDef VALUES({0}, @navn, @fg, null, null, convert(varbinary(max), @bytes), null)",id);
                         var paramBytes = new SqlParameter(@"@bytes", SqlDbType.VarBinary)
                         {
@@ -428,7 +427,7 @@ namespace KonvBririZaToolbox.BrReader
         }
 
         /// <summary>
-        /// Creates an empty row when the id is absent, with fg in the second column and navn in the
+        /// Creates an empty row when the id is absent, with navn in the second column and fg in the
         /// third, then lets Save write the archive into it.
         /// </summary>
         public void CreateCopy(List<BrData> list2, int id, string fg, string navn)
@@ -452,7 +451,7 @@ namespace KonvBririZaToolbox.BrReader
 
             if (existis == 0)
             {
-                string sqlUpdate = string.Format("insert into ForrDef VALUES({0}, @fg, @navn, null, null, null, null)", id);
+                string sqlUpdate = string.Format("insert into ForrDef VALUES({0}, @navn, @fg, null, null, null, null)", id);
                 using (var dbCon = _ioccontainer.Create<SqlConnection>())
                 {
                     using (SqlCommand cmdUpdate = new SqlCommand(sqlUpdate, dbCon))

@@ -248,7 +248,7 @@ namespace KonvBririZaToolbox.ForretningsgangStatus
                 //Reset kun guide faser
 
                 var di = forretningsgangStatus.GetProperty(tuObjekt.Id, "Done");
-                if (di != null) di.PropValue = false;
+                if (di != null) di.SetToDefault();
 
                 var di1 = forretningsgangStatus.GetProperty(tuObjekt.Id, "DoneUserInit");
                 if (di1 != null) tuObjekt.ForrStatDataList.Remove(di1);

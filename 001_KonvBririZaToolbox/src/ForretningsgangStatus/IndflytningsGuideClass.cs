@@ -227,7 +227,7 @@ namespace KonvBririZaToolbox.ForretningsgangStatus
                     if (tuObjektMappe.ForrStatDataList.ClassName.ToLower().Equals("tguidefase"))
                     {
                         BrReader.DataItem item = forretningsgangStatus.GetProperty(tuObjektMappe.Id, "Done");
-                        if (item != null) item.PropValue = false;
+                        if (item != null) item.SetToDefault();
                         BrReader.DataItem itemDoneUserInit = forretningsgangStatus.GetProperty(tuObjektMappe.Id, "DoneUserInit");
                         if (itemDoneUserInit != null) tuObjektMappe.ForrStatDataList.Remove(itemDoneUserInit);
                         BrReader.DataItem itemDoneDateTime = forretningsgangStatus.GetProperty(tuObjektMappe.Id, "DoneDateTime");
@@ -318,11 +318,11 @@ namespace KonvBririZaToolbox.ForretningsgangStatus
                     PropType = (byte)toType,
                     PropValue = brData.GetValue(fromName, fromDefault)
                 };
-                // Booleans are stored through their type code, so a J value flips a default-false
-                // type to true and N flips true to false.
+                // Booleans are stored through their type code, so a J value (read as "true") flips a
+                // default-false type to true and N flips true to false.
                 if (toType == Brconsts.BrTypeBooleanFalse)
                 {
-                    if (item.PropValue.ToString() == "J")
+                    if (item.PropValue.ToString() == "true")
                         item.PropType = (byte)Brconsts.BrTypeBooleanTrue;
                 }
                 if (toType == Brconsts.BrTypeBooleanTrue)

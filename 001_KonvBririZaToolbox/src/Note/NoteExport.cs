@@ -65,8 +65,8 @@ namespace KonvBririZaToolbox.Note
 								var res = command.ExecuteReader();
 								if (res.Read())
 								{
-									if (!reader.IsDBNull(reader.GetOrdinal("data")))
-										File.WriteAllBytes(ret + reader.SafeGet<string>("filExt"), (byte[])reader["data"]);
+									if (!res.IsDBNull(res.GetOrdinal("imagetext")))
+										File.WriteAllBytes(ret + res.SafeGet<string>("filExt"), (byte[])res["imagetext"]);
 								}
 							}
 						}
@@ -144,10 +144,10 @@ namespace KonvBririZaToolbox.Note
 								var res = command.ExecuteReader();
 								if (res.Read())
 								{
-									if (!reader.IsDBNull(reader.GetOrdinal("data")))
+									if (!res.IsDBNull(res.GetOrdinal("imagetext")))
 									{
-										var binarydata = (byte[])reader["data"];
-										ret = ret + reader.SafeGet<string>("filExt");
+										var binarydata = (byte[])res["imagetext"];
+										ret = ret + res.SafeGet<string>("filExt");
 										ms = new MemoryStream(binarydata);
 									}
 								}

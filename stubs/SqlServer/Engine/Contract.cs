@@ -41,6 +41,7 @@ namespace SqlServerStandIn
         public SqlTypeInfo Type;     // from the TDS TYPE_INFO
         public object Value;
         public bool IsOutput;        // the engine writes the final value back here
+        public bool IsDefault;       // sent as "use the default": SqlClient does so for a null Value
     }
 
     public sealed class SqlErrorInfo

@@ -139,7 +139,7 @@ namespace SqlServerStandIn
                     var args = ps.Select(p => new ArgValue
                     {
                         Name = string.IsNullOrEmpty(p.Name) ? null : p.Name.StartsWith("@") ? p.Name : "@" + p.Name,
-                        Type = p.Type, Value = FromClr(p.Value, p.Type), IsOutput = p.IsOutput
+                        Type = p.Type, Value = FromClr(p.Value, p.Type), IsOutput = p.IsOutput, IsDefault = p.IsDefault
                     }).ToList();
                     int status = Engine.Routines.RunProcedure(r, args, frame, sink, out var outs);
                     for (int i = 0; i < ps.Count; i++) if (outs[i] is object[] o) ps[i].Value = Conv.To(o[0], (SqlTypeInfo)o[1], ps[i].Type);

@@ -46,7 +46,9 @@ namespace SqlServerStandIn
         public SqlParam Param()
         {
             var p = new SqlParam { Name = BVarChar() };
-            p.IsOutput = (Byte() & 0x01) != 0;
+            byte status = Byte();
+            p.IsOutput = (status & 0x01) != 0;
+            p.IsDefault = (status & 0x02) != 0;
             Wire wire; int fixedLength;
             p.Type = TypeInfo(out wire, out fixedLength);
             p.Value = Value(p.Type, wire, fixedLength);

@@ -299,8 +299,11 @@ namespace SqlServerStandIn
             {
                 first = Math.Min(2, ps.Count);                             // @stmt, @params, then the parameters
                 string stmt = ps.Count > 0 ? ps[0].Value as string : null;
+                var missing = ps.GetRange(first, ps.Count - first).Find(p => p.IsDefault);
                 if (stmt == null)
                     sink.Error(new SqlErrorInfo { Number = 201, Message = "Procedure or function 'sp_executesql' expects parameter '@statement', which was not supplied." });
+                else if (missing != null)
+                    sink.Error(new SqlErrorInfo { Number = 8178, Message = $"The parameterized query '({ps[1].Value}){stmt}' expects the parameter '{missing.Name}', which was not supplied." });
                 else
                     Run(sink, () => session.Execute(stmt, ps.GetRange(first, ps.Count - first), sink));
             }
