@@ -9,7 +9,7 @@ namespace KonvUiToolbox {
     public partial class CronEditor : Form {
         private string _cronInputString;
         private string _cronString;
-        private CronUtility _cronUtil;
+        private CronUtility _cronUtil = new CronUtility();
 
         public CronEditor() {
             InitializeComponent();
@@ -191,8 +191,8 @@ namespace KonvUiToolbox {
             string cron = CreateCronTimePiece();
             // "month" and "days" are placeholders, replaced by plain text substitution. The
             // substituted values must therefore not contain either word.
-            cron += " " + "?" + " month days " + "*";
-            string months = ((((DevExpress.XtraEditors.BaseEdit)(this.GentagMdlListCombo)).EditValue)).ToString();
+            cron += " " + "days" + " month ? " + "*";
+            string months = ((((DevExpress.XtraEditors.BaseEdit)(this.GentagMdlListCombo)).EditValue)).ToString().Replace(" ", "");
             // With no month checked, every month is used.
             if (string.IsNullOrEmpty(months))
                 months = "*";
@@ -208,6 +208,9 @@ namespace KonvUiToolbox {
                 else
                     mdlDage += ',' + item.Value.ToString();
             }
+            // With no day checked, every day is used.
+            if (string.IsNullOrEmpty(mdlDage))
+                mdlDage = "*";
             cron = cron.Replace("days", mdlDage);
             return cron;
         }

@@ -454,6 +454,7 @@ namespace RennoBex
       this.tilgangeligeLV.UseCompatibleStateImageBehavior = false;
       this.tilgangeligeLV.View = System.Windows.Forms.View.LargeIcon;
       this.tilgangeligeLV.DoubleClick += new System.EventHandler(this.TilgangeligeLvDoubleClick);
+      this.tilgangeligeLV.KeyDown += new System.Windows.Forms.KeyEventHandler(this.TilgangeligeLvKeyDown);
       // 
       // valgteGB
       // 
@@ -485,6 +486,7 @@ namespace RennoBex
       this.valgteLV.UseCompatibleStateImageBehavior = false;
       this.valgteLV.View = System.Windows.Forms.View.LargeIcon;
       this.valgteLV.DoubleClick += new System.EventHandler(this.ValgteLvDoubleClick);
+      this.valgteLV.KeyDown += new System.Windows.Forms.KeyEventHandler(this.ValgteLvKeyDown);
       // 
       // gridView1
       // 

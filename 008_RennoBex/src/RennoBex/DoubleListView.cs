@@ -1,4 +1,3 @@
-using KonvBririZaToolbox.UseObjects;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -104,16 +103,21 @@ namespace RennoBex
                 foreach (T elm in _inputitems)
                 {
                     // ToString is called on each element, so a null element throws here.
-                    availableItemsListBox.Items.Add(elm.ToString());
+                    availableItemsListBox.Items.Add(elm.ToString()).Tag = elm;
                 }
             }
             else
             {
                 foreach (T elm in _inputitems)
                 {
+                    ListViewItem row = null;
                     foreach (DisplayColumn col in _columns)
                     {
+                        var text = Convert.ToString(TypeDescriptor.GetProperties(elm)[col.FieldName]?.GetValue(elm));
+                        if (row == null) row = availableItemsListBox.Items.Add(text);
+                        else row.SubItems.Add(text);
                     }
+                    row.Tag = elm;
                 }
             }
         }
@@ -123,11 +127,18 @@ namespace RennoBex
         {
             set
             {
+                Empty();
+                AddData();
+                foreach (var item in availableItemsListBox.Items.Cast<ListViewItem>().Where(i => value.Contains((T)i.Tag)).ToList())
+                {
+                    availableItemsListBox.Items.Remove(item);
+                    addedItemsListBox.Items.Add(item);
+                }
             }
             get
             {
                 List<T> retLst = new List<T>();
-
+                foreach (ListViewItem item in addedItemsListBox.Items) { retLst.Add((T)item.Tag); }
                 return retLst;
             }
         }
@@ -135,6 +146,24 @@ namespace RennoBex
 
         private void AddOne()
         {
+            MoveItems(availableItemsListBox, addedItemsListBox, availableItemsListBox.SelectedItems.Cast<ListViewItem>());
+        }
+
+        /// <summary>
+        /// Moves the given rows, in their order, to the end of the other list view.
+        /// </summary>
+        private void MoveItems(ListView from, ListView to, IEnumerable<ListViewItem> items)
+        {
+            var moving = items.ToList();
+            from.BeginUpdate();
+            to.BeginUpdate();
+            foreach (var item in moving)
+            {
+                from.Items.Remove(item);
+                to.Items.Add(item);
+            }
+            to.EndUpdate();
+            from.EndUpdate();
         }
 
         public void AddButton_Click(object sender, EventArgs e)
@@ -144,6 +173,7 @@ namespace RennoBex
 
         public void AddAllButton_Click(object sender, EventArgs e)
         {
+            MoveItems(availableItemsListBox, addedItemsListBox, availableItemsListBox.Items.Cast<ListViewItem>());
         }
 
         public void RemoveButton_Click(object sender, EventArgs e)
@@ -153,10 +183,12 @@ namespace RennoBex
 
         private void RemoveOne()
         {
+            MoveItems(addedItemsListBox, availableItemsListBox, addedItemsListBox.SelectedItems.Cast<ListViewItem>());
         }
 
         public void RemoveAllButton_Click(object sender, EventArgs e)
         {
+            MoveItems(addedItemsListBox, availableItemsListBox, addedItemsListBox.Items.Cast<ListViewItem>());
         }
         #region event methods
 

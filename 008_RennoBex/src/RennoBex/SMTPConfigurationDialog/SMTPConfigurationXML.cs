@@ -1,6 +1,6 @@
 namespace RennoBex.SMTPConfigurationDialog {
     using System.Xml.Serialization;
-    using DortalinToolbox;
+    using KonvToolbox;
 
 
     /// <summary>

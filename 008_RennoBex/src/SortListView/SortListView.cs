@@ -1,0 +1,68 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Forms;
+using GridItem = RennoBex.GridItem;
+
+namespace SortListView
+{
+    /// <summary>
+    /// A ListView whose items are GridItems. It is not built on a grid, so GetGridView gives null.
+    /// </summary>
+    public class SortListView : ListView, ISupportInitialize
+    {
+        public SortListView(IContainer container)
+        {
+            container?.Add(this);
+            Items = new GridItems(base.Items);
+        }
+
+        public bool ColumnAutoWidth { get; set; }
+
+        public new GridItems Items { get; }
+
+        /// <summary>A copy of the items in the order of their text.</summary>
+        public GridItems SortedItems => new GridItems(Items.OrderBy(i => i.Text).ToList());
+
+        public DevExpress.XtraGrid.Views.Grid.GridView GetGridView() { return null; }
+
+        public void BeginInit() { }
+        public void EndInit() { }
+    }
+
+    /// <summary>The items of a SortListView, or a detached list of them.</summary>
+    public class GridItems : IEnumerable<GridItem>
+    {
+        private readonly IList _items;
+
+        internal GridItems(IList items) { _items = items; }
+
+        public int Count => _items.Count;
+        public GridItem this[int index] => (GridItem)_items[index];
+
+        public GridItem Add(string text)
+        {
+            var item = new GridItem(text);
+            _items.Add(item);
+            return item;
+        }
+
+        public void Remove(GridItem item) { _items.Remove(item); }
+        public void Clear() { _items.Clear(); }
+
+        public IEnumerator<GridItem> GetEnumerator() { return _items.Cast<GridItem>().GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public class SortlvColumnHeaders : List<ColumnHeader> { }
+}
+
+namespace RennoBex
+{
+    /// <summary>A row of a SortListView: its text and sub-items.</summary>
+    public class GridItem : ListViewItem
+    {
+        public GridItem(string text) : base(text) { }
+    }
+}

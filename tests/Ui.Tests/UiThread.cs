@@ -1,0 +1,54 @@
+using System;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Ui.Tests
+{
+    /// <summary>Runs a test's windows on a thread of their own, and reaches the controls a form keeps private.</summary>
+    internal static class UiThread
+    {
+        public static void Run(Action test)
+        {
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try { test(); }
+                catch (Exception e) { error = e; }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+        }
+
+        /// <summary>Shows the control in a window, as a user sees it.</summary>
+        public static Form Show(Control control)
+        {
+            var form = control as Form ?? new Form { Width = 800, Height = 500 };
+            if (form != control)
+            {
+                control.Dock = DockStyle.Fill;
+                form.Controls.Add(control);
+            }
+            form.Show();
+            Application.DoEvents();
+            return form;
+        }
+
+        /// <summary>Raises a protected On... event method, as the control does on user input.</summary>
+        public static void Raise(Control control, string method, EventArgs e)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { e });
+        }
+    }
+}
