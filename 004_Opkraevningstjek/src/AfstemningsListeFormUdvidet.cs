@@ -1,9 +1,9 @@
 namespace Opkraevningstjek
 {
-    using DortalinToolbox;
-    using DortalinUiToolbox;
-    using DortalinBririZaToolbox.Bolig4Integration;
-    using DortalinBririZaToolbox.Db;
+    using KonvToolbox;
+    using KonvUiToolbox;
+    using KonvBririZaToolbox.Bolig4Integration;
+    using KonvBririZaToolbox.Db;
     using Opkraevningstjek.Classes;
     using Opkraevningstjek.DisplayClasses;
     using System;

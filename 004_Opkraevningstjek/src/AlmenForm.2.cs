@@ -18,12 +18,11 @@ using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraPivotGrid;
 using DevExpress.XtraPrinting;
 using DevExpress.XtraPrinting.Preview;
-using DortalinToolbox;
-using DortalinUiToolbox;
-using DortalinBririZaToolbox.Db;
+using KonvToolbox;
+using KonvUiToolbox;
+using KonvBririZaToolbox.Db;
 using Opkraevningstjek.Classes;
-using Opkraevningstjek.Classes.EnumTypes;
-using Opkraevningstjek.Classes.Settings;
+using static Opkraevningstjek.Classes.EnumTypes;
 using Opkraevningstjek.DisplayClasses;
 
 namespace Opkraevningstjek
@@ -402,7 +401,7 @@ namespace Opkraevningstjek
             }
         }
 
-        private void AddField(string dbname, string caption, PivotDisplayArea displayArea, FormatType format, string formatString)
+        private void AddField(string dbname, string caption, PivotDisplayArea displayArea, FormatType format = FormatType.None, string formatString = "")
         {
             var newField = new PivotGridDisplayField
             {
@@ -512,7 +511,7 @@ namespace Opkraevningstjek
             var dolayoutadd = false;
             if (layoutcbe.EditValue!=null)
             {
-               var drres= DortalinUiToolbox.Dialogs.QuestionBox($"Overskriv {layoutcbe.EditValue}", "Gem...", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
+               var drres= KonvUiToolbox.Dialogs.QuestionBox($"Overskriv {layoutcbe.EditValue}", "Gem...", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
 
                 // Cancel leaves everything as is, and No leads to saving under a new name.
                 switch (drres)
@@ -563,7 +562,7 @@ namespace Opkraevningstjek
             // another name can be entered. A cancelled dialog skips the check.
             if (layoutlist.Any(n => n.Equals(_layoutDlg.LayoutName)))
             {
-                DortalinUiToolbox.Dialogs.ErrorBox("Layout " + _layoutDlg.LayoutName + " findes allerede","");
+                KonvUiToolbox.Dialogs.ErrorBox("Layout " + _layoutDlg.LayoutName + " findes allerede","");
                 e.Cancel = true;
             }
         }

@@ -11,13 +11,10 @@ using DevExpress.XtraPrinting;
 using DevExpress.XtraPivotGrid;
 using KonvUiToolbox;
 using KonvBririZaToolbox;
-using KonvBririZaToolbox.BeboerService;
 using KonvBririZaToolbox.Bolig4Integration;
 using Opkraevningstjek.Classes;
 using KonvBririZaToolbox.Db;
 using DevExpress.XtraEditors;
-using static RennoBex.GridViewExtension;
-
 namespace Opkraevningstjek
 {
     public partial class AlmenForm : RibbonForm

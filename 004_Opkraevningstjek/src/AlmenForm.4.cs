@@ -12,18 +12,15 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraPivotGrid;
-using ExcelPivot;
 using KonvToolbox;
 using KonvUiToolbox;
 using KonvBririZaToolbox.Db;
 using RennoBex;
 using ModuleHandling;
 using Opkraevningstjek.Classes;
-using Opkraevningstjek.Classes.EnumTypes;
+using static Opkraevningstjek.Classes.EnumTypes;
 using BririZa.Legacy.Security;
 using BririZa.Legacy.Security.SqlInitializer;
-using BririZaUiToolbox.Controls;
-
 namespace Opkraevningstjek
 {
     public partial class AlmenForm : DevExpress.XtraBars.Ribbon.RibbonForm

@@ -23,9 +23,8 @@ using KonvBririZaToolbox.Db;
 using KonvBririZaToolbox.Kode;
 using ModuleHandling;
 using Opkraevningstjek.Classes;
-using Opkraevningstjek.Classes.EnumTypes;
+using static Opkraevningstjek.Classes.EnumTypes;
 using Opkraevningstjek.DisplayClasses;
-using Ui = KonvUiToolbox.UiClass;
 // ReSharper disable PossibleNullReferenceException
 
 namespace Opkraevningstjek

@@ -1,5 +1,4 @@
 using KonvBririZaToolbox.Db;
-using RennoBex.Setting;
 using System;
 using System.Data.SqlClient;
 using System.Linq;
@@ -35,6 +34,7 @@ namespace Opkraevningstjek
             // filtered up to this day, while @nextdate itself is the charge date.
             sb.AppendLine("        DECLARE @LejerDate DATE= EOMONTH(@nextdate);");
             sb.AppendLine("        DECLARE @table TABLE(string VARCHAR(MAX));");
+            sb.AppendLine("        DECLARE @NowDate datetime = dbo.fn_Dato();");
 
             // The charge types to reconcile are the ';'-separated OpkrTyper value from the first
             // settings row. CreateSettings inserts exactly one such row, and TOP 1 relies on that.

@@ -3,8 +3,6 @@ using System.Data.SqlClient;
 using KonvBririZaToolbox.Kode;
 using KonvBririZaToolbox.Db;
 using BririZa.Legacy.Security.SqlInitializer;
-using BririZa.Legacy.Security.SqlInitializer.CustomHandlers;
-
 namespace Opkraevningstjek
 {
     public partial class Indstillinger

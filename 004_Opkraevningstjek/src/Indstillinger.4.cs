@@ -8,7 +8,7 @@ namespace Opkraevningstjek
             // This marker is the first line of the generated text, so anything that reads the
             // function's text back sees it before CREATE FUNCTION.
             OrdinaerPrDatoFunc.AppendLine("--Version010");
-            OrdinaerPrDatoFunc.AppendLine("CREATE FUNCTION [dbo].[GarvaVio_LejerOrdinaerPrDato](");
+            OrdinaerPrDatoFunc.AppendLine("CREATE FUNCTION [dbo].[DSBolig_LejerOrdinaerPrDato](");
             OrdinaerPrDatoFunc.AppendLine(" @SelskabNr INT,");
             OrdinaerPrDatoFunc.AppendLine("  @EjendomNr INT,");
             OrdinaerPrDatoFunc.AppendLine("  @LejemaalNr INT,");
@@ -83,7 +83,7 @@ namespace Opkraevningstjek
             OrdinaerPrDatoFunc.AppendLine("            AND  @Dato <= COALESCE(OL.SlutDato, @Dato)");
             OrdinaerPrDatoFunc.AppendLine("            AND  OL.BogforingsNiveau = 14");
             // Only recurring lines are summed here. One-off lines ('J') are summed by
-            // GarvaVio_LejerOrdinaerEngangPrDato instead.
+            // DsBolig_LejerOrdinaerEngangPrDato instead.
             OrdinaerPrDatoFunc.AppendLine("            AND  OL.EngangsOpkrJN    = 'N'");
             // A NULL @RealiseretJN leaves the realised flag unfiltered.
             OrdinaerPrDatoFunc.AppendLine("            AND  OL.RealiseretJN    = COALESCE(@RealiseretJN, OL.RealiseretJN)");
@@ -188,7 +188,7 @@ namespace Opkraevningstjek
         {
             System.Text.StringBuilder LejerOrdinaerPrDatoFunc = new System.Text.StringBuilder();
             LejerOrdinaerPrDatoFunc.AppendLine("--Version001");
-            LejerOrdinaerPrDatoFunc.AppendLine("CREATE FUNCTION [dbo].[GarvaVio_KunLejerOrdinaerPrDato](");
+            LejerOrdinaerPrDatoFunc.AppendLine("CREATE FUNCTION [dbo].[DSBolig_KunLejerOrdinaerPrDato](");
             LejerOrdinaerPrDatoFunc.AppendLine(" @SelskabNr INT,");
             LejerOrdinaerPrDatoFunc.AppendLine("  @EjendomNr INT,");
             LejerOrdinaerPrDatoFunc.AppendLine("  @LejemaalNr INT,");
@@ -343,7 +343,7 @@ namespace Opkraevningstjek
         {
             System.Text.StringBuilder OrdinaerPrDatoEngang = new System.Text.StringBuilder();
             OrdinaerPrDatoEngang.AppendLine("--Version008");
-            OrdinaerPrDatoEngang.AppendLine("Create FUNCTION [dbo].[GarvaVio_LejerOrdinaerEngangPrDato](");
+            OrdinaerPrDatoEngang.AppendLine("Create FUNCTION [dbo].[DsBolig_LejerOrdinaerEngangPrDato](");
             OrdinaerPrDatoEngang.AppendLine("  @SelskabNr INT,");
             OrdinaerPrDatoEngang.AppendLine("  @EjendomNr INT,");
             OrdinaerPrDatoEngang.AppendLine("  @LejemaalNr INT,");

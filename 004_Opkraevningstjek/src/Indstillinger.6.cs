@@ -1,8 +1,4 @@
 using System.Windows.Forms;
-using Bolig.Tools;
-using BririZa.Toolbox.Helpers;
-
-
 namespace Opkraevningstjek
 {
     public partial class Indstillinger

@@ -1,7 +1,3 @@
-using ModuleHandling.Attributes;
-using ModuleHandling.Interfaces.DataLayer;
-using ModuleHandling.Interfaces.SecurityLayer;
-using ModuleHandling.Interfaces.ServiceLayer;
 using System.Text;
 
 namespace Opkraevningstjek

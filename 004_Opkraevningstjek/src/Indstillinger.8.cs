@@ -436,7 +436,7 @@ namespace Opkraevningstjek {
         }
 
         private enum ProcedureHandlingType {
-            None,
+            DoNothing,
             Create,
             Recreate
         }

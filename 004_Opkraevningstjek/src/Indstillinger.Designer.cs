@@ -12,7 +12,6 @@ namespace Opkraevningstjek
     /// </summary>
     public partial class Indstillinger
     {
-        private const string LejerstoredprocedurenameVersion = "--Version012";
         private string GetPrLejerSql()
         {
             var strBuilder = new System.Text.StringBuilder();
@@ -28,6 +27,7 @@ namespace Opkraevningstjek
             strBuilder.AppendLine("    BEGIN");
             strBuilder.AppendLine("\tdeclare @LejerDate  Date = EOMONTH(@nextdate)");
             strBuilder.AppendLine("\tDECLARE @table TABLE(string VARCHAR(MAX));");
+            strBuilder.AppendLine("\tDECLARE @NowDate datetime = dbo.fn_Dato();");
             strBuilder.AppendLine("INSERT INTO @table");
             strBuilder.AppendLine("       SELECT string");
             strBuilder.AppendLine("       FROM dbo.StrListToTable");

@@ -140,20 +140,21 @@ namespace Opkraevningstjek
             {
                 CreateDsVersionData();
             }
-            // Settings are read only after the three tables are ensured to exist, so a fresh
-            // database yields a null Data here rather than a missing-table error; FirstOrDefault
-            // takes the first row only and returns null when the settings table has no rows.
+            // The schema upgrade runs before the settings are read, so the columns that
+            // sp_opretfelt adds are there for the select below, also on a fresh database.
+            if (ShouldUpdateDb())
+            {
+                UpdateCommenTable();
+                UpdateDb();
+                ReCreateStoredProcedures();
+            }
+            // FirstOrDefault takes the first row only and returns null when the settings table has
+            // no rows.
             Data = BririZaDatabase.GetData<IndstillingerData>(_unikdb.DbConnection, "Select OpkrTyper, Konti, UiSetting, OpkrTyper2, AdminAdrFunk, MedtagEngangopkraevninger, MedtagAutoreguleringer, MedtagIkkeBoligposterUdenfor ,  OpkrFoersteDatoJN, MedtagLaan, TomgangJN, VisKunGodkendteVarslinger, IndflytperiodeJN, VisKunLejersVarslingerJN, BenytEnhedsgruppeopsaetningJN, BoligMomsJN, VisEjendommeAdministrationJN from DsLejeafstemSetting (NOLOCK)", LaeIndstillingerData, true).FirstOrDefault();
 
             // LoadSecurity dereferences Data and Data.SikkerhedsAfgraensning, so it depends on the
             // settings row having been read above; with no row it throws.
             LoadSecurity();
-            // The schema upgrade runs after the settings are read, so columns that sp_opretfelt
-            // adds are not seen by the select above until the next Load.
-            if (!ShouldUpdateDb()) return;
-            UpdateCommenTable();
-            UpdateDb();
-            ReCreateStoredProcedures();
         }
 
         public void UpdateBrugere()
@@ -329,9 +330,9 @@ namespace Opkraevningstjek
         /// </summary>
         private ProcedureHandlingType SettingsExists(string name, string type, string version)
         {
-            // None is returned when a definition exists but does not start with the version
+            // Recreate is returned when a definition exists but does not start with the version
             // string.
-            var retur = ProcedureHandlingType.None;
+            var retur = ProcedureHandlingType.Recreate;
             var sql = new StringBuilder();
             sql.AppendLine("select text from sys.syscomments");
             sql.AppendLine("where id = (select id from SysObjects where name = @name and type = @type)");
@@ -346,10 +347,10 @@ namespace Opkraevningstjek
                 if (r.Read())
                 {
                     var dbversion = r.GetFieldValue<string>(0);
-                    // A definition that starts with the given version string maps to Update and
-                    // any other text maps to None. Create is returned only when no definition row
-                    // is found.
-                    retur = dbversion.StartsWith(version) ? ProcedureHandlingType.Update : ProcedureHandlingType.None;
+                    // A definition that starts with the given version string maps to DoNothing and
+                    // any other text maps to Recreate. Create is returned only when no definition
+                    // row is found.
+                    retur = dbversion.StartsWith(version) ? ProcedureHandlingType.DoNothing : ProcedureHandlingType.Recreate;
                 }
                 else retur = ProcedureHandlingType.Create;
             }

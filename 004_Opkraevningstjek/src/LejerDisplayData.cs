@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
 
 namespace Opkraevningstjek {
     /// <summary>
@@ -6,6 +8,38 @@ namespace Opkraevningstjek {
     /// ejendom, lejemaal and lejer together identify the tenant.
     /// </summary>
     public class LejerDisplayData {
+        public LejerDisplayData() {
+        }
+
+        /// <summary>
+        /// One row of the installed tenant procedure, as the older loader AlmenForm.GetLejerDisplayData
+        /// reads it: the amounts it adds up come as one-entry lists of the row's own amounts.
+        /// </summary>
+        public LejerDisplayData(SqlDataReader reader) {
+            selskab = reader.GetFieldValue<int>(0);
+            ejendom = reader.GetFieldValue<int>(1);
+            lejemaal = reader.GetFieldValue<int>(2);
+            lejer = reader.GetFieldValue<int>(3);
+            juridisklejer1 = reader.GetFieldValue<string>(4);
+            opkrtype = reader.GetFieldValue<string>(5);
+            opkrtekst = reader.GetFieldValue<string>(6);
+            calculatednow = reader.GetFieldValue<decimal>(8);
+            opkravetlast = reader.GetFieldValue<decimal>(9);
+            opkravetinperiode = reader.GetFieldValue<decimal>(10);
+            opkrGruppe = reader.GetFieldValue<string>(11);
+            Calculatednowdata = new List<Beloeb> { new Beloeb { Value = reader.GetFieldValue<decimal>(7) } };
+        }
+
+        public class Beloeb {
+            public decimal Value { get; set; }
+            public decimal Sum => Value;
+        }
+
+        public List<Beloeb> Opkrvaegter { get; set; }
+        public List<Beloeb> Calculatednowdata { get; set; }
+        public decimal Opkravetlast { get => opkravetlast; set => opkravetlast = value; }
+        public decimal Opkravetnow { get => opkravetnow; set => opkravetnow = value; }
+        public int Opkrtype => Convert.ToInt32(opkrtype);
         public int selskab { get; set; }
         public int ejendom { get; set; }
         public int lejemaal { get; set; }

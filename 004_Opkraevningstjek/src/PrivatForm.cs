@@ -29,7 +29,7 @@ using KonvBririZaToolbox.Db;
 using KonvBririZaToolbox.Kode;
 using RennoBex;
 using Opkraevningstjek.Classes;
-using Opkraevningstjek.Classes.EnumTypes;
+using static Opkraevningstjek.Classes.EnumTypes;
 using Opkraevningstjek.Data;
 using Opkraevningstjek.DisplayClasses;
 using BririZa.Legacy.Security;

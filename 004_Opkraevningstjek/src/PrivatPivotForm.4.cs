@@ -21,7 +21,6 @@ using DevExpress.XtraPivotGrid.Data;
 using Opkraevningstjek.Classes;
 using Opkraevningstjek.Data;
 using BririZa.Legacy.Security;
-using KonvToolbox.Helpers;
 using KonvUiToolbox;
 using KonvBririZaToolbox.Bolig4Integration;
 using KonvBririZaToolbox.Db;

@@ -25,7 +25,7 @@ using KonvBririZaToolbox.Kode;
 using KonvUiToolbox;
 using ModuleHandling;
 using Opkraevningstjek.Classes;
-using Opkraevningstjek.Classes.EnumTypes;
+using static Opkraevningstjek.Classes.EnumTypes;
 using Opkraevningstjek.DisplayClasses;
 using System.Collections.Generic;
 using DevExpress.XtraPivotGrid;

@@ -3,7 +3,7 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using Opkraevningstjek.Classes.EnumTypes;
+using static Opkraevningstjek.Classes.EnumTypes;
 using Opkraevningstjek.Security;
 using DevExpress.UserSkins;
 using ModuleHandling;
@@ -193,7 +193,7 @@ namespace Opkraevningstjek
           }
           return 1;
         }
-        return 2;
+        return 0;
 
       }
 

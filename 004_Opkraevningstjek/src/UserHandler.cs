@@ -1,7 +1,4 @@
 using KonvBririZaToolbox.Db;
-using KonvBririZaToolbox.ModuleHandling;
-using KonvBririZaToolbox.MultiServer;
-using KonvBririZaToolbox.User;
 using System;
 using System.Data.SqlClient;
 

@@ -9,6 +9,8 @@ namespace Opkraevningstjek
         /// </summary>
         Fail = 0,
         Ok = 1,
-        Valdafen = 2
+        Valdafen = 2,
+        Warn = 3,
+        Outdated = 4
     }
 }

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using KonvUiToolbox;
 using Xunit;
-using static Ui.Tests.UiThread;
+using static Tests.Support.UiThread;
 
 namespace Ui.Tests
 {

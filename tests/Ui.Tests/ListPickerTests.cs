@@ -6,7 +6,7 @@ using DevExpress.XtraEditors;
 using RennoBex;
 using SortListView;
 using Xunit;
-using static Ui.Tests.UiThread;
+using static Tests.Support.UiThread;
 
 namespace Ui.Tests
 {

@@ -11,5 +11,10 @@ namespace KonvBririZaToolbox.Kode
         public string KodeTekst { get; set; }
         public string TagTekst { get; set; }
         public bool KodeDefault { get; set; }
+
+        public override string ToString()
+        {
+            return KodeTekst;
+        }
     }
 }

@@ -4,17 +4,6 @@ using System.Linq;
 using System.Data;
 using System.Windows.Forms;
 using System.Data.SqlClient;
-
-using KonvToolbox.Data;
-using KonvToolbox.Dialogs;
-using RennoBex.App;
-
-using RennoBex.Data.Dtos;
-using RennoBex.DataContext.Linq;
-using RennoBex.DataContext.Dlg;
-using RennoBex.Forms;
-using RennoBex.Forms.Dialogs;
-using Opkraevningstjek.Design;
 using Opkraevningstjek.DisplayClasses;
 
 namespace Opkraevningstjek.Classes

@@ -1,8 +1,4 @@
 using DevExpress.XtraEditors;
-
-using KonvToolbox.Dialogs;
-using RennoBex.App;
-
 #pragma warning disable CS1591
 
 namespace Opkraevningstjek.Classes

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -7,10 +9,10 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-namespace Ui.Tests
+namespace Tests.Support
 {
     /// <summary>Runs a test's windows on a thread of their own, and reaches the controls a form keeps private.</summary>
-    internal static class UiThread
+    public static class UiThread
     {
         public static void Run(Action test)
         {
@@ -43,6 +45,30 @@ namespace Ui.Tests
             form.Show();
             Application.DoEvents();
             return form;
+        }
+
+        /// <summary>
+        /// Runs code that opens modal windows (message boxes, dialogs) on this thread; each window
+        /// that appears is handed to answer, which fills it in and closes it. Returns the captions
+        /// of the windows in the order they appeared.
+        /// </summary>
+        public static List<string> Answering(Action action, Action<Form> answer)
+        {
+            var seen = new List<Form>();
+            using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && !seen.Contains(f)).ToList())
+                    {
+                        seen.Add(form);
+                        answer(form);
+                    }
+                };
+                timer.Start();
+                action();
+            }
+            return seen.Select(f => f.Text).ToList();
         }
 
         /// <summary>Raises a protected On... event method, as the control does on user input.</summary>

@@ -1,0 +1,839 @@
+namespace Opkraevningstjek
+{
+	partial class AlmenForm
+	{
+		#region Windows Form Designer generated code
+
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+			this.components = new System.ComponentModel.Container();
+			DevExpress.Utils.SuperToolTip superToolTip1 = new DevExpress.Utils.SuperToolTip();
+			DevExpress.Utils.ToolTipTitleItem toolTipTitleItem1 = new DevExpress.Utils.ToolTipTitleItem();
+			DevExpress.Utils.ToolTipItem toolTipItem1 = new DevExpress.Utils.ToolTipItem();
+			this.ribbon = new DevExpress.XtraBars.Ribbon.RibbonControl();
+			this.barButtonItem1 = new DevExpress.XtraBars.BarButtonItem();
+			this.aaredt = new DevExpress.XtraBars.BarEditItem();
+			this.repositoryItemTextEdit1 = new DevExpress.XtraEditors.Repository.RepositoryItemTextEdit();
+			this.barButtonItem2 = new DevExpress.XtraBars.BarButtonItem();
+			this.maanededt = new DevExpress.XtraBars.BarEditItem();
+			this.repositoryItemImageComboBox1 = new DevExpress.XtraEditors.Repository.RepositoryItemImageComboBox();
+			this.selskabCb = new DevExpress.XtraBars.BarEditItem();
+			this.selskabercb = new DevExpress.XtraEditors.Repository.RepositoryItemImageComboBox();
+			this.ejendomNrcb = new DevExpress.XtraBars.BarEditItem();
+			this.ejendomcb = new DevExpress.XtraEditors.Repository.RepositoryItemImageComboBox();
+			this.barButtonItem4 = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem5 = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem6 = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem7 = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem8 = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem9 = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem10 = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem24 = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem25 = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem26 = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem27 = new DevExpress.XtraBars.BarButtonItem();
+			this.statuslbl = new DevExpress.XtraBars.BarStaticItem();
+			this.godkendbtn = new DevExpress.XtraBars.BarButtonItem();
+			this.fjerngodkendbtn = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem11 = new DevExpress.XtraBars.BarButtonItem();
+			this.medtagglchk = new DevExpress.XtraBars.BarEditItem();
+			this.repositoryItemCheckEdit2 = new DevExpress.XtraEditors.Repository.RepositoryItemCheckEdit();
+			this.barButtonItem12 = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem13 = new DevExpress.XtraBars.BarButtonItem();
+			this.totalchk = new DevExpress.XtraBars.BarEditItem();
+			this.repositoryItemCheckEdit3 = new DevExpress.XtraEditors.Repository.RepositoryItemCheckEdit();
+			this.barButtonItem14 = new DevExpress.XtraBars.BarButtonItem();
+			this.executinglbl = new DevExpress.XtraBars.BarStaticItem();
+			this.layoutcbe = new DevExpress.XtraBars.BarEditItem();
+			this.layoutcb = new DevExpress.XtraEditors.Repository.RepositoryItemImageComboBox();
+			this.barButtonItem15 = new DevExpress.XtraBars.BarButtonItem();
+			this.autopaatrykchk = new DevExpress.XtraBars.BarEditItem();
+			this.repositoryItemCheckEdit4 = new DevExpress.XtraEditors.Repository.RepositoryItemCheckEdit();
+			this.barButtonItem3 = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem16 = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem17 = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem18 = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem19 = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem20 = new DevExpress.XtraBars.BarButtonItem();
+			this.barLinkContainerItem1 = new DevExpress.XtraBars.BarLinkContainerItem();
+			this.administratoredt = new DevExpress.XtraBars.BarEditItem();
+			this.administratorcb = new DevExpress.XtraEditors.Repository.RepositoryItemImageComboBox();
+			this.maanedchk = new DevExpress.XtraBars.BarEditItem();
+			this.repositoryItemCheckEdit5 = new DevExpress.XtraEditors.Repository.RepositoryItemCheckEdit();
+			this.ribbonPage1 = new DevExpress.XtraBars.Ribbon.RibbonPage();
+			this.ribbonPageGroup1 = new DevExpress.XtraBars.Ribbon.RibbonPageGroup();
+			this.funktionergrp = new DevExpress.XtraBars.Ribbon.RibbonPageGroup();
+			this.kommentarrpg = new DevExpress.XtraBars.Ribbon.RibbonPageGroup();
+			this.ribbonPageGroup2 = new DevExpress.XtraBars.Ribbon.RibbonPageGroup();
+			this.ribbonPageGroup3 = new DevExpress.XtraBars.Ribbon.RibbonPageGroup();
+			this.datagb = new DevExpress.XtraBars.Ribbon.RibbonPageGroup();
+			this.repositoryItemDateEdit1 = new DevExpress.XtraEditors.Repository.RepositoryItemDateEdit();
+			this.repositoryItemDateEdit2 = new DevExpress.XtraEditors.Repository.RepositoryItemDateEdit();
+			this.repositoryItemTextEdit2 = new DevExpress.XtraEditors.Repository.RepositoryItemTextEdit();
+			this.repositoryItemComboBox1 = new DevExpress.XtraEditors.Repository.RepositoryItemComboBox();
+			this.repositoryItemLookUpEdit1 = new DevExpress.XtraEditors.Repository.RepositoryItemLookUpEdit();
+			this.repositoryItemCheckEdit1 = new DevExpress.XtraEditors.Repository.RepositoryItemCheckEdit();
+			this.repositoryItemButtonEdit1 = new DevExpress.XtraEditors.Repository.RepositoryItemButtonEdit();
+			this.ribbonStatusBar = new DevExpress.XtraBars.Ribbon.RibbonStatusBar();
+			this.saveFileDialog = new System.Windows.Forms.SaveFileDialog();
+			this.openFileDialog = new System.Windows.Forms.OpenFileDialog();
+			this.infotimer = new System.Windows.Forms.Timer(this.components);
+			this.layoutloadtimer = new System.Windows.Forms.Timer(this.components);
+			this.progresspanel = new DevExpress.XtraEditors.PanelControl();
+			this.tableLayoutPanel1 = new System.Windows.Forms.TableLayoutPanel();
+			this.progressPanel1 = new DevExpress.XtraWaitForm.ProgressPanel();
+			this.saveDataDialog = new System.Windows.Forms.SaveFileDialog();
+			this.openDataDialog = new System.Windows.Forms.OpenFileDialog();
+			this.pivotgrid = new DevExpress.XtraPivotGrid.PivotGridControl();
+			((System.ComponentModel.ISupportInitialize)(this.ribbon)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemTextEdit1)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemImageComboBox1)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.selskabercb)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.ejendomcb)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemCheckEdit2)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemCheckEdit3)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.layoutcb)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemCheckEdit4)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.administratorcb)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemCheckEdit5)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemDateEdit1)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemDateEdit1.CalendarTimeProperties)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemDateEdit2)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemDateEdit2.CalendarTimeProperties)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemTextEdit2)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemComboBox1)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemLookUpEdit1)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemCheckEdit1)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemButtonEdit1)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.progresspanel)).BeginInit();
+			this.progresspanel.SuspendLayout();
+			this.tableLayoutPanel1.SuspendLayout();
+			((System.ComponentModel.ISupportInitialize)(this.pivotgrid)).BeginInit();
+			this.SuspendLayout();
+			// 
+			// ribbon
+			// 
+			this.ribbon.AutoSizeItems = true;
+			this.ribbon.ExpandCollapseItem.Id = 0;
+			this.ribbon.Items.AddRange(new DevExpress.XtraBars.BarItem[] {
+            this.ribbon.ExpandCollapseItem,
+            this.ribbon.SearchEditItem,
+            this.barButtonItem1,
+            this.aaredt,
+            this.barButtonItem2,
+            this.maanededt,
+            this.selskabCb,
+            this.ejendomNrcb,
+            this.barButtonItem4,
+            this.barButtonItem5,
+            this.barButtonItem6,
+            this.barButtonItem7,
+            this.barButtonItem8,
+            this.barButtonItem9,
+            this.barButtonItem10,
+            this.statuslbl,
+            this.godkendbtn,
+            this.fjerngodkendbtn,
+            this.barButtonItem11,
+            this.medtagglchk,
+            this.barButtonItem12,
+            this.barButtonItem13,
+            this.totalchk,
+            this.barButtonItem14,
+            this.executinglbl,
+            this.layoutcbe,
+            this.barButtonItem15,
+            this.autopaatrykchk,
+            this.barButtonItem3,
+            this.barButtonItem16,
+            this.barButtonItem17,
+            this.barButtonItem18,
+            this.barButtonItem19,
+            this.barButtonItem20,
+            this.barButtonItem24,
+            this.barButtonItem25,
+            this.barButtonItem26,
+            this.barButtonItem27,
+            this.barLinkContainerItem1,
+            this.administratoredt,
+            this.maanedchk});
+			this.ribbon.Location = new System.Drawing.Point(0, 0);
+			this.ribbon.MaxItemId = 55;
+			this.ribbon.Name = "ribbon";
+			this.ribbon.Pages.AddRange(new DevExpress.XtraBars.Ribbon.RibbonPage[] {
+            this.ribbonPage1});
+			this.ribbon.RepositoryItems.AddRange(new DevExpress.XtraEditors.Repository.RepositoryItem[] {
+            this.repositoryItemDateEdit1,
+            this.repositoryItemDateEdit2,
+            this.repositoryItemTextEdit1,
+            this.repositoryItemTextEdit2,
+            this.repositoryItemComboBox1,
+            this.repositoryItemImageComboBox1,
+            this.selskabercb,
+            this.ejendomcb,
+            this.repositoryItemLookUpEdit1,
+            this.repositoryItemCheckEdit1,
+            this.repositoryItemCheckEdit2,
+            this.repositoryItemCheckEdit3,
+            this.layoutcb,
+            this.repositoryItemCheckEdit4,
+            this.repositoryItemButtonEdit1,
+            this.administratorcb,
+            this.repositoryItemCheckEdit5});
+			this.ribbon.ShowApplicationButton = DevExpress.Utils.DefaultBoolean.False;
+			this.ribbon.ShowDisplayOptionsMenuButton = DevExpress.Utils.DefaultBoolean.False;
+			this.ribbon.ShowExpandCollapseButton = DevExpress.Utils.DefaultBoolean.False;
+			this.ribbon.ShowPageHeadersMode = DevExpress.XtraBars.Ribbon.ShowPageHeadersMode.ShowOnMultiplePages;
+			this.ribbon.ShowToolbarCustomizeItem = false;
+			this.ribbon.Size = new System.Drawing.Size(1290, 122);
+			this.ribbon.StatusBar = this.ribbonStatusBar;
+			this.ribbon.Toolbar.ShowCustomizeItem = false;
+			this.ribbon.Merge += new DevExpress.XtraBars.Ribbon.RibbonMergeEventHandler(this.ribbon_Merge);
+			// 
+			// barButtonItem1
+			// 
+			this.barButtonItem1.Caption = "Hent\r\ndata";
+			this.barButtonItem1.Id = 3;
+			this.barButtonItem1.Name = "barButtonItem1";
+			toolTipTitleItem1.Text = "Hent data";
+			toolTipItem1.LeftIndent = 6;
+			toolTipItem1.Text = "Henter data for valgte afgrænsning";
+			superToolTip1.Items.Add(toolTipTitleItem1);
+			superToolTip1.Items.Add(toolTipItem1);
+			this.barButtonItem1.SuperTip = superToolTip1;
+			this.barButtonItem1.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem1_ItemClick);
+			// 
+			// aaredt
+			// 
+			this.aaredt.Caption = "År            ";
+			this.aaredt.Edit = this.repositoryItemTextEdit1;
+			this.aaredt.EditWidth = 80;
+			this.aaredt.Id = 4;
+			this.aaredt.Name = "aaredt";
+			// 
+			// repositoryItemTextEdit1
+			// 
+			this.repositoryItemTextEdit1.AutoHeight = false;
+			this.repositoryItemTextEdit1.Name = "repositoryItemTextEdit1";
+			// 
+			// barButtonItem2
+			// 
+			this.barButtonItem2.Caption = "Gem";
+			this.barButtonItem2.Id = 7;
+			this.barButtonItem2.Name = "barButtonItem2";
+			this.barButtonItem2.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem2_ItemClick);
+			// 
+			// maanededt
+			// 
+			this.maanededt.Caption = "Måned     ";
+			this.maanededt.Edit = this.repositoryItemImageComboBox1;
+			this.maanededt.EditWidth = 80;
+			this.maanededt.Id = 9;
+			this.maanededt.Name = "maanededt";
+			// 
+			// repositoryItemImageComboBox1
+			// 
+			this.repositoryItemImageComboBox1.AutoHeight = false;
+			this.repositoryItemImageComboBox1.Buttons.AddRange(new DevExpress.XtraEditors.Controls.EditorButton[] {
+            new DevExpress.XtraEditors.Controls.EditorButton(DevExpress.XtraEditors.Controls.ButtonPredefines.Combo)});
+			this.repositoryItemImageComboBox1.Name = "repositoryItemImageComboBox1";
+			// 
+			// selskabCb
+			// 
+			this.selskabCb.Caption = "Selskab         ";
+			this.selskabCb.Edit = this.selskabercb;
+			this.selskabCb.EditWidth = 250;
+			this.selskabCb.Id = 10;
+			this.selskabCb.Name = "selskabCb";
+			// 
+			// selskabercb
+			// 
+			this.selskabercb.AutoHeight = false;
+			this.selskabercb.Buttons.AddRange(new DevExpress.XtraEditors.Controls.EditorButton[] {
+            new DevExpress.XtraEditors.Controls.EditorButton(DevExpress.XtraEditors.Controls.ButtonPredefines.Combo)});
+			this.selskabercb.Name = "selskabercb";
+			this.selskabercb.SelectedIndexChanged += new System.EventHandler(this.selskabercb_SelectedIndexChanged);
+			// 
+			// ejendomNrcb
+			// 
+			this.ejendomNrcb.Caption = "Ejendom       ";
+			this.ejendomNrcb.Edit = this.ejendomcb;
+			this.ejendomNrcb.EditWidth = 250;
+			this.ejendomNrcb.Id = 11;
+			this.ejendomNrcb.Name = "ejendomNrcb";
+			// 
+			// ejendomcb
+			// 
+			this.ejendomcb.AutoHeight = false;
+			this.ejendomcb.Buttons.AddRange(new DevExpress.XtraEditors.Controls.EditorButton[] {
+            new DevExpress.XtraEditors.Controls.EditorButton(DevExpress.XtraEditors.Controls.ButtonPredefines.Combo)});
+			this.ejendomcb.Name = "ejendomcb";
+			// 
+			// barButtonItem4
+			// 
+			this.barButtonItem4.Caption = "Excel";
+			this.barButtonItem4.Id = 13;
+			this.barButtonItem4.Name = "barButtonItem4";
+			this.barButtonItem4.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem4_ItemClick);
+			// 
+			// barButtonItem5
+			// 
+			this.barButtonItem5.Caption = "Pdf";
+			this.barButtonItem5.Id = 14;
+			this.barButtonItem5.Name = "barButtonItem5";
+			this.barButtonItem5.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem5_ItemClick);
+			// 
+			// barButtonItem6
+			// 
+			this.barButtonItem6.Caption = "Rtf";
+			this.barButtonItem6.Id = 15;
+			this.barButtonItem6.Name = "barButtonItem6";
+			this.barButtonItem6.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem6_ItemClick);
+			// 
+			// barButtonItem7
+			// 
+			this.barButtonItem7.Caption = "Vis udskrift";
+			this.barButtonItem7.Id = 16;
+			this.barButtonItem7.Name = "barButtonItem7";
+			this.barButtonItem7.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem7_ItemClick);
+			// 
+			// barButtonItem8
+			// 
+			this.barButtonItem8.Caption = "Udskriv";
+			this.barButtonItem8.Id = 17;
+			this.barButtonItem8.Name = "barButtonItem8";
+			this.barButtonItem8.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem8_ItemClick);
+			// 
+			// barButtonItem9
+			// 
+			this.barButtonItem9.Caption = "Html";
+			this.barButtonItem9.Id = 18;
+			this.barButtonItem9.Name = "barButtonItem9";
+			this.barButtonItem9.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem9_ItemClick);
+			// 
+			// barButtonItem10
+			// 
+			this.barButtonItem10.Caption = "Word";
+			this.barButtonItem10.Id = 19;
+			this.barButtonItem10.Name = "barButtonItem10";
+			this.barButtonItem10.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem10_ItemClick);
+			// 
+			// statuslbl
+			// 
+			this.statuslbl.Id = 20;
+			this.statuslbl.Name = "statuslbl";
+			// 
+			// godkendbtn
+			// 
+			this.godkendbtn.Caption = "Godkend";
+			this.godkendbtn.Id = 21;
+			this.godkendbtn.Name = "godkendbtn";
+			this.godkendbtn.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem11_ItemClick);
+			// 
+			// fjerngodkendbtn
+			// 
+			this.fjerngodkendbtn.Caption = "Fjern";
+			this.fjerngodkendbtn.Id = 22;
+			this.fjerngodkendbtn.Name = "fjerngodkendbtn";
+			this.fjerngodkendbtn.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem12_ItemClick);
+			// 
+			// barButtonItem11
+			// 
+			this.barButtonItem11.Caption = "Godkend alle";
+			this.barButtonItem11.Id = 24;
+			this.barButtonItem11.Name = "barButtonItem11";
+			this.barButtonItem11.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem11_ItemClick_1);
+			// 
+			// medtagglchk
+			// 
+			this.medtagglchk.Caption = "Medtag gl. poster";
+			this.medtagglchk.Edit = this.repositoryItemCheckEdit2;
+			this.medtagglchk.EditValue = false;
+			this.medtagglchk.Id = 27;
+			this.medtagglchk.Name = "medtagglchk";
+			// 
+			// repositoryItemCheckEdit2
+			// 
+			this.repositoryItemCheckEdit2.AutoHeight = false;
+			this.repositoryItemCheckEdit2.Name = "repositoryItemCheckEdit2";
+			// 
+			// barButtonItem12
+			// 
+			this.barButtonItem12.Caption = "Lejer";
+			this.barButtonItem12.Id = 29;
+			this.barButtonItem12.Name = "barButtonItem12";
+			this.barButtonItem12.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem12_ItemClick_1);
+			// 
+			// barButtonItem13
+			// 
+			this.barButtonItem13.Caption = "Fjern";
+			this.barButtonItem13.Id = 30;
+			this.barButtonItem13.Name = "barButtonItem13";
+			this.barButtonItem13.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem13_ItemClick);
+			// 
+			// barButtonItem24
+			// 
+			this.barButtonItem24.Caption = "Opkrævningstype";
+			this.barButtonItem24.Id = 47;
+			this.barButtonItem24.Name = "barButtonItem24";
+			this.barButtonItem24.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem24_ItemClick);
+			// 
+			// barButtonItem25
+			// 
+			this.barButtonItem25.Caption = "Fjern";
+			this.barButtonItem25.Id = 48;
+			this.barButtonItem25.Name = "barButtonItem25";
+			this.barButtonItem25.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem25_ItemClick);
+			// 
+			// barButtonItem26
+			// 
+			this.barButtonItem26.Caption = "Ejendom";
+			this.barButtonItem26.Id = 50;
+			this.barButtonItem26.Name = "barButtonItem26";
+			this.barButtonItem26.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem26_ItemClick);
+			// 
+			// barButtonItem27
+			// 
+			this.barButtonItem27.Caption = "Fjern";
+			this.barButtonItem27.Id = 51;
+			this.barButtonItem27.Name = "barButtonItem27";
+			this.barButtonItem27.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem27_ItemClick);
+			// 
+			// totalchk
+			// 
+			this.totalchk.Caption = "Vis totaler";
+			this.totalchk.Edit = this.repositoryItemCheckEdit3;
+			this.totalchk.EditValue = false;
+			this.totalchk.Id = 31;
+			this.totalchk.Name = "totalchk";
+			this.totalchk.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.totalchk_ItemClick);
+			this.totalchk.EditValueChanged += new System.EventHandler(this.barEditItem2_EditValueChanged);
+			// 
+			// repositoryItemCheckEdit3
+			// 
+			this.repositoryItemCheckEdit3.AutoHeight = false;
+			this.repositoryItemCheckEdit3.Name = "repositoryItemCheckEdit3";
+			// 
+			// barButtonItem14
+			// 
+			this.barButtonItem14.Caption = "Lejemål";
+			this.barButtonItem14.Id = 33;
+			this.barButtonItem14.Name = "barButtonItem14";
+			this.barButtonItem14.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem14_ItemClick_1);
+			// 
+			// executinglbl
+			// 
+			this.executinglbl.Alignment = DevExpress.XtraBars.BarItemLinkAlignment.Right;
+			this.executinglbl.Id = 36;
+			this.executinglbl.Name = "executinglbl";
+			// 
+			// layoutcbe
+			// 
+			this.layoutcbe.Caption = "Navn    ";
+			this.layoutcbe.Edit = this.layoutcb;
+			this.layoutcbe.EditWidth = 150;
+			this.layoutcbe.Id = 37;
+			this.layoutcbe.Name = "layoutcbe";
+			// 
+			// layoutcb
+			// 
+			this.layoutcb.AutoHeight = false;
+			this.layoutcb.Buttons.AddRange(new DevExpress.XtraEditors.Controls.EditorButton[] {
+            new DevExpress.XtraEditors.Controls.EditorButton(DevExpress.XtraEditors.Controls.ButtonPredefines.Combo)});
+			this.layoutcb.Name = "layoutcb";
+			this.layoutcb.SelectedIndexChanged += new System.EventHandler(this.layoutcb_SelectedIndexChanged);
+			// 
+			// barButtonItem15
+			// 
+			this.barButtonItem15.Caption = "Anvend navn";
+			this.barButtonItem15.Id = 38;
+			this.barButtonItem15.Name = "barButtonItem15";
+			this.barButtonItem15.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem15_ItemClick);
+			// 
+			// autopaatrykchk
+			// 
+			this.autopaatrykchk.Caption = "Påtryk automatisk";
+			this.autopaatrykchk.Edit = this.repositoryItemCheckEdit4;
+			this.autopaatrykchk.EditValue = true;
+			this.autopaatrykchk.Id = 39;
+			this.autopaatrykchk.Name = "autopaatrykchk";
+			// 
+			// repositoryItemCheckEdit4
+			// 
+			this.repositoryItemCheckEdit4.AutoHeight = false;
+			this.repositoryItemCheckEdit4.Name = "repositoryItemCheckEdit4";
+			// 
+			// barButtonItem3
+			// 
+			this.barButtonItem3.Caption = "Import";
+			this.barButtonItem3.Id = 40;
+			this.barButtonItem3.Name = "barButtonItem3";
+			this.barButtonItem3.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem3_ItemClick_1);
+			// 
+			// barButtonItem16
+			// 
+			this.barButtonItem16.Caption = "Export";
+			this.barButtonItem16.Id = 41;
+			this.barButtonItem16.Name = "barButtonItem16";
+			this.barButtonItem16.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem16_ItemClick);
+			// 
+			// barButtonItem17
+			// 
+			this.barButtonItem17.Caption = "Slet";
+			this.barButtonItem17.Id = 42;
+			this.barButtonItem17.Name = "barButtonItem17";
+			this.barButtonItem17.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem17_ItemClick);
+			// 
+			// barButtonItem18
+			// 
+			this.barButtonItem18.Caption = "Gem til fil";
+			this.barButtonItem18.Id = 43;
+			this.barButtonItem18.Name = "barButtonItem18";
+			this.barButtonItem18.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem18_ItemClick);
+			// 
+			// barButtonItem19
+			// 
+			this.barButtonItem19.Caption = "Hent fra fil";
+			this.barButtonItem19.Id = 44;
+			this.barButtonItem19.Name = "barButtonItem19";
+			this.barButtonItem19.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem19_ItemClick);
+			// 
+			// barButtonItem20
+			// 
+			this.barButtonItem20.Caption = "Fjern";
+			this.barButtonItem20.Id = 45;
+			this.barButtonItem20.Name = "barButtonItem20";
+			this.barButtonItem20.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem20_ItemClick);
+			// 
+			// barLinkContainerItem1
+			// 
+			this.barLinkContainerItem1.Caption = "Exporter til...";
+			this.barLinkContainerItem1.Id = 46;
+			this.barLinkContainerItem1.LinksPersistInfo.AddRange(new DevExpress.XtraBars.LinkPersistInfo[] {
+            new DevExpress.XtraBars.LinkPersistInfo(this.barButtonItem4),
+            new DevExpress.XtraBars.LinkPersistInfo(this.barButtonItem5),
+            new DevExpress.XtraBars.LinkPersistInfo(this.barButtonItem10),
+            new DevExpress.XtraBars.LinkPersistInfo(this.barButtonItem6),
+            new DevExpress.XtraBars.LinkPersistInfo(this.barButtonItem9)});
+			this.barLinkContainerItem1.Name = "barLinkContainerItem1";
+			// 
+			// administratoredt
+			// 
+			this.administratoredt.Caption = "Administrator";
+			this.administratoredt.Edit = this.administratorcb;
+			this.administratoredt.EditWidth = 250;
+			this.administratoredt.Id = 53;
+			this.administratoredt.Name = "administratoredt";
+			// 
+			// administratorcb
+			// 
+			this.administratorcb.AutoHeight = false;
+			this.administratorcb.Buttons.AddRange(new DevExpress.XtraEditors.Controls.EditorButton[] {
+            new DevExpress.XtraEditors.Controls.EditorButton(DevExpress.XtraEditors.Controls.ButtonPredefines.Combo)});
+			this.administratorcb.Name = "administratorcb";
+			// 
+			// maanedchk
+			// 
+			this.maanedchk.Caption = "Kun måned";
+			this.maanedchk.Edit = this.repositoryItemCheckEdit5;
+			this.maanedchk.EditValue = false;
+			this.maanedchk.Id = 54;
+			this.maanedchk.Name = "maanedchk";
+			// 
+			// repositoryItemCheckEdit5
+			// 
+			this.repositoryItemCheckEdit5.AutoHeight = false;
+			this.repositoryItemCheckEdit5.Name = "repositoryItemCheckEdit5";
+			// 
+			// ribbonPage1
+			// 
+			this.ribbonPage1.Groups.AddRange(new DevExpress.XtraBars.Ribbon.RibbonPageGroup[] {
+            this.ribbonPageGroup1,
+            this.funktionergrp,
+            this.kommentarrpg,
+            this.ribbonPageGroup2,
+            this.ribbonPageGroup3,
+            this.datagb});
+			this.ribbonPage1.Name = "ribbonPage1";
+			this.ribbonPage1.Text = "Afgrænsning";
+			// 
+			// ribbonPageGroup1
+			// 
+			this.ribbonPageGroup1.ItemLinks.Add(this.selskabCb);
+			this.ribbonPageGroup1.ItemLinks.Add(this.ejendomNrcb);
+			this.ribbonPageGroup1.ItemLinks.Add(this.administratoredt);
+			this.ribbonPageGroup1.ItemLinks.Add(this.aaredt);
+			this.ribbonPageGroup1.ItemLinks.Add(this.maanededt);
+			this.ribbonPageGroup1.ItemLinks.Add(this.medtagglchk);
+			this.ribbonPageGroup1.ItemLinks.Add(this.maanedchk);
+			this.ribbonPageGroup1.ItemLinks.Add(this.barButtonItem1, true);
+			this.ribbonPageGroup1.Name = "ribbonPageGroup1";
+			this.ribbonPageGroup1.State = DevExpress.XtraBars.Ribbon.RibbonPageGroupState.Expanded;
+			this.ribbonPageGroup1.Text = "Afgrænsning";
+			// 
+			// funktionergrp
+			// 
+			this.funktionergrp.ItemLinks.Add(this.barButtonItem11);
+			this.funktionergrp.ItemLinks.Add(this.godkendbtn);
+			this.funktionergrp.ItemLinks.Add(this.fjerngodkendbtn, true);
+			this.funktionergrp.Name = "funktionergrp";
+			this.funktionergrp.Text = "Godkendelse";
+			this.funktionergrp.Visible = false;
+			// 
+			// kommentarrpg
+			// 
+			this.kommentarrpg.ItemLinks.Add(this.barButtonItem14);
+			this.kommentarrpg.ItemLinks.Add(this.barButtonItem20);
+			this.kommentarrpg.ItemLinks.Add(this.barButtonItem12);
+			this.kommentarrpg.ItemLinks.Add(this.barButtonItem13);
+			this.kommentarrpg.ItemLinks.Add(this.barButtonItem26);
+			this.kommentarrpg.ItemLinks.Add(this.barButtonItem27);
+			this.kommentarrpg.ItemLinks.Add(this.barButtonItem24);
+			this.kommentarrpg.ItemLinks.Add(this.barButtonItem25);
+			this.kommentarrpg.Name = "kommentarrpg";
+			this.kommentarrpg.Text = "Kommentar";
+			this.kommentarrpg.Visible = false;
+			// 
+			// ribbonPageGroup2
+			// 
+			this.ribbonPageGroup2.ItemLinks.Add(this.layoutcbe);
+			this.ribbonPageGroup2.ItemLinks.Add(this.totalchk);
+			this.ribbonPageGroup2.ItemLinks.Add(this.autopaatrykchk);
+			this.ribbonPageGroup2.ItemLinks.Add(this.barButtonItem15);
+			this.ribbonPageGroup2.ItemLinks.Add(this.barButtonItem2);
+			this.ribbonPageGroup2.ItemLinks.Add(this.barButtonItem17);
+			this.ribbonPageGroup2.ItemLinks.Add(this.barButtonItem3, true);
+			this.ribbonPageGroup2.ItemLinks.Add(this.barButtonItem16);
+			this.ribbonPageGroup2.Name = "ribbonPageGroup2";
+			this.ribbonPageGroup2.Text = "Layout";
+			// 
+			// ribbonPageGroup3
+			// 
+			this.ribbonPageGroup3.ItemLinks.Add(this.barButtonItem7, true);
+			this.ribbonPageGroup3.ItemLinks.Add(this.barButtonItem8);
+			this.ribbonPageGroup3.ItemLinks.Add(this.barLinkContainerItem1);
+			this.ribbonPageGroup3.Name = "ribbonPageGroup3";
+			this.ribbonPageGroup3.Text = "Export";
+			// 
+			// datagb
+			// 
+			this.datagb.ItemLinks.Add(this.barButtonItem18);
+			this.datagb.ItemLinks.Add(this.barButtonItem19);
+			this.datagb.Name = "datagb";
+			this.datagb.Text = "Data";
+			this.datagb.Visible = false;
+			// 
+			// repositoryItemDateEdit1
+			// 
+			this.repositoryItemDateEdit1.AutoHeight = false;
+			this.repositoryItemDateEdit1.Buttons.AddRange(new DevExpress.XtraEditors.Controls.EditorButton[] {
+            new DevExpress.XtraEditors.Controls.EditorButton(DevExpress.XtraEditors.Controls.ButtonPredefines.Combo)});
+			this.repositoryItemDateEdit1.CalendarTimeProperties.Buttons.AddRange(new DevExpress.XtraEditors.Controls.EditorButton[] {
+            new DevExpress.XtraEditors.Controls.EditorButton(DevExpress.XtraEditors.Controls.ButtonPredefines.Combo)});
+			this.repositoryItemDateEdit1.Name = "repositoryItemDateEdit1";
+			// 
+			// repositoryItemDateEdit2
+			// 
+			this.repositoryItemDateEdit2.AutoHeight = false;
+			this.repositoryItemDateEdit2.Buttons.AddRange(new DevExpress.XtraEditors.Controls.EditorButton[] {
+            new DevExpress.XtraEditors.Controls.EditorButton(DevExpress.XtraEditors.Controls.ButtonPredefines.Combo)});
+			this.repositoryItemDateEdit2.CalendarTimeProperties.Buttons.AddRange(new DevExpress.XtraEditors.Controls.EditorButton[] {
+            new DevExpress.XtraEditors.Controls.EditorButton(DevExpress.XtraEditors.Controls.ButtonPredefines.Combo)});
+			this.repositoryItemDateEdit2.Name = "repositoryItemDateEdit2";
+			// 
+			// repositoryItemTextEdit2
+			// 
+			this.repositoryItemTextEdit2.AutoHeight = false;
+			this.repositoryItemTextEdit2.Name = "repositoryItemTextEdit2";
+			// 
+			// repositoryItemComboBox1
+			// 
+			this.repositoryItemComboBox1.AutoHeight = false;
+			this.repositoryItemComboBox1.Buttons.AddRange(new DevExpress.XtraEditors.Controls.EditorButton[] {
+            new DevExpress.XtraEditors.Controls.EditorButton(DevExpress.XtraEditors.Controls.ButtonPredefines.Combo)});
+			this.repositoryItemComboBox1.Items.AddRange(new object[] {
+            "Januar",
+            "Februar",
+            "Marts",
+            "April",
+            "Maj",
+            "Juni",
+            "Juli",
+            "August",
+            "September",
+            "Oktober",
+            "November",
+            "December"});
+			this.repositoryItemComboBox1.Name = "repositoryItemComboBox1";
+			// 
+			// repositoryItemLookUpEdit1
+			// 
+			this.repositoryItemLookUpEdit1.AutoHeight = false;
+			this.repositoryItemLookUpEdit1.Buttons.AddRange(new DevExpress.XtraEditors.Controls.EditorButton[] {
+            new DevExpress.XtraEditors.Controls.EditorButton(DevExpress.XtraEditors.Controls.ButtonPredefines.Combo)});
+			this.repositoryItemLookUpEdit1.Name = "repositoryItemLookUpEdit1";
+			// 
+			// repositoryItemCheckEdit1
+			// 
+			this.repositoryItemCheckEdit1.AutoHeight = false;
+			this.repositoryItemCheckEdit1.Name = "repositoryItemCheckEdit1";
+			// 
+			// repositoryItemButtonEdit1
+			// 
+			this.repositoryItemButtonEdit1.AutoHeight = false;
+			this.repositoryItemButtonEdit1.Buttons.AddRange(new DevExpress.XtraEditors.Controls.EditorButton[] {
+            new DevExpress.XtraEditors.Controls.EditorButton()});
+			this.repositoryItemButtonEdit1.Name = "repositoryItemButtonEdit1";
+			// 
+			// ribbonStatusBar
+			// 
+			this.ribbonStatusBar.ItemLinks.Add(this.statuslbl);
+			this.ribbonStatusBar.ItemLinks.Add(this.executinglbl);
+			this.ribbonStatusBar.Location = new System.Drawing.Point(0, 695);
+			this.ribbonStatusBar.Name = "ribbonStatusBar";
+			this.ribbonStatusBar.Ribbon = this.ribbon;
+			this.ribbonStatusBar.Size = new System.Drawing.Size(1290, 31);
+			// 
+			// saveFileDialog
+			// 
+			this.saveFileDialog.DefaultExt = "lay";
+			this.saveFileDialog.Filter = "Layout fil|*.lay|Alle filer|*.*";
+			this.saveFileDialog.RestoreDirectory = true;
+			this.saveFileDialog.Title = "Gem layout";
+			// 
+			// openFileDialog
+			// 
+			this.openFileDialog.DefaultExt = "lay";
+			this.openFileDialog.Filter = "Layout fil|*.lay|Alle filer|*.*";
+			this.openFileDialog.Title = "Indlæs Layoutfil";
+			// 
+			// infotimer
+			// 
+			this.infotimer.Interval = 5000;
+			this.infotimer.Tick += new System.EventHandler(this.infotimer_Tick);
+			// 
+			// layoutloadtimer
+			// 
+			this.layoutloadtimer.Interval = 400;
+			this.layoutloadtimer.Tick += new System.EventHandler(this.layoutloadtimer_Tick);
+			// 
+			// progresspanel
+			// 
+			this.progresspanel.Controls.Add(this.tableLayoutPanel1);
+			this.progresspanel.Location = new System.Drawing.Point(454, 277);
+			this.progresspanel.Name = "progresspanel";
+			this.progresspanel.Size = new System.Drawing.Size(225, 70);
+			this.progresspanel.TabIndex = 11;
+			this.progresspanel.Visible = false;
+			// 
+			// tableLayoutPanel1
+			// 
+			this.tableLayoutPanel1.AutoSize = true;
+			this.tableLayoutPanel1.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
+			this.tableLayoutPanel1.BackColor = System.Drawing.Color.Transparent;
+			this.tableLayoutPanel1.ColumnCount = 1;
+			this.tableLayoutPanel1.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 100F));
+			this.tableLayoutPanel1.Controls.Add(this.progressPanel1, 0, 0);
+			this.tableLayoutPanel1.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.tableLayoutPanel1.Location = new System.Drawing.Point(2, 2);
+			this.tableLayoutPanel1.Name = "tableLayoutPanel1";
+			this.tableLayoutPanel1.Padding = new System.Windows.Forms.Padding(0, 14, 0, 14);
+			this.tableLayoutPanel1.RowCount = 1;
+			this.tableLayoutPanel1.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Percent, 100F));
+			this.tableLayoutPanel1.Size = new System.Drawing.Size(221, 66);
+			this.tableLayoutPanel1.TabIndex = 2;
+			// 
+			// progressPanel1
+			// 
+			this.progressPanel1.Appearance.BackColor = System.Drawing.Color.Transparent;
+			this.progressPanel1.Appearance.Options.UseBackColor = true;
+			this.progressPanel1.AppearanceCaption.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F);
+			this.progressPanel1.AppearanceCaption.Options.UseFont = true;
+			this.progressPanel1.AppearanceDescription.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F);
+			this.progressPanel1.AppearanceDescription.Options.UseFont = true;
+			this.progressPanel1.BarAnimationElementThickness = 2;
+			this.progressPanel1.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.progressPanel1.ImageHorzOffset = 20;
+			this.progressPanel1.Location = new System.Drawing.Point(0, 17);
+			this.progressPanel1.Margin = new System.Windows.Forms.Padding(0, 3, 0, 3);
+			this.progressPanel1.Name = "progressPanel1";
+			this.progressPanel1.Size = new System.Drawing.Size(221, 32);
+			this.progressPanel1.TabIndex = 0;
+			this.progressPanel1.Text = "progressPanel1";
+			// 
+			// saveDataDialog
+			// 
+			this.saveDataDialog.DefaultExt = "lay";
+			this.saveDataDialog.Filter = "Data fil|*.dat|Alle filer|*.*";
+			this.saveDataDialog.RestoreDirectory = true;
+			this.saveDataDialog.Title = "Gem data til fil";
+			// 
+			// openDataDialog
+			// 
+			this.openDataDialog.DefaultExt = "lay";
+			this.openDataDialog.Filter = "Data fil|*.dat|Alle filer|*.*";
+			this.openDataDialog.Title = "Indlæs data fra fil";
+			// 
+			// pivotgrid
+			// 
+			this.pivotgrid.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.pivotgrid.Location = new System.Drawing.Point(0, 122);
+			this.pivotgrid.Name = "pivotgrid";
+			this.pivotgrid.Size = new System.Drawing.Size(1290, 573);
+			this.pivotgrid.TabIndex = 14;
+			this.pivotgrid.CustomCellDisplayText += new DevExpress.XtraPivotGrid.PivotCellDisplayTextEventHandler(this.pivotgrid_CustomCellDisplayText);
+			this.pivotgrid.FocusedCellChanged += new System.EventHandler(this.pivotgrid_FocusedCellChanged);
+			this.pivotgrid.PopupMenuShowing += new DevExpress.XtraPivotGrid.PopupMenuShowingEventHandler(this.pivotgrid_PopupMenuShowing);
+			this.pivotgrid.KeyDown += new System.Windows.Forms.KeyEventHandler(this.pivotgrid_KeyDown);
+			// 
+			// AlmenForm
+			// 
+			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+			this.ClientSize = new System.Drawing.Size(1290, 726);
+			this.Controls.Add(this.progresspanel);
+			this.Controls.Add(this.pivotgrid);
+			this.Controls.Add(this.ribbonStatusBar);
+			this.Controls.Add(this.ribbon);
+			this.Name = "AlmenForm";
+			this.Ribbon = this.ribbon;
+			this.StatusBar = this.ribbonStatusBar;
+			this.Text = "Afstem";
+			this.Resize += new System.EventHandler(this.MainForm_Resize);
+			((System.ComponentModel.ISupportInitialize)(this.ribbon)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemTextEdit1)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemImageComboBox1)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.selskabercb)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.ejendomcb)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemCheckEdit2)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemCheckEdit3)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.layoutcb)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemCheckEdit4)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.administratorcb)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemCheckEdit5)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemDateEdit1.CalendarTimeProperties)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemDateEdit1)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemDateEdit2.CalendarTimeProperties)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemDateEdit2)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemTextEdit2)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemComboBox1)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemLookUpEdit1)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemCheckEdit1)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.repositoryItemButtonEdit1)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.progresspanel)).EndInit();
+			this.progresspanel.ResumeLayout(false);
+			this.progresspanel.PerformLayout();
+			this.tableLayoutPanel1.ResumeLayout(false);
+			((System.ComponentModel.ISupportInitialize)(this.pivotgrid)).EndInit();
+			this.ResumeLayout(false);
+			this.PerformLayout();
+
+		}
+
+		#endregion
+	}
+}
