@@ -4,7 +4,7 @@ namespace KonvUiToolbox
 {
     /// <summary>
     /// The toolbox's message boxes: an error, an information and a question with the buttons,
-    /// icon and default button the caller chooses (Yes/No with a question mark by default).
+    /// icon and default button the caller chooses (OK/Cancel with a question mark by default).
     /// </summary>
     public static class Dialogs
     {
@@ -18,7 +18,7 @@ namespace KonvUiToolbox
             MessageBox.Show(text, caption, MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
-        public static DialogResult QuestionBox(string text, string caption, MessageBoxButtons buttons = MessageBoxButtons.YesNo,
+        public static DialogResult QuestionBox(string text, string caption, MessageBoxButtons buttons = MessageBoxButtons.OKCancel,
             MessageBoxIcon icon = MessageBoxIcon.Question, MessageBoxDefaultButton defaultButton = MessageBoxDefaultButton.Button1)
         {
             return MessageBox.Show(text, caption, buttons, icon, defaultButton);

@@ -526,6 +526,7 @@ namespace Opkraevningstjek
 
         private void barButtonItem10_ItemClick(object sender, ItemClickEventArgs e)
         {
+            ExportPivotGridDialogExecute(ExportToPivotType.EttWord, datagridctrl1);
         }
 
         public enum ExportToPivotType
@@ -605,6 +606,7 @@ namespace Opkraevningstjek
             _pcl.CreateDocument();
             _pcl.PaperKind = PaperKind.A4; 
             if (apreview) _ps.PreviewFormEx.ShowDialog(this);
+            else _ps.Print();
         }
 
         private void barButtonItem7_ItemClick(object sender, ItemClickEventArgs e)

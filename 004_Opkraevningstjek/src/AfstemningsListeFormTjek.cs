@@ -474,6 +474,7 @@ namespace Opkraevningstjek
 
         private void barButtonItem10_ItemClick(object sender, ItemClickEventArgs e)
         {
+            ExportPivotGridDialogExecute(ExportToPivotType.EttWord, datagridctrl1);
         }
 
         public static void ExportPivotGridDialogExecute(ExportToPivotType aType, GridControl aGrid)
@@ -547,8 +548,8 @@ namespace Opkraevningstjek
             // The document is built before the paper size is set.
             _pcl.CreateDocument();
             _pcl.PaperKind = System.Drawing.Printing.PaperKind.A4;
-            // Without preview the document is built but no print command is issued here.
             if (apreview) _ps.PreviewFormEx.ShowDialog(this);
+            else _ps.Print();
         }
 
 
@@ -713,9 +714,8 @@ namespace Opkraevningstjek
                         se.godkendttekst = gdlg.Kommentar;
 
                         // The save runs once per matching group but always with the focused row's
-                        // year, month and id, so the same record is written repeatedly; a focused
-                        // row without an id throws here.
-                        AcceptClass.SaveAcceptance(_unikdb, currow.selskab, currow.ejendom, Program.Brugernavn, DateTime.Today, gdlg.Kommentar,currow.aar, currow.maaned, currow.boligposid.Value);
+                        // year, month and id, so the same record is written repeatedly.
+                        AcceptClass.SaveAcceptance(_unikdb, currow.selskab, currow.ejendom, Program.Brugernavn, DateTime.Today, gdlg.Kommentar,currow.aar, currow.maaned, currow.boligposid ?? 0);
                     }
                 }
             }

@@ -532,7 +532,7 @@ namespace Opkraevningstjek
                     // The GetFieldValue overloads and the detail data classes use "lejemål" as the
                     // field name. This column name must match the detail row property exactly, or
                     // the indexer finds no column.
-                    secondDetailView.Columns["lejemaal"].Visible = false;
+                    secondDetailView.Columns["lejemål"].Visible = false;
                 }
             }
         }
@@ -632,6 +632,7 @@ namespace Opkraevningstjek
 
         private void barButtonItem10_ItemClick(object sender, ItemClickEventArgs e)
         {
+            ExportPivotGridDialogExecute(ExportToPivotType.EttWord, datagridctrl1);
         }
 
         public enum ExportToPivotType
@@ -713,6 +714,8 @@ namespace Opkraevningstjek
             _pcl.PaperKind = PaperKind.A4;
             if (apreview)
                 _ps.PreviewFormEx.ShowDialog(this);
+            else
+                _ps.Print();
         }
 
         private void barButtonItem7_ItemClick(object sender, ItemClickEventArgs e)
@@ -881,7 +884,7 @@ namespace Opkraevningstjek
                     selskab = Convert.ToInt32(gv.GetRowCellValue(gv.FocusedRowHandle, col));
                 if (col.FieldName.Equals("ejendom"))
                     ejendom = Convert.ToInt32(gv.GetRowCellValue(gv.FocusedRowHandle, col));
-                if (col.FieldName.Equals("lejemaal"))
+                if (col.FieldName.Equals("lejemål"))
                     lejemaal = Convert.ToInt32(gv.GetRowCellValue(gv.FocusedRowHandle, col));
                 if (col.FieldName.Equals("lejer"))
                     lejer = Convert.ToInt32(gv.GetRowCellValue(gv.FocusedRowHandle, col));
@@ -967,7 +970,7 @@ namespace Opkraevningstjek
                     selskab = Convert.ToInt32(gv.GetRowCellValue(gv.FocusedRowHandle, col));
                 if (col.FieldName.Equals("ejendom"))
                     ejendom = Convert.ToInt32(gv.GetRowCellValue(gv.FocusedRowHandle, col));
-                if (col.FieldName.Equals("lejemaal"))
+                if (col.FieldName.Equals("lejemål"))
                     lejemaal = Convert.ToInt32(gv.GetRowCellValue(gv.FocusedRowHandle, col));
                 if (col.FieldName.Equals("lejer"))
                     lejer = Convert.ToInt32(gv.GetRowCellValue(gv.FocusedRowHandle, col));

@@ -290,7 +290,7 @@ namespace Opkraevningstjek
                 LavKolonner();
                 var sql = DbClass.GetLejerBelobSql(selskabCb.EditValue, ejendomNrcb.EditValue, _valgtaar, _valgtmaaned, Convert.ToBoolean(medtagglchk.EditValue), administratoredt.EditValue ,Convert.ToBoolean(maanedchk.EditValue));
 
-                var res = await GetLejerDisplayData(_unikdb.Connectionstring, sql);
+                var res = await GetLejeMaal(_unikdb.Connectionstring, sql);
                 _lejerDisplaydata = res;
 
                 RefreshLejerDisplayData();
@@ -306,7 +306,7 @@ namespace Opkraevningstjek
                 LavKolonner();
                 var sql = DbClass.GetSelskabSql(selskabCb.EditValue, _valgtaar, _valgtmaaned, Convert.ToBoolean(medtagglchk.EditValue), administratoredt.EditValue, Convert.ToBoolean(maanedchk.EditValue));
 
-                _ejendomDisplayData = await GetSelskabDisplayData(_unikdb.Connectionstring, sql);
+                _ejendomDisplayData = await GetEjendomAsync(_unikdb.Connectionstring, sql);
                 funktionergrp.Enabled = true;
                 RefreshEjendomDisplayData();
                 kommentarrpg.Visible = false;
@@ -323,7 +323,7 @@ namespace Opkraevningstjek
                 // selection.
                 var sql = DbClass.GetSelskabSql(selskabCb.EditValue, _valgtaar, _valgtmaaned, Convert.ToBoolean(medtagglchk.EditValue), administratoredt.EditValue, Convert.ToBoolean(maanedchk.EditValue));
 
-                _ejendomDisplayData = await GetSelskabDisplayData(_unikdb.Connectionstring, sql);
+                _ejendomDisplayData = await GetEjendomAsync(_unikdb.Connectionstring, sql);
                 funktionergrp.Enabled = true;
                 RefreshEjendomDisplayData();
                 kommentarrpg.Visible = false;

@@ -153,10 +153,10 @@ namespace Opkraevningstjek
                     object muligDate = dt.GetValue(0, "EjendomKommentarDato");
                     DateTime kommentarDato = DateTime.Today;
                     if (muligDate != null) kommentarDato = Convert.ToDateTime(muligDate);
-                    object muligKommentar = dt.GetValue(0, "EjendomKommentarTekst");
+                    object muligKommentar = dt.GetValue(0, "EjendomKommentar");
                     // Normalised to a string so the ToString in the dialog call below cannot meet
                     // null.
-                    if (!string.IsNullOrEmpty(muligKommentar?.ToString())) muligKommentar = dt.GetValue(0, "EjendomKommentarTekst").ToString(); else muligKommentar = string.Empty;
+                    if (!string.IsNullOrEmpty(muligKommentar?.ToString())) muligKommentar = dt.GetValue(0, "EjendomKommentar").ToString(); else muligKommentar = string.Empty;
                     GodkendDlg dlg = new GodkendDlg(muligAf.ToString(), kommentarDato, muligKommentar.ToString());
                     dlg.Text = $"Kommentar selskab {selskab},  ejendom {ejendom}";
                     if (dlg.ShowDialog() == DialogResult.OK)
@@ -168,9 +168,9 @@ namespace Opkraevningstjek
                             var src = _lejerDisplaydata.Where(ejd => ejd.selskab == selskab && ejd.ejendom == ejendom);
                             foreach (LejerDisplayData dta in src)
                             {
-                                dta.kommentardato = kommentarDato;
-                                dta.kommentaraf = muligAf.ToString();
-                                dta.kommentartekst = dlg.Kommentar;
+                                dta.EjendomKommentarDato = kommentarDato;
+                                dta.EjendomKommentarAf = muligAf.ToString();
+                                dta.EjendomKommentar = dlg.Kommentar;
                             }
                             CommentClass.SaveEjendomComment(_unikdb, selskab, ejendom, muligAf.ToString(), kommentarDato, dlg.Kommentar,_valgtaar,_valgtmaaned);
                             pivotgrid.RefreshData();
@@ -197,14 +197,13 @@ namespace Opkraevningstjek
                 int ejendom = Convert.ToInt32(dt.GetValue(0, "ejendom"));
                 int lejemaal = Convert.ToInt32(dt.GetValue(0, "lejemaal"));
                 int lejer = Convert.ToInt32(dt.GetValue(0, "lejer"));
-                // The charge type is read from "opkrtypenr" here, while adding reads "opkrtype".
-                string opkrtype = Convert.ToString(dt.GetValue(0, "opkrtypenr"));
+                string opkrtype = Convert.ToString(dt.GetValue(0, "opkrtype"));
                 // Only company, property and charge type are checked. Lease and tenant may be 0.
                 if (selskab > 0 && ejendom > 0 && opkrtype!="")
                 {
                     // Convert.ToString maps a missing comment to "", so here absent levels reach
                     // the dialog as empty strings, not null.
-                    kommentarer.Add(1, Convert.ToString(dt.GetValue(0, "OpkrtypeKommentar")));
+                    kommentarer.Add(1, Convert.ToString(dt.GetValue(0, "OpkrtypenrKommentar")));
                     kommentarer.Add(2, Convert.ToString(dt.GetValue(0, "OpkrtypeLejemaalKommentar")));
                     kommentarer.Add(3, Convert.ToString(dt.GetValue(0, "OpkrtypeLejerKommentar")));
                     kommentarer.Add(4, Convert.ToString(dt.GetValue(0, "OpkrtypeEjendomKommentar")));
@@ -235,7 +234,7 @@ namespace Opkraevningstjek
                                     dta.OpkrtypeLejerKommentar = null;
                                     dta.OpkrtypeLejerKommentarDato = null;
                                 }
-                                CommentClass.RemoveOpkrComment(_unikdb, selskab, ejendom, lejemaal, null, opkrtype, _valgtaar, _valgtmaaned);
+                                CommentClass.RemoveOpkrComment(_unikdb, selskab, ejendom, lejemaal, lejer, opkrtype, _valgtaar, _valgtmaaned);
                                 pivotgrid.RefreshData();
                                 SetStatus("Kommentar fjernet", true);
                                 break;
@@ -247,7 +246,7 @@ namespace Opkraevningstjek
                                     dta.OpkrtypeEjendomKommentar = null;
                                     dta.OpkrtypeEjendomKommentarDato = null;
                                 }
-                                CommentClass.RemoveOpkrComment(_unikdb, selskab, ejendom, lejemaal, null, opkrtype, _valgtaar, _valgtmaaned);
+                                CommentClass.RemoveOpkrComment(_unikdb, selskab, ejendom, null, null, opkrtype, _valgtaar, _valgtmaaned);
                                 pivotgrid.RefreshData();
                                 SetStatus("Kommentar fjernet", true);
                                 break;
@@ -259,7 +258,7 @@ namespace Opkraevningstjek
                                     dta.OpkrtypenrKommentar = null;
                                     dta.OpkrtypenrKommentarDato = null;
                                 }
-                                CommentClass.RemoveOpkrComment(_unikdb, selskab, ejendom, lejemaal, null, opkrtype, _valgtaar, _valgtmaaned);
+                                CommentClass.RemoveOpkrComment(_unikdb, null, null, null, null, opkrtype, _valgtaar, _valgtmaaned);
                                 pivotgrid.RefreshData();
                                 SetStatus("Kommentar fjernet", true);
                                 break;
@@ -355,13 +354,13 @@ namespace Opkraevningstjek
                 // opposite, so exactly one of the two is enabled.
                 godkendbtn.Enabled = string.IsNullOrEmpty(muligaf?.ToString());
                 fjerngodkendbtn.Enabled = !godkendbtn.Enabled;
-                object skommentar = dt.GetValue(0, "LejemaalKommentarAf");
+                object skommentar = dt.GetValue(0, "lmlkommentaraf");
                 barButtonItem14.Enabled = string.IsNullOrEmpty(skommentar?.ToString());
                 barButtonItem20.Enabled = !barButtonItem14.Enabled;
                 object skommentar1 = dt.GetValue(0, "EjendomKommentar");
                 barButtonItem26.Enabled = string.IsNullOrEmpty(skommentar1?.ToString());
                 barButtonItem27.Enabled = !barButtonItem26.Enabled;
-                object skommentar2 = dt.GetValue(0, "LejerKommentarAf");
+                object skommentar2 = dt.GetValue(0, "kommentaraf");
                 barButtonItem12.Enabled = string.IsNullOrEmpty(skommentar2?.ToString());
                 barButtonItem13.Enabled = !barButtonItem12.Enabled;
                 // With comments on some but not all of the four charge-type levels, both adding

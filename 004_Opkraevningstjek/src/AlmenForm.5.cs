@@ -162,9 +162,9 @@ namespace Opkraevningstjek
                             // comment too.
                             foreach (var ejd in res1)
                             {
-                                ejd.kommentardato = null;
-                                ejd.kommentaraf = null;
-                                ejd.kommentartekst = null;
+                                ejd.lmlkommentardato = null;
+                                ejd.lmlkommentaraf = null;
+                                ejd.lmlkommentartekst = null;
                             }
 
                             // The database removal is limited to the selected year and month.
@@ -189,6 +189,7 @@ namespace Opkraevningstjek
             // view. Keys without Ctrl pass through to the grid.
             if (e.Control)
             {
+                sender = new DevExpress.Utils.Menu.DXMenuItem { Tag = sender };
                 switch (e.KeyCode)
                 {
                     case Keys.D:

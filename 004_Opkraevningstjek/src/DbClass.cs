@@ -424,7 +424,7 @@ namespace Opkraevningstjek
             sql.AppendLine(" ");
             if (!lejer)
             {
-                string boligtype = prboligtype ? "BoligType," : "null as BoligType,";
+                string boligtype = prboligtype ? "BoligType," : "cast(null as Varchar(20)) as BoligType,";
                 string terminer = prterminer ? "OpkrStdAntalTerminer," : "null as OpkrStdAntalTerminer,";
                 sql.AppendLine("\t   select 'N' as Engang, SelskabNr, EjendomNr, OpkrTypeNr,  " + boligtype + " " + terminer + " ");
                 sql.AppendLine("  coalesce(MAX(LastBoligPosid), 0) LastBoligPosid,");
@@ -911,7 +911,7 @@ namespace Opkraevningstjek
                 sql.AppendLine("UNION ALL ");
                 if (!lejer)
                 {
-                    string boligtype = prboligtype ? "BoligType," : "null as BoligType,";
+                    string boligtype = prboligtype ? "BoligType," : "cast(null as Varchar(20)) as BoligType,";
                     string terminer = prterminer ? "OpkrStdAntalTerminer," : "null as OpkrStdAntalTerminer,";
                     sql.AppendLine("\t   select 'J' as Engang, SelskabNr, EjendomNr, OpkrTypeNr,  " + boligtype + " " + terminer + " ");
                     sql.AppendLine("  coalesce(MAX(LastBoligPosid), 0) LastBoligPosid,");

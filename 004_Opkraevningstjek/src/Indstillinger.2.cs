@@ -20,7 +20,7 @@ namespace Opkraevningstjek
             StringBuilder sb = new StringBuilder();
 
 
-            sb.AppendLine("--Version010");
+            sb.AppendLine("--Version011");
             sb.AppendLine("CREATE PROCEDURE [dbo].[Spunikkonvprg_GetLejeAfstemningPrejendom] @lastdate  DATE, ");
             sb.AppendLine("     @nextdate  DATE, ");
             sb.AppendLine("     @selskabnr INT  = NULL, ");
@@ -231,7 +231,7 @@ namespace Opkraevningstjek
             sb.AppendLine("                               END) KontoDiff, ");
             // OlderDataSum comes from ValdafenKonvPrg_LejerSaldoBeforeDato. When @olddata = 0, that
             // function returns 0 without reading postings.
-            sb.AppendLine(" SUM(dbo.ValdafenKonvPrg_LejerSaldoBeforeDato(LM.SelskabNr, LM.EjendomNr, lm.LejemaalNr, L.LejerNr, @lastdate, T.OpkrTypeNr, COALESCE(G.boligposid, 2147483647), @olddata)) as OlderDataSum , ");
+            sb.AppendLine(" MAX(dbo.ValdafenKonvPrg_LejerSaldoBeforeDato(LM.SelskabNr, LM.EjendomNr, lm.LejemaalNr, L.LejerNr, @lastdate, T.OpkrTypeNr, COALESCE(G.boligposid, 2147483647), @olddata)) as OlderDataSum , ");
             sb.AppendLine("                           MAX(COALESCE(g.GodkendtAf, '')) AS GodkendtAf, ");
             // The date is cast to text so it can be coalesced with '' and compared by MAX
             // alongside the other text columns.
@@ -465,7 +465,7 @@ namespace Opkraevningstjek
         {
             StringBuilder sb = new StringBuilder();
 
-            sb.AppendLine("--Version002");
+            sb.AppendLine("--Version003");
             sb.AppendLine("CREATE FUNCTION dbo.ValdafenKonvPrg_LejerSaldoBeforeDato (");
             sb.AppendLine("  @SelskabNr INT,");
             sb.AppendLine("  @EjendomNr INT,");
@@ -495,7 +495,7 @@ namespace Opkraevningstjek
             sb.AppendLine("                AND  B.BogforingsDato < @Dato");
             sb.AppendLine("                AND  B.AnnulleretJN    = 'N'                ");
             sb.AppendLine("                AND  B.OpkrTypeNr =  @OpkrType");
-            sb.AppendLine("\t\t\t\tAND  B.BoligPosID > COALESCE(B.boligposid, 2147483647))");
+            sb.AppendLine("\t\t\t\tAND  B.BoligPosID > COALESCE(@boligposid, 2147483647))");
             // SUM over no rows gives NULL, which becomes 0. The result is rounded to 2 decimals.
             sb.AppendLine("  RETURN ROUND(COALESCE(@Res, 0), 2) ");
             sb.AppendLine("END");

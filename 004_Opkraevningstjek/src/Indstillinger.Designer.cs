@@ -178,7 +178,7 @@ namespace Opkraevningstjek
             strBuilder.AppendLine("\t\t\t   ) KontoDiff,");
             strBuilder.AppendLine("");
             strBuilder.AppendLine("");
-            strBuilder.AppendLine(" SUM(dbo.ValdafenKonvPrg_LejerSaldoBeforeDato(LM.SelskabNr, LM.EjendomNr, lm.LejemaalNr, L.LejerNr, @lastdate, T.OpkrTypeNr, COALESCE(G.boligposid, 2147483647), @olddata)) as OlderDataSum , ");
+            strBuilder.AppendLine(" MAX(dbo.ValdafenKonvPrg_LejerSaldoBeforeDato(LM.SelskabNr, LM.EjendomNr, lm.LejemaalNr, L.LejerNr, @lastdate, T.OpkrTypeNr, COALESCE(G.boligposid, 2147483647), @olddata)) as OlderDataSum , ");
             strBuilder.AppendLine("\t       MAX(COALESCE(K.KommentarAf, '')) AS LejerKommentarAf, ");
             strBuilder.AppendLine("      MAX(K.KommentarDato) AS LejerKommentarDato, ");
             strBuilder.AppendLine("      MAX(COALESCE(K.KommentarTekst, '')) AS LejerKommentarTekst, ");

@@ -92,16 +92,16 @@ namespace Opkraevningstjek
 
 			repositoryItemImageComboBox1.Items.Clear();
 			var monthList = Enumerable.Range(1, 12)
-				.Select(i => new ImageComboBoxItem(CultureInfo.CurrentCulture.TextInfo.ToTitleCase(DateTimeFormatInfo.CurrentInfo.MonthNames[i - 1]), i)).ToList();
+				.Select(i => new ImageComboBoxItem(CultureInfo.CurrentCulture.TextInfo.ToTitleCase(DateTimeFormatInfo.CurrentInfo.MonthNames[i - 1]), i, -1)).ToList();
 			repositoryItemImageComboBox1.Items.AddRange(monthList);
 
 			repositoryItemImageComboBox3.Items.Clear();
-			repositoryItemImageComboBox3.Items.Add(new ImageComboBoxItem("1 år", 12));
-			repositoryItemImageComboBox3.Items.Add(new ImageComboBoxItem("½ år", 6));
-			repositoryItemImageComboBox3.Items.Add(new ImageComboBoxItem("4 måneder", 4));
-			repositoryItemImageComboBox3.Items.Add(new ImageComboBoxItem("3 måneder", 3));
-			repositoryItemImageComboBox3.Items.Add(new ImageComboBoxItem("2 måneder", 2));
-			repositoryItemImageComboBox3.Items.Add(new ImageComboBoxItem("1 måned", 1));
+			repositoryItemImageComboBox3.Items.Add(new ImageComboBoxItem("1 år", 12, -1));
+			repositoryItemImageComboBox3.Items.Add(new ImageComboBoxItem("½ år", 6, -1));
+			repositoryItemImageComboBox3.Items.Add(new ImageComboBoxItem("4 måneder", 4, -1));
+			repositoryItemImageComboBox3.Items.Add(new ImageComboBoxItem("3 måneder", 3, -1));
+			repositoryItemImageComboBox3.Items.Add(new ImageComboBoxItem("2 måneder", 2, -1));
+			repositoryItemImageComboBox3.Items.Add(new ImageComboBoxItem("1 måned", 1, -1));
             bagudedt.EditValue = 3;
 
             GetSelskaber();
@@ -665,7 +665,7 @@ namespace Opkraevningstjek
 
                 // Ejendom mode always passes true for the per-housing-type and per-term options.
                 // The user's check boxes are ignored in this mode.
-                string sql = DbClass.GetErhvervSql(false, selskabCb.EditValue, ejendomNrcb.EditValue, _valgtaar, _valgtmaaned, GetBagud,
+                string sql = DbClass.GetErhvervSql(true, selskabCb.EditValue, ejendomNrcb.EditValue, _valgtaar, _valgtmaaned, GetBagud,
                     boligtype.EditValue, administratoredt.EditValue, medforfald, true, true, dagekonvkodeid, 
                     Program.ProgramIndstillinger.Data.MedtagEngangopkraevninger, Program.ProgramIndstillinger.Data.MedtagAutoreguleringer, 
                     Program.ProgramIndstillinger.Data.MedtagIkkeBoligposterUdenfor, Program.ProgramIndstillinger.Data.BenytOpkrFoersteDato, 
@@ -714,7 +714,7 @@ namespace Opkraevningstjek
 				// All mode always shows the "with due date" suffix in the title.
 				MakeTitle(_titleLabel + " ", _valgtaar, _valgtmaaned, true);
 
-                string sql = DbClass.GetErhvervSql(true, selskabCb.EditValue, null, _valgtaar, _valgtmaaned, GetBagud,
+                string sql = DbClass.GetErhvervSql(false, selskabCb.EditValue, null, _valgtaar, _valgtmaaned, GetBagud,
                     boligtype.EditValue, administratoredt.EditValue, medforfald, prboligtype, prterminer, dagekonvkodeid,
                     Program.ProgramIndstillinger.Data.MedtagEngangopkraevninger, Program.ProgramIndstillinger.Data.MedtagAutoreguleringer,
                     Program.ProgramIndstillinger.Data.MedtagIkkeBoligposterUdenfor, Program.ProgramIndstillinger.Data.BenytOpkrFoersteDato,
@@ -1357,8 +1357,8 @@ namespace Opkraevningstjek
 						if (rowselected.SelskabNr == selected.SelskabNr && rowselected.EjendomNr == selected.EjendomNr)
 						{
 							row["EjendomKommentarAf"] = usr;
-							row["LejerKommentarDato"] = date;
-							row["LejerKommentarTekst"] = dlg.Kommentar;
+							row["EjendomKommentarDato"] = date;
+							row["EjendomKommentar"] = dlg.Kommentar;
 						}
 					}
 					CommentClass.SaveEjendomComment(_unikdb, selected.SelskabNr, selected.EjendomNr, usr, date, dlg.Kommentar, _valgtaar, _valgtmaaned);
@@ -1807,8 +1807,8 @@ namespace Opkraevningstjek
 
 		private void Gokendaction(object sender, EventArgs e)
 		{
-			var pivot = ((DevExpress.Utils.Menu.DXMenuItem)sender).Tag as DevExpress.XtraPivotGrid.PivotGridControl;
-			if (pivot == null) return;
+			var view = (sender as DevExpress.Utils.Menu.DXMenuItem)?.Tag ?? sender;
+			if (!(view is GridView)) return;
 			Godkend();
 		}
 

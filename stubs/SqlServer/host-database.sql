@@ -488,8 +488,10 @@ BEGIN
 END
 GO
 
--- The ordinary (recurring) charge per term for a tenant on a date: the yearly amount of the charge
--- lines in force, for one charge type (or all) and charge type group (or all), over the terms a year.
+-- The ordinary (recurring) charge per term for a tenant on a date: the yearly amount of the tenant's
+-- billing lines in force (booked at tenant level, 14, of charge types counted in the rent calculation,
+-- as the program's own copy DSBolig_LejerOrdinaerPrDato and the procedures' line checks have it), for
+-- one charge type (or all) and charge type group (or all), over the terms a year.
 CREATE FUNCTION dbo.Bolig_LejerOrdinaerPrDato(
     @SelskabNr int,
     @EjendomNr int,
@@ -505,13 +507,16 @@ BEGIN
     DECLARE @Res decimal(18,2)
     SELECT @Res = SUM(OL.Belob * 12 / COALESCE(OL.MaanederPrBelob, 1))
     FROM Opkrlin OL
+    JOIN OpkrType OT ON OT.OpkrTypeNr = OL.OpkrTypeNr
     WHERE OL.SelskabNr = @SelskabNr
       AND OL.EjendomNr = @EjendomNr
       AND OL.LejemaalNr = @LejemaalNr
       AND COALESCE(OL.LejerNr, @LejerNr) = @LejerNr
       AND OL.StartDato <= @Dato
       AND COALESCE(OL.SlutDato, @Dato) >= @Dato
+      AND OL.BogforingsNiveau = 14
       AND OL.EngangsOpkrJN = 'N'
+      AND OT.MedtagOpkrTypeILejeberegningJN = 'J'
       AND (@OpkrTypeNr IS NULL OR OL.OpkrTypeNr = @OpkrTypeNr)
       AND (@OpkrTypeGruppe IS NULL OR EXISTS (SELECT * FROM OpkrTypeGruppe G
                                               WHERE G.OpkrTypeNr = OL.OpkrTypeNr AND G.OpkrTypeGruppe = @OpkrTypeGruppe))

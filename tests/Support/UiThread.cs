@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -14,18 +15,33 @@ namespace Tests.Support
     /// <summary>Runs a test's windows on a thread of their own, and reaches the controls a form keeps private.</summary>
     public static class UiThread
     {
+        // Mono's WindowsFormsSynchronizationContext hands every await's continuation to the thread that
+        // first used it, so all tests' windows share one STA thread.
+        private static readonly BlockingCollection<Action> Work = Start();
+
         public static void Run(Action test)
         {
             Exception error = null;
-            var thread = new Thread(() =>
+            using (var done = new ManualResetEventSlim())
             {
-                try { test(); }
-                catch (Exception e) { error = e; }
-            });
+                Work.Add(() =>
+                {
+                    try { test(); }
+                    catch (Exception e) { error = e; }
+                    finally { done.Set(); }
+                });
+                done.Wait();
+            }
+            if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        private static BlockingCollection<Action> Start()
+        {
+            var work = new BlockingCollection<Action>();
+            var thread = new Thread(() => { foreach (var action in work.GetConsumingEnumerable()) action(); }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            thread.Join();
-            if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
+            return work;
         }
 
         public static T Field<T>(object owner, string name)
@@ -66,7 +82,10 @@ namespace Tests.Support
                     }
                 };
                 timer.Start();
-                action();
+                try { action(); }
+                // Mono finalizes a closed window that was never disposed at exit, when drawing no
+                // longer works, and the process fails.
+                finally { seen.ForEach(f => f.Dispose()); }
             }
             return seen.Select(f => f.Text).ToList();
         }

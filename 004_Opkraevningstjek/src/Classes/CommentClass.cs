@@ -483,19 +483,16 @@ namespace Opkraevningstjek.Classes
         }
         
         /// <summary>
-        /// The filter is company, property and month only, with no lease, tenant or charge-type
-        /// conditions. When any comment exists under the property for that month, the update
-        /// rewrites the text, author and date of every such row, not just the property-level one. A
-        /// new row is inserted only when the property has no comments at all for that month.
+        /// Upserts the property-level comment, where lease, tenant and charge type are null.
         /// </summary>
         public static void SaveEjendomComment(BririZaDatabase db, int selskab, int ejendom, string kommentaraf, DateTime godkendtDt, string kommentar, int aar, int maaned)
         {
             StringBuilder sql = new StringBuilder();
-            sql.AppendLine("  if (exists  (select * from DsLejeafstemKommentar LG (NOLOCK) where selskabnr= @parselskab AND EjendomNr = @parejendom AND Aar = @paraar and maaned = @parmaaned))");
+            sql.AppendLine("  if (exists  (select * from DsLejeafstemKommentar LG (NOLOCK) where selskabnr= @parselskab AND EjendomNr = @parejendom AND LejemaalNr is null AND LejerNr is null AND OpkrTypeNr is null AND Aar = @paraar and maaned = @parmaaned))");
             sql.AppendLine("   begin");
             sql.AppendLine("   \t\t  Update DsLejeafstemKommentar");
             sql.AppendLine("\t\t  Set KommentarAf = @pargodkendtaf, KommentarDato = @pardato, KommentarTekst = @parkommentar");
-            sql.AppendLine("\t\t   where selskabnr= @parselskab AND EjendomNr = @parejendom AND Aar = @paraar and maaned = @parmaaned");
+            sql.AppendLine("\t\t   where selskabnr= @parselskab AND EjendomNr = @parejendom AND LejemaalNr is null AND LejerNr is null AND OpkrTypeNr is null AND Aar = @paraar and maaned = @parmaaned");
             sql.AppendLine("   end");
             sql.AppendLine("   else");
             sql.AppendLine("   begin");

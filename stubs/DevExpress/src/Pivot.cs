@@ -35,7 +35,14 @@ namespace DevExpress.XtraPivotGrid
         public string FieldName { get; set; } = "";
         public PivotArea Area { get; set; } = PivotArea.FilterArea;
         public int AreaIndex { get; set; } = -1;
-        public string Caption { get; set; } = "";
+        private string _caption = "";
+
+        public string Caption
+        {
+            get { return _caption; }
+            set { _caption = value ?? ""; Owner?.RefreshData(); }
+        }
+
         public string Name { get; set; } = "";
         public PivotSummaryType SummaryType { get; set; } = PivotSummaryType.Sum;
         public bool Visible { get; set; } = true;
@@ -46,6 +53,7 @@ namespace DevExpress.XtraPivotGrid
         public int Width { get; set; } = 100;
 
         internal string HeaderText => string.IsNullOrEmpty(Caption) ? FieldName : Caption;
+        internal PivotGridControl Owner { get; set; }
 
         internal object Value(object row)
         {
@@ -56,7 +64,11 @@ namespace DevExpress.XtraPivotGrid
 
     public class PivotGridFieldCollection : Collection<PivotGridField>
     {
+        internal PivotGridControl Owner { get; set; }
+
         public void AddRange(PivotGridField[] fields) { foreach (var f in fields) Add(f); }
+
+        protected override void InsertItem(int index, PivotGridField item) { item.Owner = Owner; base.InsertItem(index, item); }
     }
 
     public class PivotGridFormatRuleCollection : Collection<object> { }
@@ -178,6 +190,7 @@ namespace DevExpress.XtraPivotGrid
         public PivotGridControl()
         {
             Cells = new PivotGridCells(this);
+            Fields.Owner = this;
             OptionsView = new PivotGridOptionsView(RefreshData);
             Controls.Add(_grid);
             _grid.ColumnHeadersDefaultCellStyle.WrapMode = DataGridViewTriState.True;
