@@ -180,10 +180,10 @@ namespace Opkraevningstjek
             strBuilder.AppendLine("");
             strBuilder.AppendLine(" MAX(dbo.ValdafenKonvPrg_LejerSaldoBeforeDato(LM.SelskabNr, LM.EjendomNr, lm.LejemaalNr, L.LejerNr, @lastdate, T.OpkrTypeNr, COALESCE(G.boligposid, 2147483647), @olddata)) as OlderDataSum , ");
             strBuilder.AppendLine("\t       MAX(COALESCE(K.KommentarAf, '')) AS LejerKommentarAf, ");
-            strBuilder.AppendLine("      MAX(K.KommentarDato) AS LejerKommentarDato, ");
+            strBuilder.AppendLine("      MAX(CAST(K.KommentarDato AS VARCHAR(100))) AS LejerKommentarDato, ");
             strBuilder.AppendLine("      MAX(COALESCE(K.KommentarTekst, '')) AS LejerKommentarTekst, ");
             strBuilder.AppendLine("      MAX(COALESCE(K1.KommentarAf, '')) AS LejemaalKommentarAf, ");
-            strBuilder.AppendLine("      MAX(K1.KommentarDato) AS LejemaalKommentarDato,");
+            strBuilder.AppendLine("      MAX(CAST(K1.KommentarDato AS VARCHAR(100))) AS LejemaalKommentarDato,");
             strBuilder.AppendLine("      MAX(COALESCE(K1.KommentarTekst, '')) AS LejemaalKommentarTekst, ");
             strBuilder.AppendLine("");
             strBuilder.AppendLine("");

@@ -145,6 +145,11 @@ namespace App.Tests
                     Klik(form, "barButtonItem24", Svar("Husleje for lejeren", 3));
                     Klik(form, "barButtonItem24", Svar("Husleje for ejendommen", 4));
                     Assert.Equal(new[] { "|||Ejendom-note", "||1|Husleje for ejendommen", "1|||Lejemål-note", "1|2||Lejer-note", "1|2|1|Husleje for lejeren" }, _app.Rows(kommentarer));
+                    // Fetched again, the commented tenant is still shown.
+                    var raekker = tabel.Rows.Count;
+                    Hent(form, 2024, 3, 1, 10);
+                    tabel = Tabeller(Field<PivotGridControl>(form, "pivotgrid"))[0];
+                    Assert.Equal(raekker, tabel.Rows.Count);
                     fokus();
                     Assert.Equal("-|barButtonItem13|-|barButtonItem20|-|barButtonItem27", Knapper(form, knapper));
 
