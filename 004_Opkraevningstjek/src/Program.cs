@@ -45,12 +45,12 @@ namespace Opkraevningstjek
       Application.SetCompatibleTextRenderingDefault(false);
       BonusSkins.Register();
       
+      var cmdArgs = new Params(vargs);
+      if (cmdArgs.ValueExists("dbid")) DbId = cmdArgs.Value("dbid");
+
       var unikdb = new BririZaDatabase(DbId);
 
       var userHandler = new UserHandler(unikdb);
-
-      var cmdArgs = new Params(vargs);
-      if (cmdArgs.ValueExists("dbid")) DbId = cmdArgs.Value("dbid");
       if (cmdArgs.ValueExists("admin")) IsAdmin = true;
 
       var password = string.Empty;

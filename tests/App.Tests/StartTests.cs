@@ -23,7 +23,8 @@ namespace App.Tests
         {
             using (var sql = new SqlServerHost())
             {
-                Program.DbId = sql.DbId;
+                // A fresh start: the profile comes from the dbid argument alone.
+                Program.DbId = "Drift";
                 var seen = new System.Collections.Generic.List<string>();
                 Run(() => seen = Answering(() => Call("Main", new object[] { new[] { "dbid=" + sql.DbId } }), f => f.Close()));
                 Assert.Equal(new[] { "Licensvalidering" }, seen);
