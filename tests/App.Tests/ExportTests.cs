@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Drawing.Printing;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -14,6 +13,7 @@ using DevExpress.XtraBars;
 using KonvBririZaToolbox.Db;
 using Opkraevningstjek;
 using Opkraevningstjek.Classes;
+using PrinterStandIn;
 using Xunit;
 using static Opkraevningstjek.Classes.EnumTypes;
 using static Tests.Support.UiThread;
@@ -32,6 +32,15 @@ namespace App.Tests
             ["AfstemningsListeFormTjek"] = () => new AfstemningsListeFormTjek(),
             ["AfstemningsListeFormUdvidet"] = () => new AfstemningsListeFormUdvidet(),
         };
+
+        private static readonly string PrintJobs = Path.Combine(Path.GetTempPath(), "print-jobs-" + Guid.NewGuid().ToString("N"));
+
+        // Mono prints through libcups, which reads CUPS_SERVER at its first call on a thread and keeps it:
+        // point it at the printer stand-in before any test prints.
+        static ExportTests()
+        {
+            Environment.SetEnvironmentVariable("CUPS_SERVER", new PrinterServer(PrintJobs).Address);
+        }
 
         public ExportTests(AppHost app)
         {
@@ -134,16 +143,20 @@ namespace App.Tests
                         else Assert.All(shown, t => Assert.Contains(t, text));
                     }
 
-                    // The preview draws A4 landscape pages; printing hands the document to the printing system, which here has no printer.
+                    // The preview draws A4 landscape pages; printing sends the same pages to the printer as a PostScript job.
+                    var previewed = 0;
                     Assert.Equal(new[] { "Preview" }, Answering(() => User.Click(form, "barButtonItem7"), f =>
                     {
                         var pages = User.All(f).OfType<PictureBox>().ToList();
                         Assert.NotEmpty(pages);
                         Assert.All(pages, p => Assert.Equal(new System.Drawing.Size(1169, 827), p.Image.Size));
+                        previewed = pages.Count;
                         f.Close();
                     }));
-                    var printing = Assert.Throws<InvalidPrinterException>(() => User.Click(form, "barButtonItem8"));
-                    Assert.Contains("System.Drawing.Printing.PrintDocument.Print", printing.StackTrace);
+                    var jobs = Directory.GetFiles(PrintJobs);
+                    User.Click(form, "barButtonItem8");
+                    var job = File.ReadAllText(Directory.GetFiles(PrintJobs).Except(jobs).Single());
+                    Assert.Matches($@"^%!PS-Adobe-3\.0\n[\s\S]*%%Pages: {previewed}\n[\s\S]*%%DocumentMedia: 297x210mm 841 595 ", job);
                 }
             });
         }

@@ -121,7 +121,10 @@ namespace DevExpress.XtraPrinting
         protected override void OnPrintPage(PrintPageEventArgs e)
         {
             base.OnPrintPage(e);
-            e.HasMorePages = DrawPage(e.Graphics, e.MarginBounds);
+            // Drawn in points: in the printer's default unit (hundredths of an inch) libgdiplus misplaces text and clips it away.
+            e.Graphics.PageUnit = GraphicsUnit.Point;
+            var m = e.MarginBounds;
+            e.HasMorePages = DrawPage(e.Graphics, Rectangle.Round(new RectangleF(m.X * 0.72f, m.Y * 0.72f, m.Width * 0.72f, m.Height * 0.72f)));
         }
 
         /// <summary>The pages drawn as pictures, one unit a pixel, without a printer.</summary>
