@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
@@ -137,12 +135,7 @@ namespace App.Tests
         /// <summary>Lets the window work until its fetch and its layout timer are done.</summary>
         public static void Vent(Form form)
         {
-            var tid = Stopwatch.StartNew();
-            do
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            } while ((Field<Control>(form, "progresspanel").Visible || Field<System.Windows.Forms.Timer>(form, "layoutloadtimer").Enabled) && tid.ElapsedMilliseconds < 60000);
+            WaitUntil(() => !Field<Control>(form, "progresspanel").Visible && !Field<System.Windows.Forms.Timer>(form, "layoutloadtimer").Enabled, 60);
         }
 
         /// <summary>What the grid or pivot shows: one row per line, each cell by its column header.</summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
 using DevExpress.Utils.Menu;
@@ -21,12 +20,7 @@ namespace App.Tests
         /// <summary>Lets the window work (a fetch runs asynchronously) until the condition holds.</summary>
         public static void Vent(Func<bool> klar)
         {
-            for (var i = 0; i < 400 && !klar(); i++)
-            {
-                Application.DoEvents();
-                Thread.Sleep(25);
-            }
-            Application.DoEvents();
+            UiThread.WaitUntil(klar, 10);
         }
 
         /// <summary>Chooses the month (and company, property) in the ribbon, clicks "Hent" and waits for the new rows.</summary>

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
 using DevExpress.XtraGrid.Views.Grid;
@@ -26,13 +24,7 @@ namespace App.Tests
         /// <summary>Lets the screen work (timers, awaited queries) until done holds.</summary>
         public static void Wait(Func<bool> done)
         {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed.TotalSeconds < 30, "The screen did not finish in time.");
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
+            Assert.True(WaitUntil(done, 30), "The screen did not finish in time.");
         }
 
         /// <summary>Loads the screen's data with "Hent data", waits for "Data hentet..." and for the layout applied after loading.</summary>

@@ -90,6 +90,21 @@ namespace Tests.Support
             return seen.Select(f => f.Text).ToList();
         }
 
+        /// <summary>
+        /// Lets the windows work (timers, awaited queries) at least once and then until done holds or
+        /// the seconds have passed; says whether done holds.
+        /// </summary>
+        public static bool WaitUntil(Func<bool> done, int seconds)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            do
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            } while (!done() && clock.Elapsed.TotalSeconds < seconds);
+            return done();
+        }
+
         /// <summary>Raises a protected On... event method, as the control does on user input.</summary>
         public static void Raise(Control control, string method, EventArgs e)
         {
