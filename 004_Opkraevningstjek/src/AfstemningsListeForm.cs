@@ -680,15 +680,16 @@ namespace Opkraevningstjek
         }
 
         /// <summary>
-        /// Builds dash-joined keys from the master view's focused row. For example, company 12,
-        /// property 3 and lease 45 give "12-3-45".
+        /// Builds dash-joined keys from the focused row of the view that raised the menu (the menu
+        /// item's Tag). For example, company 12, property 3 and lease 45 give "12-3-45".
         /// </summary>
         private void DoNaviger(object sender, NavigateTo whereto)
         {
-            var selskab = view1.GetFocusedRowCellValue("selskab");
-            var ejendom = view1.GetFocusedRowCellValue("ejendom");
-            var lejemaal = view1.GetFocusedRowCellValue("lejemaal");
-            var lejer = view1.GetFocusedRowCellValue("lejer");
+            var view = (GridView)((DevExpress.Utils.Menu.DXMenuItem)sender).Tag;
+            var selskab = view.GetFocusedRowCellValue("selskab");
+            var ejendom = view.GetFocusedRowCellValue("ejendom");
+            var lejemaal = view.GetFocusedRowCellValue("lejemaal");
+            var lejer = view.GetFocusedRowCellValue("lejer");
             var kald = new KonvBririZaToolbox.Bolig4Integration.BririZaKald(Program.DbId);
             switch (whereto)
             {

@@ -20,6 +20,7 @@ using DevExpress.XtraPrinting;
 using DevExpress.XtraWaitForm;
 using DevExpress.Export;
 using DevExpress.Utils;
+using DevExpress.Utils.Menu;
 using DevExpress.XtraGrid.Views.BandedGrid;
 using KonvBririZaToolbox.Bolig4Integration;
 using KonvBririZaToolbox.Db;
@@ -570,14 +571,25 @@ namespace Opkraevningstjek
             return (GenerelGodkendelsesData)view1.GetRow(view1.FocusedRowHandle);
         }
 
+        private void view1_PopupMenuShowing(object sender, DevExpress.XtraGrid.Views.Grid.PopupMenuShowingEventArgs e)
+        {
+            // As in AfstemningsListeForm, every menu item carries the view that raised the menu in Tag.
+            var menu = new DXSubMenuItem("Naviger til...") { Tag = sender };
+            menu.Items.Add(new DXMenuItem("Selskab", (s, a) => DoNaviger(s, NavigateTo.Selskab)) { Shortcut = Shortcut.CtrlS, Tag = sender });
+            menu.Items.Add(new DXMenuItem("Ejendom", (s, a) => DoNaviger(s, NavigateTo.Ejendom)) { Shortcut = Shortcut.CtrlE, Tag = sender });
+            menu.Items.Add(new DXMenuItem("Lejemål", (s, a) => DoNaviger(s, NavigateTo.Lejemaal)) { Shortcut = Shortcut.CtrlM, Tag = sender });
+            menu.Items.Add(new DXMenuItem("Lejer", (s, a) => DoNaviger(s, NavigateTo.Lejer)) { Shortcut = Shortcut.CtrlL, Tag = sender });
+            e.Menu.Items.Add(menu);
+        }
+
         private void DoNaviger(object sender, NavigateTo whereto)
         {
-            // Looking up tenancy and tenant columns on the top-level view yields null, so those
-            // parts of the navigation key come out empty.
-            var selskab = view1.GetFocusedRowCellValue("selskab");
-            var ejendom = view1.GetFocusedRowCellValue("ejendom");
-            var lejemaal = view1.GetFocusedRowCellValue("lejemaal");
-            var lejer= view1.GetFocusedRowCellValue("lejer");
+            // The keys come from the focused row of the view that raised the menu.
+            var view = (GridView)((DXMenuItem)sender).Tag;
+            var selskab = view.GetFocusedRowCellValue("selskab");
+            var ejendom = view.GetFocusedRowCellValue("ejendom");
+            var lejemaal = view.GetFocusedRowCellValue("lejemaal");
+            var lejer= view.GetFocusedRowCellValue("lejer");
          
             var ukald = new BririZaKald(Program.DbId);
             switch (whereto)
@@ -715,7 +727,7 @@ namespace Opkraevningstjek
 
                         // The save runs once per matching group but always with the focused row's
                         // year, month and id, so the same record is written repeatedly.
-                        AcceptClass.SaveAcceptance(_unikdb, currow.selskab, currow.ejendom, Program.Brugernavn, DateTime.Today, gdlg.Kommentar,currow.aar, currow.maaned, currow.boligposid ?? 0);
+                        AcceptClass.SaveAcceptance(_unikdb, currow.selskab, currow.ejendom, Program.Brugernavn, DateTime.Today, gdlg.Kommentar, Valgt(currow.aar, aaredt), Valgt(currow.maaned, maanededt), currow.boligposid ?? 0);
                     }
                 }
             }
@@ -725,6 +737,9 @@ namespace Opkraevningstjek
         {
             Afgodkend();
         }
+
+        /// <summary>The row's year or month; a property listed as "Ikke godkendt" has none, so the chosen one is used.</summary>
+        private static int Valgt(int vaerdi, BarEditItem editor) => vaerdi != 0 ? vaerdi : Convert.ToInt32(editor.EditValue);
 
 
         private void LoadLayout()
@@ -790,7 +805,7 @@ namespace Opkraevningstjek
 
                         // As with the billing check, the save repeats once per matching group
                         // using the focused row's year and month.
-                        AcceptClass.SaveAcceptanceBefore(_unikdb, currow.selskab, currow.ejendom, Program.Brugernavn, DateTime.Today, gdlg.Kommentar, currow.aar, currow.maaned);
+                        AcceptClass.SaveAcceptanceBefore(_unikdb, currow.selskab, currow.ejendom, Program.Brugernavn, DateTime.Today, gdlg.Kommentar, Valgt(currow.aar, aaredt), Valgt(currow.maaned, maanededt));
                     }
                 }
             }
@@ -960,6 +975,7 @@ namespace Opkraevningstjek
             view1.OptionsDetail.DetailMode = DetailMode.Embedded;
             view1.OptionsDetail.ShowEmbeddedDetailIndent = DefaultBoolean.True;
             view1.MasterRowGetRelationDisplayCaption += new MasterRowGetRelationNameEventHandler(view1_MasterRowGetRelationDisplayCaption);
+            view1.PopupMenuShowing += view1_PopupMenuShowing;
             // 
             // ribbon
             // 

@@ -18,6 +18,7 @@ namespace Opkraevningstjek
     using System.Threading.Tasks;
     using System.Windows.Forms;
     using DevExpress.Utils;
+    using DevExpress.Utils.Menu;
     using DevExpress.XtraBars;
     using DevExpress.XtraBars.Ribbon;
     using DevExpress.XtraEditors;
@@ -769,17 +770,29 @@ namespace Opkraevningstjek
             return (OpkrTypeGodkendelseData) view1.GetRow(view1.FocusedRowHandle);
 
         }
+        private void view1_PopupMenuShowing(object sender, DevExpress.XtraGrid.Views.Grid.PopupMenuShowingEventArgs e)
+        {
+            // As in AfstemningsListeForm, every menu item carries the view that raised the menu in Tag.
+            var menu = new DXSubMenuItem("Naviger til...") { Tag = sender };
+            menu.Items.Add(new DXMenuItem("Selskab", Selskabaction) { Shortcut = Shortcut.CtrlS, Tag = sender });
+            menu.Items.Add(new DXMenuItem("Ejendom", Ejdaction) { Shortcut = Shortcut.CtrlE, Tag = sender });
+            menu.Items.Add(new DXMenuItem("Lejemål", Lmlaction) { Shortcut = Shortcut.CtrlM, Tag = sender });
+            menu.Items.Add(new DXMenuItem("Lejer", Ljraction) { Shortcut = Shortcut.CtrlL, Tag = sender });
+            e.Menu.Items.Add(menu);
+        }
+
         /// <summary>
-        /// Keys are always read from the focused row of the top-level view1, even when a detail row
-        /// has focus. Missing values become empty segments, for example "12-" for a property with
-        /// no ejendom.
+        /// Keys are read from the focused row of the view that raised the menu (the menu item's
+        /// Tag); the lease and tenant rows keep their lease number as lejemål. Missing values
+        /// become empty segments, for example "12-" for a property with no ejendom.
         /// </summary>
         private void DoNaviger(object sender, NavigateTo whereto)
         {
-            object selskab = view1.GetFocusedRowCellValue("selskab");
-            object ejendom = view1.GetFocusedRowCellValue("ejendom");
-            object lejemaal = view1.GetFocusedRowCellValue("lejemaal");
-            object lejer = view1.GetFocusedRowCellValue("lejer");
+            var view = (GridView)((DXMenuItem)sender).Tag;
+            object selskab = view.GetFocusedRowCellValue("selskab");
+            object ejendom = view.GetFocusedRowCellValue("ejendom");
+            object lejemaal = view.GetFocusedRowCellValue("lejemål");
+            object lejer = view.GetFocusedRowCellValue("lejer");
 
             BririZaKald kald = new BririZaKald(Program.DbId);
 
@@ -1211,6 +1224,7 @@ namespace Opkraevningstjek
             view1.OptionsDetail.DetailMode = DetailMode.Embedded;
             view1.OptionsDetail.ShowEmbeddedDetailIndent = DefaultBoolean.True;
             view1.MasterRowGetRelationDisplayCaption += new MasterRowGetRelationNameEventHandler(view1_MasterRowGetRelationDisplayCaption);
+            view1.PopupMenuShowing += view1_PopupMenuShowing;
             // 
             // ribbon
             // 

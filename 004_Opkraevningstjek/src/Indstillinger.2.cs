@@ -20,7 +20,7 @@ namespace Opkraevningstjek
             StringBuilder sb = new StringBuilder();
 
 
-            sb.AppendLine("--Version011");
+            sb.AppendLine("--Version012");
             sb.AppendLine("CREATE PROCEDURE [dbo].[Spunikkonvprg_GetLejeAfstemningPrejendom] @lastdate  DATE, ");
             sb.AppendLine("     @nextdate  DATE, ");
             sb.AppendLine("     @selskabnr INT  = NULL, ");

@@ -19,12 +19,12 @@ namespace Opkraevningstjek
             // SQL writes the same marker as its first line, for example "--Version001" in
             // GetAutoreguleringFunkSql. Change the marker here and in the generator together, or
             // the routine will keep being rebuilt or never be refreshed.
-            var ejendomProcedureHandling =   SettingsExists(Ejendomstoredprocedurename, "P", "--Version011");
+            var ejendomProcedureHandling =   SettingsExists(Ejendomstoredprocedurename, "P", "--Version012");
             var lejerProcedureHandling = SettingsExists(Lejerstoredprocedurename, "P", LejerstoredprocedurenameVersion);
             var valdafenBeforeProcedureHandling = SettingsExists(LejerSaldoBefore, "FN", "--Version003");
-            var varsletFunkProcedureHandling = SettingsExists(VarsletFunk, "FN", "--Version010");
+            var varsletFunkProcedureHandling = SettingsExists(VarsletFunk, "FN", "--Version011");
             var engangVarsletFunkProcedureHandling = SettingsExists(VarsletEngangFunk, "FN", "--Version008");
-            var varsletLejerFunkProcedureHandling = SettingsExists(VarsletLejerFunk, "FN", "--Version001");
+            var varsletLejerFunkProcedureHandling = SettingsExists(VarsletLejerFunk, "FN", "--Version002");
             var varsletLejerEngangFunkProcedureHandling = SettingsExists(VarsletLejerEngangFunk, "FN", "--Version001");
             var engangFunkProcedureHandling = SettingsExists(EngangFunk, "FN", "--Version008");
             var engangLejerFunkProcedureHandling = SettingsExists(LejerEngangFunk, "FN", "--Version001");

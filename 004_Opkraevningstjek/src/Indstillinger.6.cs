@@ -8,7 +8,7 @@ namespace Opkraevningstjek
         private string GetVarsletFunkSql()
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            sb.AppendLine("--Version010");
+            sb.AppendLine("--Version011");
             sb.AppendLine("CREATE FUNCTION [dbo].[Dsfn_GetVarling]");
             sb.AppendLine("(@SelskabNr            INT, ");
             sb.AppendLine("                                @EjendomNr            INT, ");
@@ -61,16 +61,17 @@ namespace Opkraevningstjek
             sb.AppendLine("\t\t\t\t FROM Kode(NOLOCK)");
             sb.AppendLine("\t\t\t\t WHERE kodeid = @DageKonv),1)");
             sb.AppendLine("\t\t\t ), 0)");
-            // Group 1 is a flat half of the amount, whatever the dates. Group 2 counts 30 days per
-            // month. For example, with @fradato on 1 March and move-out on 16 March, the factor is
-            // 15 / 30 = 0.5. Group 8 divides by the actual days of the period: 1 to 31 March is 30
-            // days, so the factor is 15 / 30. Any other group gives the full amount.
+            // Group 1 is a flat half of the amount, whatever the dates. Group 2 counts the tenant's
+            // days in the month, the move-out day included, over 30 days. For example, with @fradato
+            // on 1 March and move-out on 15 March, the factor is 15 / 30 = 0.5. Group 8 divides by
+            // the days of the month: 1 to 31 March is 31 days, so the factor is 15 / 31. Any other
+            // group gives the full amount.
             sb.AppendLine("\t\t\t\t\tWHEN 1");
             sb.AppendLine("\t\t\t\t\tTHEN 0.5");
             sb.AppendLine("\t\t\t\t\tWHEN 2");
-            sb.AppendLine("\t\t\t\t\tTHEN(DATEDIFF(day, @fradato, @FraFlytFrigordato) * 1.0) / 30.0");
+            sb.AppendLine("\t\t\t\t\tTHEN((DATEDIFF(day, @fradato, @FraFlytFrigordato) + 1) * 1.0) / 30.0");
             sb.AppendLine("\t\t\t\t\tWHEN 8");
-            sb.AppendLine("\t\t\t\t\tTHEN(DATEDIFF(day, @fradato, @FraFlytFrigordato) * 1.0) / (DATEDIFF(day, @fradato, @tildato) * 1.0)");
+            sb.AppendLine("\t\t\t\t\tTHEN((DATEDIFF(day, @fradato, @FraFlytFrigordato) + 1) * 1.0) / ((DATEDIFF(day, @fradato, @tildato) + 1) * 1.0)");
             sb.AppendLine("\t\t\t\t\tELSE 1");
             sb.AppendLine("\t\t\t\t\tEND)");
             sb.AppendLine("\t\t\t\t\t\t\t\t\t END");
@@ -97,9 +98,9 @@ namespace Opkraevningstjek
             sb.AppendLine("\t\t\t\tWHEN 1");
             sb.AppendLine("\t\t\t\tTHEN 0.5");
             sb.AppendLine("\t\t\t\tWHEN 2");
-            sb.AppendLine("\t\t\t\tTHEN (DATEDIFF(day, @fradato, @IndflytDato) * 1.0) / 30.0 --her er der byttet om på @fradato og @indflytdato");
+            sb.AppendLine("\t\t\t\tTHEN ((DATEDIFF(day, @IndflytDato, @tildato) + 1) * 1.0) / 30.0");
             sb.AppendLine("\t\t\t\tWHEN 8");
-            sb.AppendLine("\t\t\t\tTHEN(DATEDIFF(day, @IndflytDato, @fradato) * 1.0) / (DATEDIFF(day, @fradato, @tildato) * 1.0)");
+            sb.AppendLine("\t\t\t\tTHEN((DATEDIFF(day, @IndflytDato, @tildato) + 1) * 1.0) / ((DATEDIFF(day, @fradato, @tildato) + 1) * 1.0)");
             sb.AppendLine("\t\t\t\tELSE 1");
             sb.AppendLine("\t\t\tEND)");
             // A tenant who moves in after the month start and moves out before @tildato gets 0

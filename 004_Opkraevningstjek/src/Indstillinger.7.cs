@@ -8,7 +8,7 @@ namespace Opkraevningstjek
 		private string GetVarsletLejerFunkSql()
 		{
 			StringBuilder sql = new StringBuilder();
-			sql.AppendLine("--Version001");
+			sql.AppendLine("--Version002");
 			sql.AppendLine("CREATE FUNCTION [dbo].[Dsfn_GetKunLejerVarling]");
 			sql.AppendLine("(@SelskabNr            INT, ");
 			sql.AppendLine("                                @EjendomNr            INT, ");
@@ -56,7 +56,8 @@ namespace Opkraevningstjek
             // The proration rule comes from Kode.Kodetabelgruppe for @DageKonv. If no row matches,
             // the inner COALESCE gives 1, so half a month is charged. If the row exists but its
             // group is NULL, the outer COALESCE gives 0, which falls to ELSE and charges the full
-            // amount. Group 2 prorates on a 30-day month and group 8 on the actual month length.
+            // amount. Group 2 counts the tenant's days in the month over 30 and group 8 over the
+            // days of the month.
             sql.AppendLine("        coalesce((SELECT Kodetabelgruppe");
             sql.AppendLine("				FROM Kode(NOLOCK)");
             sql.AppendLine("				WHERE kodeid = @DageKonv),1)");
@@ -64,13 +65,13 @@ namespace Opkraevningstjek
 			sql.AppendLine("					WHEN 1");
 			sql.AppendLine("					THEN 0.5");
 			sql.AppendLine("					WHEN 2");
-			// Example: @fradato on the 1st and move-out on the 16th gives 15 / 30 = 0.5 of the
+			// Example: @fradato on the 1st and move-out on the 15th gives 15 / 30 = 0.5 of the
 			// monthly amount.
-			sql.AppendLine("					THEN(DATEDIFF(day, @fradato, @FraFlytFrigordato) * 1.0) / 30.0");
+			sql.AppendLine("					THEN((DATEDIFF(day, @fradato, @FraFlytFrigordato) + 1) * 1.0) / 30.0");
 			sql.AppendLine("					WHEN 8");
-			// Example: a 31-day month running from the 1st to the 1st of the next month, with
-			// move-out on the 11th, gives 10 / 31 = 0.3226.
-			sql.AppendLine("					THEN(DATEDIFF(day, @fradato, @FraFlytFrigordato) * 1.0) / (DATEDIFF(day, @fradato, @tildato) * 1.0)");
+			// Example: a 31-day month running from the 1st to the 31st (@tildato), with move-out on
+			// the 10th, gives 10 / 31 = 0.3226.
+			sql.AppendLine("					THEN((DATEDIFF(day, @fradato, @FraFlytFrigordato) + 1) * 1.0) / ((DATEDIFF(day, @fradato, @tildato) + 1) * 1.0)");
 			sql.AppendLine("					ELSE 1");
 			sql.AppendLine("					END)");
 			sql.AppendLine("							 END");
@@ -94,11 +95,10 @@ namespace Opkraevningstjek
 			sql.AppendLine("				WHEN 1");
 			sql.AppendLine("				THEN 0.5");
 			sql.AppendLine("				WHEN 2");
-			// DATEDIFF here runs from @IndflytDato to @fradato. Because @IndflytDato is later than
-			// @fradato in this branch, the count is negative.
-			sql.AppendLine("				THEN(DATEDIFF(day, @IndflytDato, @fradato) * 1.0) / 30.0");
+			// The days from the move-in to @tildato, both included.
+			sql.AppendLine("				THEN((DATEDIFF(day, @IndflytDato, @tildato) + 1) * 1.0) / 30.0");
 			sql.AppendLine("				WHEN 8");
-			sql.AppendLine("				THEN(DATEDIFF(day, @IndflytDato, @fradato) * 1.0) / (DATEDIFF(day, @fradato, @tildato) * 1.0)");
+			sql.AppendLine("				THEN((DATEDIFF(day, @IndflytDato, @tildato) + 1) * 1.0) / ((DATEDIFF(day, @fradato, @tildato) + 1) * 1.0)");
 			sql.AppendLine("				ELSE 1");
 			sql.AppendLine("			END)");
 			sql.AppendLine("				 ELSE 0");

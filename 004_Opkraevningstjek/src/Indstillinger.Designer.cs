@@ -336,7 +336,7 @@ namespace Opkraevningstjek
             strBuilder.AppendLine("\t\t\t\t\t\twhen 8 then --Reelt antal dage\t8");
             strBuilder.AppendLine("\t\t   \t\t\t\tcase ");
             strBuilder.AppendLine("\t\t\t\t\t\t\twhen COALESCE(FraFlytFrigordatoNy, FraFlytFrigordato) > @nextdate then ");
-            strBuilder.AppendLine("\t\t\t\t\t\t\t\t(DATEDIFF(day, @nextdate, COALESCE(FraFlytFrigordatoNy, FraFlytFrigordato)+1)*1.0) / (DATEDIFF(day, @nextdate, @LejerDate)*1.0)");
+            strBuilder.AppendLine("\t\t\t\t\t\t\t\t(DATEDIFF(day, @nextdate, COALESCE(FraFlytFrigordatoNy, FraFlytFrigordato)+1)*1.0) / ((DATEDIFF(day, @nextdate, @LejerDate)+1)*1.0)");
             strBuilder.AppendLine("\t\t\t\t\t\t\telse 0.5");
             strBuilder.AppendLine("\t\t\t\t\t\tend");
             strBuilder.AppendLine("\t\t\t\t\t\telse 1");
@@ -360,7 +360,7 @@ namespace Opkraevningstjek
             strBuilder.AppendLine("\t       when 8 then");
             strBuilder.AppendLine("\t\t   \tcase ");
             strBuilder.AppendLine("\t\t\t   when IndflytDato < @LejerDate then ");
-            strBuilder.AppendLine("\t\t\t      ((DATEDIFF(day, IndflytDato, @LejerDate)+1)*1.0) / (DATEDIFF(day, @nextdate, @LejerDate)*1.0)");
+            strBuilder.AppendLine("\t\t\t      ((DATEDIFF(day, IndflytDato, @LejerDate)+1)*1.0) / ((DATEDIFF(day, @nextdate, @LejerDate)+1)*1.0)");
             strBuilder.AppendLine("\t\t\t   else 0.5");
             strBuilder.AppendLine("\t\t\tend");
             strBuilder.AppendLine("\t\t   else 1");

@@ -75,6 +75,8 @@ namespace Opkraevningstjek
 			this.barButtonItem18 = new DevExpress.XtraBars.BarButtonItem();
 			this.barButtonItem19 = new DevExpress.XtraBars.BarButtonItem();
 			this.barButtonItem20 = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem24 = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonItem25 = new DevExpress.XtraBars.BarButtonItem();
 			this.barButtonItem26 = new DevExpress.XtraBars.BarButtonItem();
 			this.barButtonItem27 = new DevExpress.XtraBars.BarButtonItem();
 			this.barLinkContainerItem1 = new DevExpress.XtraBars.BarLinkContainerItem();
@@ -184,6 +186,8 @@ namespace Opkraevningstjek
             this.barButtonItem18,
             this.barButtonItem19,
             this.barButtonItem20,
+            this.barButtonItem24,
+            this.barButtonItem25,
             this.barButtonItem26,
             this.barButtonItem27,
             this.barLinkContainerItem1,
@@ -415,6 +419,22 @@ namespace Opkraevningstjek
 			this.barButtonItem13.ImageOptions.SvgImage = ((DevExpress.Utils.Svg.SvgImage)(resources.GetObject("barButtonItem13.ImageOptions.SvgImage")));
 			this.barButtonItem13.Name = "barButtonItem13";
 			this.barButtonItem13.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem13_ItemClick);
+			// 
+			// barButtonItem24
+			// 
+			this.barButtonItem24.Caption = "Opkrævningstype";
+			this.barButtonItem24.Id = 47;
+			this.barButtonItem24.ImageOptions.SvgImage = ((DevExpress.Utils.Svg.SvgImage)(resources.GetObject("barButtonItem14.ImageOptions.SvgImage")));
+			this.barButtonItem24.Name = "barButtonItem24";
+			this.barButtonItem24.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem24_ItemClick);
+			// 
+			// barButtonItem25
+			// 
+			this.barButtonItem25.Caption = "Fjern";
+			this.barButtonItem25.Id = 52;
+			this.barButtonItem25.ImageOptions.SvgImage = ((DevExpress.Utils.Svg.SvgImage)(resources.GetObject("barButtonItem13.ImageOptions.SvgImage")));
+			this.barButtonItem25.Name = "barButtonItem25";
+			this.barButtonItem25.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem25_ItemClick);
 			// 
 			// barButtonItem26
 			// 
@@ -679,6 +699,8 @@ namespace Opkraevningstjek
 			this.kommentarrpg.ItemLinks.Add(this.barButtonItem20);
 			this.kommentarrpg.ItemLinks.Add(this.barButtonItem12);
 			this.kommentarrpg.ItemLinks.Add(this.barButtonItem13);
+			this.kommentarrpg.ItemLinks.Add(this.barButtonItem24);
+			this.kommentarrpg.ItemLinks.Add(this.barButtonItem25);
 			this.kommentarrpg.ItemLinks.Add(this.barButtonItem26);
 			this.kommentarrpg.ItemLinks.Add(this.barButtonItem27);
 			this.kommentarrpg.Name = "kommentarrpg";
@@ -1034,6 +1056,8 @@ namespace Opkraevningstjek
 		private DevExpress.XtraBars.BarButtonItem barButtonItem6;
 		private DevExpress.XtraBars.BarButtonItem barButtonItem9;
 		private DevExpress.XtraBars.BarButtonItem barButtonItem10;
+		private DevExpress.XtraBars.BarButtonItem barButtonItem24;
+		private DevExpress.XtraBars.BarButtonItem barButtonItem25;
 		private DevExpress.XtraBars.BarButtonItem barButtonItem26;
 		private DevExpress.XtraBars.BarButtonItem barButtonItem27;
 		private DevExpress.XtraEditors.Repository.RepositoryItemButtonEdit repositoryItemButtonEdit2;

@@ -1209,6 +1209,7 @@ namespace Opkraevningstjek
 					AcceptClass.RemoveAcceptance(_unikdb, selected.SelskabNr, selected.EjendomNr, _valgtaar, _valgtmaaned);
 					datagv.RefreshData();
 					SetStatus("Godkendelse fjernet",true);
+					HandleButtons();
 				}
 			}
 		}
@@ -1253,6 +1254,7 @@ namespace Opkraevningstjek
 					
 					datagv.RefreshData();
 					SetStatus("Godkendelse oprettet",true);
+					HandleButtons();
 				}
 			}
 		}
@@ -1286,6 +1288,7 @@ namespace Opkraevningstjek
 			    
 				datagv.RefreshData();
 				SetStatus("Godkendelse oprettet", true);
+				HandleButtons();
 			}
 		}
 
@@ -1318,12 +1321,13 @@ namespace Opkraevningstjek
 						if (rowselected == null) continue;
 						if (rowselected.SelskabNr == selected.SelskabNr && rowselected.EjendomNr == selected.EjendomNr && rowselected.LejemaalNr == selected.LejemaalNr && rowselected.LejerNr == selected.LejerNr && rowselected.OpkrtypeNr == selected.OpkrtypeNr)
 						{
-							row[@"OpkrtypeKommentarAf"] = usr;
-							row["LejerKommentarDato"] = date;
-							row["LejerKommentarTekst"] = dlg.Kommentar;
+							row[@"OpkrtypeLejerKommentarAf"] = usr;
+							row["OpkrtypeLejerKommentarDato"] = date;
+							row["OpkrtypeLejerKommentar"] = dlg.Kommentar;
 						}
 					}
-					CommentClass.SaveOpkrtypeComment(_unikdb, selected.SelskabNr, selected.EjendomNr, selected.LejemaalNr, selected.LejerNr, selected.OpkrtypeNr, usr, date, dlg.Kommentar, _valgtaar, _valgtmaaned, dlg.kommentarniveau);
+					// The tenant's own charge-type comment (level 3), the one AfKommentOpkrtype removes.
+					CommentClass.SaveOpkrtypeComment(_unikdb, selected.SelskabNr, selected.EjendomNr, selected.LejemaalNr, selected.LejerNr, selected.OpkrtypeNr, usr, date, dlg.Kommentar, _valgtaar, _valgtmaaned, 3);
 					datagv.RefreshData();
 					SetStatus("Kommentar opdateret", true);
 				}
@@ -1393,9 +1397,9 @@ namespace Opkraevningstjek
 					if (rowselected == null) continue;
 					if (rowselected.SelskabNr == selected.SelskabNr && rowselected.EjendomNr == selected.EjendomNr && rowselected.LejemaalNr == selected.LejemaalNr && rowselected.LejerNr == selected.LejerNr && rowselected.OpkrtypeNr == selected.OpkrtypeNr)
 					{
-						row["LejerKommentarAf"] = DBNull.Value;
-						row["LejerKommentarDato"] = DBNull.Value;
-						row["LejerKommentarTekst"] = DBNull.Value;
+						row["OpkrtypeLejerKommentarAf"] = DBNull.Value;
+						row["OpkrtypeLejerKommentarDato"] = DBNull.Value;
+						row["OpkrtypeLejerKommentar"] = DBNull.Value;
 					}
 				}
 				CommentClass.RemoveOpkrComment(_unikdb, selected.SelskabNr, selected.EjendomNr, selected.LejemaalNr, selected.LejerNr, selected.OpkrtypeNr, _valgtaar, _valgtmaaned);

@@ -49,10 +49,10 @@ namespace App.Tests
                 Assert.Equal(Beloeb(-AnnaVarme), ejendom10[Varme + Forskel]);
                 Assert.Equal(Beloeb(0), ejendom10[Varme + ForskelVarslet]);
                 Assert.Equal(Beloeb(-CarlLeje), Raekke(rows, 1, 20)[Leje + ForskelVarslet]);
-                // Erik moves in on 16 March: 16 of March's 30 counted days of his rent are notified.
+                // Erik moves in on 16 March: 16 of March's 31 days of his rent are notified.
                 var ejendom30 = Raekke(rows, 2, 30);
                 Assert.Equal(Beloeb(0), ejendom30[Leje + Forskel]);
-                Assert.Equal(Beloeb(ErikLeje * 16 / 30 - DorteLeje), ejendom30[Leje + ForskelVarslet]);
+                Assert.Equal(Beloeb(ErikLeje * 16 / 31 - DorteLeje), ejendom30[Leje + ForskelVarslet]);
 
                 Set(form, "selskabCb", 1);
                 Hent(form);

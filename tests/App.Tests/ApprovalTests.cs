@@ -69,16 +69,18 @@ namespace App.Tests
                     Klik(form, "godkendbtn", Svar("Husleje hævet"));
                     Assert.Equal(new[] { $"10|JENS|Husleje hævet|{boligpos}||" }, _app.Rows(Godkendelsesdata.Godkendelser));
                     Assert.Equal("Godkendelse oprettet", Field<BarItem>(form, "statuslbl").Caption);
+                    Assert.Equal("-|fjerngodkendbtn", Knapper(form, "godkendbtn", "fjerngodkendbtn"));
                     // The buttons follow the row: approved rows can be unapproved, not approved again.
                     Klik(tabel, 1);
                     Assert.Equal("-|fjerngodkendbtn", Knapper(form, "godkendbtn", "fjerngodkendbtn"));
                     Klik(form, "fjerngodkendbtn", Svar());
-                    Assert.Empty(_app.Rows(Godkendelsesdata.Godkendelser));
+                    Assert.Equal(new[] { "10|||||" }, _app.Rows(Godkendelsesdata.Godkendelser));
+                    Assert.Equal("godkendbtn|-", Knapper(form, "godkendbtn", "fjerngodkendbtn"));
 
                     Klik(tabel, 2);
                     Answering(() => Kontekstmenu(Field<DevExpress.XtraGrid.Views.Grid.GridView>(form, "datagv"), "Godkend"), Svar("Fra menuen"));
                     Answering(() => Ctrl(tabel, Keys.G), Svar("Rettet med Ctrl+G"));
-                    Assert.Equal(new[] { $"20|JENS|Rettet med Ctrl+G|{boligpos}||" }, _app.Rows(Godkendelsesdata.Godkendelser));
+                    Assert.Equal(new[] { "10|||||", $"20|JENS|Rettet med Ctrl+G|{boligpos}||" }, _app.Rows(Godkendelsesdata.Godkendelser));
                     Klik(form, "barButtonItem11", Svar("Alle set"));
                     Assert.Equal(new[] { $"10|JENS|Alle set|{boligpos}||", $"20|JENS|Alle set|{boligpos}||" }, _app.Rows(Godkendelsesdata.Godkendelser));
                 }
@@ -118,14 +120,15 @@ namespace App.Tests
                     Assert.Equal("Accept oprettet", Field<BarItem>(form, "statuslbl").Caption);
                     Klik(tabel, 1);
                     Assert.Equal("-|fjerngodkendbtn|-|barButtonItem23", Knapper(form, "godkendbtn", "fjerngodkendbtn", "barButtonItem22", "barButtonItem23"));
-                    Klik(form, "barButtonItem23", Svar());
-                    Assert.Equal(new[] { $"10|JENS|Husleje hævet|{boligpos}||" }, _app.Rows(Godkendelsesdata.Godkendelser));
+                    // Removing the approval keeps the acceptance, and the other way round.
                     Klik(form, "fjerngodkendbtn", Svar());
-                    Assert.Empty(_app.Rows(Godkendelsesdata.Godkendelser));
+                    Assert.Equal(new[] { "10||||JENS|Beregnet" }, _app.Rows(Godkendelsesdata.Godkendelser));
+                    Klik(form, "barButtonItem23", Svar());
+                    Assert.Equal(new[] { "10|||||" }, _app.Rows(Godkendelsesdata.Godkendelser));
 
                     Klik(tabel, 2);
                     Answering(() => Kontekstmenu(Field<PivotGridControl>(form, "pivotgrid"), "Godkend"), Svar("Fra menuen"));
-                    Assert.Equal(new[] { $"20|JENS|Fra menuen|{boligpos}||" }, _app.Rows(Godkendelsesdata.Godkendelser));
+                    Assert.Equal(new[] { "10|||||", $"20|JENS|Fra menuen|{boligpos}||" }, _app.Rows(Godkendelsesdata.Godkendelser));
                     Answering(() => Ctrl(tabel, Keys.G), Svar("Rettet med Ctrl+G"));
                     Klik(form, "barButtonItem11", Svar("Alle set"));
                     Klik(form, "barButtonItem21", Svar("Alle beregnet"));
@@ -168,7 +171,7 @@ namespace App.Tests
                     Klik(tabel, 0);
                     Assert.Equal("-|fjerngodkendbtn", Knapper(form, "godkendbtn", "fjerngodkendbtn"));
                     Klik(form, "fjerngodkendbtn", Svar());
-                    Assert.Empty(_app.Rows(Godkendelsesdata.Godkendelser));
+                    Assert.Equal(new[] { "10|||||" }, _app.Rows(Godkendelsesdata.Godkendelser));
                     Answering(() => Kontekstmenu(Field<PivotGridControl>(form, "pivotgrid"), "Godkend"), Svar("Fra menuen"));
                     Assert.Equal(new[] { $"10|JENS|Fra menuen|{boligpos}||" }, _app.Rows(Godkendelsesdata.Godkendelser));
                     Answering(() => Ctrl(tabel, Keys.G), Svar("Rettet med Ctrl+G"));

@@ -55,6 +55,12 @@ namespace App.Tests
                     Assert.Equal(new[] { "|||JENS|Ejendom-note" }, _app.Rows(Kommentarer));
                     Klik(form, "barButtonItem27", Svar());
                     Assert.Empty(_app.Rows(Kommentarer));
+
+                    // The comment on the focused tenant's charge type, and its removal.
+                    Klik(form, "barButtonItem24", Svar("Varme-note"));
+                    Assert.Equal(new[] { "1|2|2|JENS|Varme-note" }, _app.Rows(Kommentarer));
+                    Klik(form, "barButtonItem25", Svar());
+                    Assert.Empty(_app.Rows(Kommentarer));
                 }
             });
         }

@@ -49,7 +49,7 @@ namespace App.Tests
                     Klik(form, "barButtonItem15", Svar());
                     Assert.Equal(new[] { "JENS|Rettet|7||" }, _app.Rows(godkendelse));
                     Klik(form, "fjerngodkendbtn", Svar());
-                    Assert.Empty(_app.Rows(godkendelse));
+                    Assert.Equal(new[] { "||||" }, _app.Rows(godkendelse));
 
                     Hent(form, 2024, 3);
                     Assert.Equal(new[] { "10||" }, Raekker(Tabeller(form)[0], "Ejendomnr", "Godkendt af", "Accept af"));
@@ -127,6 +127,10 @@ namespace App.Tests
                     var tabel = Tabeller(form)[0];
                     Assert.Equal(new[] { "Ikke godkendt|ANNE  Anne Berg|30", "Godkendt til Opkrævning.|JENS  Jens Hansen|10", "Godkendt til boligberegning.|JENS  Jens Hansen|20" },
                         Raekker(tabel, "Godkendelsesstatus", "Administrator", "Ejendomnr"));
+                    // The property not yet approved is approved for the chosen month.
+                    Klik(tabel, 0);
+                    Klik(form, "barButtonItem11", Svar("Ny"));
+                    Assert.Equal(new[] { "30|2024|3|Ny" }, _app.Rows("select EjendomNr, Aar, Maaned, GodkendtTekst from DsLejeafstemGodkendelse where EjendomNr = 30"));
 
                     Klik(tabel, 1);
                     Klik(form, "barButtonItem11", Svar("Rettet"));
@@ -134,11 +138,11 @@ namespace App.Tests
                     Klik(form, "barButtonItem14", Svar("Genberegnet"));
                     // A property accepted for the calculation only is approved for collection too.
                     Klik(form, "barButtonItem11", Svar("Også opkrævning"));
-                    Assert.Equal(new[] { "10|JENS|Rettet||", "20|JENS|Også opkrævning|JENS|Genberegnet" }, _app.Rows(godkendelser));
+                    Assert.Equal(new[] { "10|JENS|Rettet||", "20|JENS|Også opkrævning|JENS|Genberegnet", "30|JENS|Ny||" }, _app.Rows(godkendelser));
                     Klik(form, "barButtonItem15", Svar());
                     Klik(tabel, 1);
                     Klik(form, "fjerngodkendbtn", Svar());
-                    Assert.Equal(new[] { "20|JENS|Også opkrævning||" }, _app.Rows(godkendelser));
+                    Assert.Equal(new[] { "10||||", "20|JENS|Også opkrævning||", "30|JENS|Ny||" }, _app.Rows(godkendelser));
                 }
             });
         }

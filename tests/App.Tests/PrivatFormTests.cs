@@ -123,6 +123,25 @@ namespace App.Tests
         }
 
         [Fact]
+        public void ATenantMovingInMidMonthIsNotifiedHisDaysOfTheMonth()
+        {
+            // Gitte moves in on 16 April 2025 (actual days) on her lease's 4,500 rent: 15 of April's 30 days.
+            _app.Selskab(3, "Nordbo");
+            _app.Ejendom(3, 50, "Egely");
+            _app.Lejemaal(3, 50, 1);
+            var gitte = _app.Lejer(3, 50, 1, 2, "Gitte Lind", new System.DateTime(2025, 4, 16));
+            _app.Run($"update Lejer set DageKonvention = (select min(KodeId) from Kode where KodeTabel = 'DAGEKONVENTION') where LejerID = {gitte}");
+            _app.Opkrlin(3, 50, 1, "1", 4500m, new System.DateTime(2020, 1, 1));
+            Assert.Empty(IVindue(() => new PrivatForm(AfstemningsLevel.Lejer), form =>
+            {
+                Felt<BarEditItem>(form, "selskabCb").EditValue = 3;
+                Felt<BarEditItem>(form, "ejendomNrcb").EditValue = 50;
+                Hent(form, 2025, 4);
+                Assert.Equal(Beloeb(2250m), Raekke(Grid(form), 3, 50, 1, 2)["Felter - April25 Total"]);
+            }));
+        }
+
+        [Fact]
         public void TheMonthAndMonthsBackPickersChooseTheColumns()
         {
             Assert.Empty(IVindue(() => new PrivatForm(AfstemningsLevel.Ejendom), form =>

@@ -110,15 +110,16 @@ namespace Opkraevningstjek.Classes
 
 
 		/// <summary>
-		/// Deletes the whole row for the year and month, so both the approval data and the
-		/// acceptance data are lost, not only the acceptance. If no row exists, nothing is changed.
+		/// Clears only the approval columns and Boligposid of the row for the year and month, and
+		/// leaves the Accept columns untouched. If no row exists, nothing is changed.
 		/// </summary>
 		public static void RemoveAcceptance(KonvBririZaToolbox.Db.BririZaDatabase unikdb, int selskab, int ejendom, int aar, int maaned)
 		{
 			var sql = new StringBuilder();
 			sql.AppendLine("  if (exists  (select * from DsLejeafstemGodkendelse LG (NOLOCK) where selskabnr= @parselskab AND EjendomNr = @parejendom and Aar = @paraar and maaned = @parmaaned))");
 			sql.AppendLine("   begin");
-			sql.AppendLine("   \t\tdelete from DsLejeafstemGodkendelse");
+			sql.AppendLine("   \t\tUpdate DsLejeafstemGodkendelse");
+			sql.AppendLine("\t\t  Set GodkendtAf = NULL, GodkendtDato = NULL, GodkendtTekst = NULL, Boligposid = NULL");
 			sql.AppendLine("\t\t  where selskabnr= @parselskab AND EjendomNr = @parejendom and Aar = @paraar and maaned = @parmaaned");
 			sql.AppendLine("   end");
 

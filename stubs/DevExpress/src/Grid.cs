@@ -514,6 +514,8 @@ namespace DevExpress.XtraGrid.Views.Grid
                 var e = new MasterRowGetRelationNameEventArgs(_focused, 0, relations[0].Name);
                 MasterRowGetRelationDisplayCaption?.Invoke(this, e);
                 Detail = new GridView { GridControl = GridControl, Master = this, MasterRowHandle = _focused, _detailSource = relations[0].GetValue(row), _relationCaption = e.RelationName };
+                // No pattern views are set up for the relations, so the detail is a clone of its master and raises its menu.
+                Detail.PopupMenuShowing = PopupMenuShowing;
                 Detail.LoadRows();
                 GridControl?.OnViewRegistered(Detail);
                 Detail.RefreshData();
