@@ -116,8 +116,9 @@ INSERT INTO Note (NoteId, Type, Filnavn, Henvisning, ExternReferenceID) VALUES
             int status = -1, dataSetStatus = -1;
             string debug = null;
             DataSet filled = null;
-            query.OnDSDone += (s, ds) => { dataSetStatus = s; filled = ds; };
-            query.OnDone += s => { status = s; done.Set(); };
+            // OnDone(0) comes before OnDSDone, so a success is waited for on the data set.
+            query.OnDSDone += (s, ds) => { dataSetStatus = s; filled = ds; done.Set(); };
+            query.OnDone += s => { status = s; if (s != 0) done.Set(); };
             query.QtDebug += m => debug = m;
 
             query.DoWork("Selskab", new DataSet());

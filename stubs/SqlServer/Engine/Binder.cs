@@ -304,15 +304,6 @@ namespace SqlServerStandIn
                     if (q.Columns.Count != 1) throw Err(116, "Only one expression can be specified in the select list when the subquery is not introduced with EXISTS.");
                     return new SubqueryExpr { Q = q, Type = q.Columns[0].Type };
                 }
-                case LeftFunctionCall lf: return BuiltIn("LEFT", lf.Parameters, s);
-                case RightFunctionCall rf: return BuiltIn("RIGHT", rf.Parameters, s);
-                case ParameterlessCall pc:
-                    switch (pc.ParameterlessCallType)
-                    {
-                        case ParameterlessCallType.CurrentTimestamp: return BuiltIn("GETDATE", new List<ScalarExpression>(), s);
-                        case ParameterlessCallType.SystemUser: return new CtxExpr { Type = Ty.SysName, F = c => c.Frame.Session.User, IsOpaque = true };
-                        default: return new ConstExpr("dbo", Ty.SysName);
-                    }
                 case FunctionCall f: return Function(f, s);
             }
             throw Err(40000, $"The SQL Server stand-in does not support the expression '{Text(e).Trim()}'.", Abort.Statement);
@@ -351,23 +342,6 @@ namespace SqlServerStandIn
 
         Expr GlobalVariable(string name)
         {
-            CtxExpr G(SqlTypeInfo t, Func<Ctx, object> f) => new CtxExpr { Type = t, F = f, IsOpaque = true };
-            switch (name.ToUpperInvariant())
-            {
-                case "@@ROWCOUNT": return G(Ty.Int, c => c.Frame.Session.RowCount);
-                case "@@IDENTITY": return G(Ty.Numeric38, c => c.Frame.Session.Identity);
-                case "@@TRANCOUNT": return G(Ty.Int, c => c.Frame.Session.TranCount);
-                case "@@ERROR": return G(Ty.Int, c => c.Frame.Session.LastError);
-                case "@@SPID": return G(Ty.SmallInt, c => (short)c.Frame.Session.Spid);
-                case "@@NESTLEVEL": return G(Ty.Int, c => c.Frame.Nest);
-                case "@@FETCH_STATUS": return G(Ty.Int, c => -1);
-                case "@@DATEFIRST": return G(Ty.TinyInt, c => (byte)7);
-                case "@@MAX_PRECISION": return G(Ty.TinyInt, c => (byte)38);
-                case "@@PROCID": return G(Ty.Int, c => c.Frame.Routine?.ObjectId ?? 0);
-                case "@@LANGUAGE": return new ConstExpr("us_english", Ty.SysName);
-                case "@@SERVERNAME": return new ConstExpr(Environment.MachineName, Ty.SysName);
-                case "@@VERSION": return new ConstExpr("Microsoft SQL Server 2019 (stand-in)", Ty.NVarChar(300));
-            }
             throw Err(137, $"Must declare the scalar variable \"{name}\".");
         }
 
@@ -801,12 +775,9 @@ namespace SqlServerStandIn
             Expr A(int i) => Scalar(ps[i], s);
             switch (name)
             {
-                case "GETDATE": case "CURRENT_TIMESTAMP": case "SYSDATETIME": case "GETUTCDATE": case "SYSUTCDATETIME":
-                {
+                case "GETDATE":
                     Args(0, 0);
-                    bool utc = name.Contains("UTC"); var t = name.StartsWith("SYS") ? Ty.DateTime2 : Ty.DateTime;
-                    return Fn(t, new Expr[0], v => Conv.AdjustDate(utc ? DateTime.UtcNow : DateTime.Now, t.Kind), vol: true);
-                }
+                    return Fn(Ty.DateTime, new Expr[0], v => Conv.AdjustDate(DateTime.Now, SqlKind.DateTime), vol: true);
                 case "DATEADD":
                 {
                     Args(3, 3);
@@ -815,16 +786,15 @@ namespace SqlServerStandIn
                     if (t.Kind == SqlKind.Date && part >= 7) throw Err(9810, $"The datepart {Text(ps[0]).Trim()} is not supported by date function dateadd for data type date.", Abort.Statement);
                     return Fn(t, new[] { num, d }, v => Conv.AdjustDate(DateAdd(part, Convert.ToInt64(v[0]), (DateTime)v[1]), t.Kind));
                 }
-                case "DATEDIFF": case "DATEDIFF_BIG":
+                case "DATEDIFF":
                 {
                     Args(3, 3);
                     int part = DatePartCode(ps[0]); var a = AsDate(A(1)); var b = AsDate(A(2));
-                    bool big = name == "DATEDIFF_BIG";
-                    return Fn(big ? Ty.BigInt : Ty.Int, new[] { a, b }, v =>
+                    return Fn(Ty.Int, new[] { a, b }, v =>
                     {
                         var r = DateDiff(part, (DateTime)v[0], (DateTime)v[1]);
-                        if (!big && (r > int.MaxValue || r < int.MinValue)) throw new SqlFault(535, "The datediff function resulted in an overflow. The number of dateparts separating two date/time instances is too large. Try to use datediff with a less precise datepart.");
-                        return big ? (object)r : (int)r;
+                        if (r > int.MaxValue || r < int.MinValue) throw new SqlFault(535, "The datediff function resulted in an overflow. The number of dateparts separating two date/time instances is too large. Try to use datediff with a less precise datepart.");
+                        return (int)r;
                     });
                 }
                 case "DATEPART":
@@ -833,19 +803,9 @@ namespace SqlServerStandIn
                     int part = DatePartCode(ps[0]); var d = AsDate(A(1));
                     return Fn(Ty.Int, new[] { d }, v => DatePart(part, (DateTime)v[0]));
                 }
-                case "DATENAME":
-                {
-                    Args(2, 2);
-                    int part = DatePartCode(ps[0]); var d = AsDate(A(1));
-                    return Fn(Ty.NVarChar(30), new[] { d }, v => part == 2 ? ((DateTime)v[0]).ToString("MMMM", CultureInfo.InvariantCulture)
-                        : part == 6 ? ((DateTime)v[0]).DayOfWeek.ToString() : DatePart(part, (DateTime)v[0]).ToString());
-                }
-                case "YEAR": case "MONTH": case "DAY":
-                {
+                case "MONTH":
                     Args(1, 1);
-                    int part = name == "YEAR" ? 0 : name == "MONTH" ? 2 : 4;
-                    return Fn(Ty.Int, new[] { AsDate(A(0)) }, v => DatePart(part, (DateTime)v[0]));
-                }
+                    return Fn(Ty.Int, new[] { AsDate(A(0)) }, v => DatePart(2, (DateTime)v[0]));
                 case "EOMONTH":
                 {
                     Args(1, 2);
@@ -857,38 +817,11 @@ namespace SqlServerStandIn
                         return x.AddMonths(1).AddDays(-1);
                     });
                 }
-                case "DATEFROMPARTS":
-                    Args(3, 3);
-                    return Fn(Ty.Date, new[] { AsInt(A(0)), AsInt(A(1)), AsInt(A(2)) }, v =>
-                    {
-                        try { return new DateTime(Convert.ToInt32(v[0]), Convert.ToInt32(v[1]), Convert.ToInt32(v[2])); }
-                        catch (ArgumentOutOfRangeException) { throw new SqlFault(289, "Cannot construct data type date, some of the arguments have values which are not valid."); }
-                    });
-                case "ISDATE":
-                    Args(1, 1);
-                    return Fn(Ty.Int, new[] { AsString(A(0)) }, v => { try { Conv.ParseDate(Str(v[0]), 0, Ty.VarChar(30), Ty.DateTime); return 1; } catch (SqlFault) { return 0; } }, strict: false);
                 case "LEN":
                 {
                     Args(1, 1); var a = AsString(A(0));
                     bool big = a.Type.Length == -1;
                     return Fn(big ? Ty.BigInt : Ty.Int, new[] { a }, v => big ? (object)(long)Str(v[0]).TrimEnd(' ').Length : Str(v[0]).TrimEnd(' ').Length);
-                }
-                case "DATALENGTH":
-                {
-                    Args(1, 1); var a = A(0);
-                    var t = a.Type; bool big = t.Length == -1;
-                    return Fn(big ? Ty.BigInt : Ty.Int, new[] { a }, v =>
-                    {
-                        int len = v[0] switch
-                        {
-                            string str => Ty.IsUnicode(t) ? str.Length * 2 : Conv.Cp1252.GetByteCount(str),
-                            byte[] b => b.Length, bool _ => 1, byte _ => 1, short _ => 2, int _ => 4, long _ => 8, double _ => 8, float _ => 4,
-                            DateTime _ => t.Kind == SqlKind.Date ? 3 : 8, Guid _ => 16,
-                            decimal _ => Ty.IsMoney(t) ? 8 : t.Precision <= 9 ? 5 : t.Precision <= 19 ? 9 : t.Precision <= 28 ? 13 : 17,
-                            _ => 8
-                        };
-                        return big ? (object)(long)len : len;
-                    });
                 }
                 case "SUBSTRING":
                 {
@@ -912,30 +845,14 @@ namespace SqlServerStandIn
                         return str.Substring((int)from - 1, (int)Math.Min(to - from, str.Length - from + 1));
                     });
                 }
-                case "LEFT": case "RIGHT":
-                {
-                    Args(2, 2);
-                    var a = AsString(A(0)); var c = AsInt(A(1));
-                    var t = Ty.Make(Ty.IsUnicode(a.Type) ? SqlKind.NVarChar : SqlKind.VarChar, a.Type.Kind is SqlKind.Text or SqlKind.NText ? 8000 : a.Type.Length);
-                    bool left = name == "LEFT";
-                    return Fn(t, new[] { a, c }, v =>
-                    {
-                        var str = Str(v[0]); long k = Convert.ToInt64(v[1]);
-                        if (k < 0) throw new SqlFault(536, $"Invalid length parameter passed to the {name} function.");
-                        if (k >= str.Length) return str;
-                        return left ? str.Substring(0, (int)k) : str.Substring(str.Length - (int)k);
-                    });
-                }
-                case "LTRIM": case "RTRIM": case "TRIM": case "UPPER": case "LOWER": case "REVERSE":
+                case "LTRIM": case "RTRIM": case "TRIM":
                 {
                     Args(1, 1);
                     var a = AsString(A(0));
                     var t = Ty.Make(a.Type.Kind is SqlKind.Char ? SqlKind.VarChar : a.Type.Kind is SqlKind.NChar ? SqlKind.NVarChar : a.Type.Kind, a.Type.Length);
                     Func<string, string> f = name switch
                     {
-                        "LTRIM" => x => x.TrimStart(' '), "RTRIM" => x => x.TrimEnd(' '), "TRIM" => x => x.Trim(' '),
-                        "UPPER" => x => x.ToUpper(CultureInfo.GetCultureInfo("da-DK")), "LOWER" => x => x.ToLower(CultureInfo.GetCultureInfo("da-DK")),
-                        _ => x => new string(x.Reverse().ToArray())
+                        "LTRIM" => x => x.TrimStart(' '), "RTRIM" => x => x.TrimEnd(' '), _ => x => x.Trim(' ')
                     };
                     return Fn(t, new[] { a }, v => f(Str(v[0])));
                 }
@@ -965,45 +882,13 @@ namespace SqlServerStandIn
                     var t = Ty.Make(uni ? SqlKind.NVarChar : SqlKind.VarChar, a.Type.Length == -1 ? -1 : uni ? 4000 : 8000);
                     return Fn(t, new[] { a, f, r }, v => Replace(Str(v[0]), Str(v[1]), Str(v[2])));
                 }
-                case "STUFF":
-                {
-                    Args(4, 4);
-                    var a = AsString(A(0)); var st = AsInt(A(1)); var ln = AsInt(A(2)); var r = AsString(A(3));
-                    var t = Ty.Make(Ty.IsUnicode(a.Type) || Ty.IsUnicode(r.Type) ? SqlKind.NVarChar : SqlKind.VarChar, a.Type.Length == -1 ? -1 : 8000);
-                    return Fn(t, new[] { a, st, ln, r }, v =>
-                    {
-                        var str = Str(v[0]); int start = (int)Convert.ToInt64(v[1]), len = (int)Convert.ToInt64(v[2]);
-                        if (start < 1 || start > str.Length || len < 0) return null;
-                        return str.Substring(0, start - 1) + (string)v[3] + (start - 1 + len < str.Length ? str.Substring(start - 1 + len) : "");
-                    }, strict: false);
-                }
-                case "REPLICATE":
-                {
-                    Args(2, 2);
-                    var a = AsString(A(0)); var c = AsInt(A(1));
-                    return Fn(Ty.Make(Ty.IsUnicode(a.Type) ? SqlKind.NVarChar : SqlKind.VarChar, a.Type.Length == -1 ? -1 : 8000), new[] { a, c },
-                        v => Convert.ToInt64(v[1]) < 0 ? null : string.Concat(Enumerable.Repeat(Str(v[0]), (int)Convert.ToInt64(v[1]))));
-                }
-                case "SPACE":
+                case "CHAR":
                     Args(1, 1);
-                    return Fn(Ty.VarChar(8000), new[] { AsInt(A(0)) }, v => Convert.ToInt64(v[0]) < 0 ? null : new string(' ', (int)Convert.ToInt64(v[0])));
-                case "CHAR": case "NCHAR":
-                {
-                    Args(1, 1);
-                    bool nc = name == "NCHAR";
-                    return Fn(nc ? Ty.Make(SqlKind.NChar, 1) : Ty.Char(1), new[] { AsInt(A(0)) }, v =>
+                    return Fn(Ty.Char(1), new[] { AsInt(A(0)) }, v =>
                     {
                         long c = Convert.ToInt64(v[0]);
-                        if (nc) return c < 0 || c > 65535 ? null : ((char)c).ToString();
                         return c < 0 || c > 255 ? null : Conv.Cp1252.GetString(new[] { (byte)c });
                     });
-                }
-                case "ASCII": case "UNICODE":
-                {
-                    Args(1, 1);
-                    bool uni = name == "UNICODE";
-                    return Fn(Ty.Int, new[] { AsString(A(0)) }, v => Str(v[0]).Length == 0 ? null : uni ? (object)(int)Str(v[0])[0] : (int)Conv.Cp1252.GetBytes(Str(v[0]).Substring(0, 1))[0]);
-                }
                 case "CONCAT":
                 {
                     if (n < 2) throw Err(189, "The concat function requires 2 to 254 arguments.");
@@ -1013,20 +898,6 @@ namespace SqlServerStandIn
                     int len = items.Sum(x => Math.Max(1, x.Type.Length));
                     var t = Ty.Make(uni ? SqlKind.NVarChar : SqlKind.VarChar, max || len > (uni ? 4000 : 8000) ? -1 : len);
                     return Fn(t, items, v => string.Concat(v.Select(x => (string)x ?? "")), strict: false);
-                }
-                case "QUOTENAME":
-                    Args(1, 2);
-                    return Fn(Ty.NVarChar(258), new[] { AsString(A(0)) }, v => "[" + Str(v[0]).Replace("]", "]]") + "]");
-                case "STR":
-                {
-                    Args(1, 3);
-                    var x = Coerce(A(0), Ty.Float);
-                    int len = n > 1 ? Convert.ToInt32(Scalar(ps[1], null).Eval(new Ctx())) : 10, dec = n > 2 ? Convert.ToInt32(Scalar(ps[2], null).Eval(new Ctx())) : 0;
-                    return Fn(Ty.VarChar(len), new[] { x }, v =>
-                    {
-                        var r = Math.Round((double)v[0], dec, MidpointRounding.AwayFromZero).ToString("F" + dec, CultureInfo.InvariantCulture);
-                        return r.Length > len ? new string('*', len) : r.PadLeft(len);
-                    });
                 }
                 case "FORMAT":
                 {
@@ -1046,9 +917,6 @@ namespace SqlServerStandIn
                     var bb = Coerce(b, t); var aa = Coerce(a, t);
                     return new CtxExpr { Type = t, Children = new[] { aa, bb }, F = c => aa.Eval(c) ?? bb.Eval(c) };
                 }
-                case "ISNUMERIC":
-                    Args(1, 1);
-                    return Fn(Ty.Int, new[] { AsString(A(0)) }, v => v[0] != null && decimal.TryParse(Str(v[0]).Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out _) ? 1 : 0, strict: false);
                 case "ROUND":
                 {
                     Args(2, 3);
@@ -1058,115 +926,9 @@ namespace SqlServerStandIn
                     if (!Ty.IsNumeric(t)) throw Err(8116, $"Argument data type {Ty.Name(t)} is invalid for argument 1 of round function.", Abort.Statement);
                     return Fn(t, new[] { x, d, f }, v => Round(v[0], (int)Convert.ToInt64(v[1]), Convert.ToInt64(v[2]) != 0, t));
                 }
-                case "ABS": case "CEILING": case "FLOOR": case "SIGN":
-                {
-                    Args(1, 1);
-                    var x = A(0);
-                    if (Ty.IsString(x.Type)) x = Coerce(x, Ty.Float);
-                    var t = x.Type;
-                    if (name is "CEILING" or "FLOOR" && t.Kind == SqlKind.Decimal) t = Ty.Decimal(t.Precision, 0);
-                    return Fn(t, new[] { x }, v =>
-                    {
-                        if (v[0] is double dbl) return name switch { "ABS" => Math.Abs(dbl), "CEILING" => Math.Ceiling(dbl), "FLOOR" => Math.Floor(dbl), _ => (double)Math.Sign(dbl) };
-                        var dec = Conv.ToDecimalRaw(v[0], x.Type, t);
-                        dec = name switch { "ABS" => Math.Abs(dec), "CEILING" => Math.Ceiling(dec), "FLOOR" => Math.Floor(dec), _ => Math.Sign(dec) };
-                        return Conv.To(dec, Ty.Decimal(38, t.Kind == SqlKind.Decimal ? t.Scale : 4), t);
-                    });
-                }
-                case "POWER":
-                {
-                    Args(2, 2);
-                    var x = A(0); var y = Coerce(A(1), Ty.Float);
-                    if (Ty.IsString(x.Type)) x = Coerce(x, Ty.Float);
-                    var t = x.Type.Kind == SqlKind.Decimal ? Ty.Decimal(38, x.Type.Scale) : Ty.IsMoney(x.Type) ? Ty.Money
-                        : Ty.IsInteger(x.Type) || x.Type.Kind == SqlKind.Bit ? (x.Type.Kind == SqlKind.BigInt ? Ty.BigInt : Ty.Int) : Ty.Float;
-                    var fx = Coerce(x, Ty.Float);
-                    return Fn(t, new[] { fx, y }, v => Conv.To(Math.Pow((double)v[0], (double)v[1]), Ty.Float, t));
-                }
-                case "SQRT": case "EXP": case "LOG": case "LOG10":
-                {
-                    var xs = ps.Select(p => Coerce(Scalar(p, s), Ty.Float)).ToArray();
-                    return Fn(Ty.Float, xs, v =>
-                    {
-                        double x = (double)v[0];
-                        return name switch
-                        {
-                            "SQRT" => Math.Sqrt(x), "EXP" => Math.Exp(x),
-                            "LOG10" => Math.Log10(x), _ => v.Length > 1 ? Math.Log(x, (double)v[1]) : Math.Log(x)
-                        };
-                    });
-                }
-                case "NEWID":
-                    return Fn(Ty.Guid, new Expr[0], v => Guid.NewGuid(), vol: true);
                 case "SCOPE_IDENTITY":
                     Args(0, 0);
                     return new CtxExpr { Type = Ty.Numeric38, F = c => c.Frame.ScopeIdentity, IsOpaque = true };
-                case "IDENT_CURRENT":
-                    Args(1, 1);
-                    return Fn(Ty.Numeric38, new[] { AsString(A(0)) }, v => Db.Tables.TryGetValue(Str(v[0]).Split('.').Last().Trim('[', ']'), out var t) && t.LastIdentity != null ? (object)(decimal)t.LastIdentity.Value : null);
-                case "OBJECT_ID":
-                {
-                    Args(1, 2);
-                    var args = ps.Select(x => AsString(Scalar(x, s))).ToArray();
-                    return new CtxExpr { Type = Ty.Int, Children = args, IsOpaque = true, F = c =>
-                    {
-                        var nm = args[0].Eval(c) as string; if (nm == null) return null;
-                        var ty = args.Length > 1 ? (args[1].Eval(c) as string)?.Trim() : null;
-                        var parts = nm.Split('.').Select(p => p.Trim().Trim('[', ']', '"')).ToArray();
-                        var db = parts.Length >= 3 ? Engine.FindDatabase(parts[parts.Length - 3]) : c.Frame.Db;
-                        if (db == null) return null;
-                        var last = parts[parts.Length - 1];
-                        if (db.Tables.TryGetValue(last, out var t) && (ty == null || Eq(ty, "U"))) return t.ObjectId;
-                        if (db.Routines.TryGetValue(last, out var r) && (ty == null || Eq(ty, r.TypeCode))) return r.ObjectId;
-                        return null;
-                    } };
-                }
-                case "OBJECT_NAME":
-                    Args(1, 2);
-                    return new CtxExpr { Type = Ty.SysName, Children = new[] { A(0) }, IsOpaque = true, F = c =>
-                    {
-                        var id = c.Frame.Db; var v = Scalar(ps[0], s).Eval(c); if (v == null) return null;
-                        int k = Convert.ToInt32(v);
-                        return id.Tables.Values.FirstOrDefault(t => t.ObjectId == k)?.Name ?? id.Routines.Values.FirstOrDefault(r => r.ObjectId == k)?.Name;
-                    } };
-                case "DB_NAME":
-                    return new CtxExpr { Type = Ty.SysName, F = c => c.Frame.Db.Name, IsOpaque = true };
-                case "DB_ID":
-                    return new CtxExpr { Type = Ty.SmallInt, F = c => (short)(Engine.Databases.Keys.ToList().IndexOf(c.Frame.Db.Name) + 1), IsOpaque = true };
-                case "SCHEMA_NAME":
-                    return new ConstExpr("dbo", Ty.SysName);
-                case "USER_NAME": case "CURRENT_USER":
-                    return new ConstExpr("dbo", Ty.SysName);
-                case "SUSER_SNAME": case "SUSER_NAME": case "ORIGINAL_LOGIN":
-                    return new CtxExpr { Type = Ty.SysName, F = c => c.Frame.Session.User, IsOpaque = true };
-                case "HOST_NAME":
-                    return new ConstExpr(Environment.MachineName, Ty.SysName);
-                case "APP_NAME":
-                    return new ConstExpr(".Net SqlClient Data Provider", Ty.SysName);
-                case "COL_LENGTH":
-                    Args(2, 2);
-                    return Fn(Ty.SmallInt, new[] { AsString(A(0)), AsString(A(1)) }, v =>
-                    {
-                        if (!Db.Tables.TryGetValue(Str(v[0]).Split('.').Last().Trim('[', ']'), out var t)) return null;
-                        var col = t.Columns.FirstOrDefault(c => Eq(c.Name, Str(v[1])));
-                        if (col == null) return null;
-                        var ct = col.Type;
-                        return (short)(ct.Length == -1 ? -1 : Ty.IsUnicode(ct) ? ct.Length * 2 : Ty.IsString(ct) || Ty.IsBinary(ct) ? ct.Length : 4);
-                    });
-                case "CHOOSE":
-                {
-                    if (n < 2) throw Err(174, "The choose function requires 2 or more argument(s).");
-                    var idx = AsInt(A(0));
-                    var items = ps.Skip(1).Select(x => Scalar(x, s)).ToList();
-                    var t = CommonType(items);
-                    var conv = items.Select(x => Coerce(x, t)).ToArray();
-                    return new CtxExpr { Type = t, Children = conv.Concat(new[] { idx }).ToArray(), F = c =>
-                    {
-                        var k = idx.Eval(c); if (k == null) return null;
-                        long i = Convert.ToInt64(k);
-                        return i >= 1 && i <= conv.Length ? conv[i - 1].Eval(c) : null;
-                    } };
-                }
             }
             throw Err(195, $"'{name.ToLowerInvariant()}' is not a recognized built-in function name.");
         }

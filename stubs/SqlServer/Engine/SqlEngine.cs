@@ -105,7 +105,6 @@ namespace SqlServerStandIn
         public int TranCount;
         public readonly List<Action> TranUndo = new List<Action>();
         public decimal? Identity;
-        public int RowCount, LastError;
         public bool NoCount;
         public Table IdentityInsert;
 
@@ -207,7 +206,7 @@ namespace SqlServerStandIn
             lock (Engine.Lock)
             {
                 if (TranCount > 0) Rollback();
-                NoCount = false; IdentityInsert = null; Db = _loginDb; Identity = null; RowCount = 0; LastError = 0;
+                NoCount = false; IdentityInsert = null; Db = _loginDb; Identity = null;
             }
         }
 

@@ -71,7 +71,6 @@ namespace SqlServerStandIn
                     if (e.Abort != Abort.Statement || f.InFunction) throw;
                     continue;
                 }
-                f.Session.LastError = 0;
                 if (fl != Flow.Next) return fl;
             }
             return Flow.Next;
@@ -79,7 +78,6 @@ namespace SqlServerStandIn
 
         public static void Report(SqlFault e, int line, Frame f)
         {
-            f.Session.LastError = e.Number;
             if (e.Data.Contains("reported") || f.InFunction) return;
             e.Data["reported"] = true;
             f.Sink.Error(new SqlErrorInfo
@@ -346,7 +344,7 @@ namespace SqlServerStandIn
                     if (sv.AssignmentKind != AssignmentKind.Equals) e = b.Arithmetic(Binder.CompoundOp(sv.AssignmentKind), new VarExpr { Slot = vi.Slot, Type = vi.Type }, e);
                     e = b.Coerce(e, vi.Type);
                     int slot = vi.Slot;
-                    return f => { f.Vars[slot] = e.Eval(f.Ctx()); f.Session.RowCount = 1; return Flow.Next; };
+                    return f => { f.Vars[slot] = e.Eval(f.Ctx()); return Flow.Next; };
                 }
                 case PredicateSetStatement ps:
                 {
@@ -450,7 +448,6 @@ namespace SqlServerStandIn
             return f =>
             {
                 var rows = plan.Rows(f.Ctx());
-                f.Session.RowCount = rows.Count;
                 if (assign) return Flow.Next;
                 f.Sink.ResultSet(cols, rows);
                 f.Sink.Done(StatementKind.Select, f.Count(rows.Count), f.InProc);
@@ -771,7 +768,6 @@ namespace SqlServerStandIn
                 var added = new HashSet<object[]>(newRows, RefEq.I);
                 f.Run.Record(() => t.Rows.RemoveAll(r => added.Contains(r)), t);
                 if (lastIdentity != null && !t.IsVariable) { f.Session.Identity = lastIdentity; f.ScopeIdentity = lastIdentity; }
-                f.Session.RowCount = newRows.Count;
                 f.Sink.Done(StatementKind.Insert, f.Count(newRows.Count), f.InProc);
                 return Flow.Next;
             };
@@ -894,7 +890,6 @@ namespace SqlServerStandIn
                     if (updates.TryGetValue(t.Rows[i], out var nr)) t.Rows[i] = nr;
                 var back = updates.ToDictionary(p => p.Value, p => p.Key, RefEq.I);
                 f.Run.Record(() => { for (int i = 0; i < t.Rows.Count; i++) if (back.TryGetValue(t.Rows[i], out var old)) t.Rows[i] = old; }, t);
-                f.Session.RowCount = updates.Count;
                 f.Sink.Done(StatementKind.Update, f.Count(updates.Count), f.InProc);
                 return Flow.Next;
             };
@@ -925,7 +920,6 @@ namespace SqlServerStandIn
                 for (int i = 0; i < t.Rows.Count; i++) if (doomed.Contains(t.Rows[i])) removed.Add((i, t.Rows[i]));
                 t.Rows.RemoveAll(r => doomed.Contains(r));
                 f.Run.Record(() => { foreach (var (i, r) in removed) t.Rows.Insert(Math.Min(i, t.Rows.Count), r); }, t);
-                f.Session.RowCount = removed.Count;
                 f.Sink.Done(StatementKind.Delete, f.Count(removed.Count), f.InProc);
                 return Flow.Next;
             };
