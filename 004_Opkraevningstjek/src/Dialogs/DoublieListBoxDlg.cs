@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -26,7 +27,15 @@ namespace Opkraevningstjek
       var koder = new Koder(db.Connectionstring).GetKoderByKodeTabel("BOLIGTYPE");
       if (!string.IsNullOrEmpty(selskab?.ToString()))
       {
-        var ibrug = BririZaDatabase.GetData(db.DbConnection, "select distinct BoligType from Lejemaal (NOLOCK) where BoligType is not null and SelskabNr = " + Convert.ToInt32(selskab), r => r.GetInt32(0));
+        var ibrug = new List<int>();
+        using (var connection = new SqlConnection(db.Connectionstring))
+        using (var command = new SqlCommand("select distinct BoligType from Lejemaal (NOLOCK) where BoligType is not null and SelskabNr = @selskab", connection))
+        {
+          command.Parameters.AddWithValue("@selskab", Convert.ToInt32(selskab));
+          connection.Open();
+          using (var reader = command.ExecuteReader())
+            while (reader.Read()) ibrug.Add(reader.GetInt32(0));
+        }
         koder = koder.Where(k => ibrug.Contains(k.KodeId)).ToList();
       }
       var valgte = (selected?.ToString() ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();

@@ -362,7 +362,17 @@ namespace KonvBririZaToolbox.Update.Adresse
         /// </summary>
         public static string FlattenException(Exception exception)
         {
-            return KonvToolbox.WinApiHelper.FlattenException(exception);
+            var stringBuilder = new StringBuilder();
+
+            while (exception != null)
+            {
+                stringBuilder.AppendLine(exception.Message);
+                stringBuilder.AppendLine(exception.StackTrace);
+
+                exception = exception.InnerException;
+            }
+
+            return stringBuilder.ToString();
         }
     }
 }
