@@ -21,7 +21,7 @@ namespace KonvUiToolbox {
 
             // A null or empty argument leaves CronInputString unset, so the input box stays empty.
             if (!string.IsNullOrEmpty(cronString))
-                CronInputString = cronString;
+                CronInputString = CronString = cronString;
 
             // This runs after the input is stored, so the input box is already filled when the
             // initial selection is made.

@@ -75,9 +75,9 @@ namespace TalbeTix
 
         private DateTime PrimoThisWeek(DateTime aDate)
         {
-            // Sunday has index 0, so a Sunday moves forward one day to the following Monday rather
-            // than back six. Example: Wednesday 10th gives Monday 8th.
-            return aDate.AddDays(-Convert.ToInt16(aDate.DayOfWeek) + Convert.ToInt16(DayOfWeek.Monday));
+            // Weeks run Monday to Sunday, so a Sunday goes back six days. Example: Wednesday 10th
+            // gives Monday 8th.
+            return aDate.AddDays(-(((int)aDate.DayOfWeek + 6) % 7));
         }
 
         private DateTime PrimoNextQuarter(DateTime aDate)

@@ -124,7 +124,7 @@ public class SecurityInitializer
     public void Initialize(string userName)
     {
         Initialize();
-        SetUser(userName);
+        SetUser(userName, true);
     }
 
     /// <summary>
@@ -172,7 +172,7 @@ public class SecurityInitializer
     public async Task InitializeAsync(string userName)
     {
         await InitializeAsync();
-        await SetUserAsync(userName);
+        await SetUserAsync(userName, true);
     }
 
     /// <summary>

@@ -58,6 +58,14 @@ namespace Libs.Tests
         }
 
         [Fact]
+        public void ASundayEndsItsWeek()
+        {
+            // Sunday 17 March 2024 is the last day of the week that began on Monday 11 March.
+            Assert.Equal(new DateTime(2024, 3, 11), _dates.RelativeDate(new DateTime(2024, 3, 17), "+0PU"));
+            Assert.Equal(new DateTime(2024, 3, 17), _dates.RelativeDate(new DateTime(2024, 3, 17), "+0LU"));
+        }
+
+        [Fact]
         public void TypedDatesFollowTheDanishCulture()
         {
             var culture = Thread.CurrentThread.CurrentCulture;

@@ -21,26 +21,27 @@ namespace Libs.Tests
         [Fact]
         public void ALicenceFileWithAnotherKeyDoesNotPass()
         {
-            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LibsTestWrongKey.lic");
-            File.WriteAllText(file, KeyValidator.EnCryptString("other customer", "1", "42009"));
+            // The check looks for the file in the program's folder and reads it from the current one.
+            var files = new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LibsTestWrongKey.lic"), Path.GetFullPath("LibsTestWrongKey.lic") };
+            foreach (var file in files) File.WriteAllText(file, KeyValidator.EnCryptString("other customer", "1", "23456"));
             try
             {
-                var result = ModulHandler.IsLicenseValid("api", "LibsTestWrongKey", "secret", "1000", 1, 42009, true, "1.0");
+                var result = ModulHandler.IsLicenseValid("api", "LibsTestWrongKey", "secret", "1000", 1, 23456, true, "1.0");
                 Assert.False(result?.IsValid ?? false);
             }
             finally
             {
-                File.Delete(file);
+                foreach (var file in files) File.Delete(file);
             }
         }
 
         [Fact]
         public void KeysAreAChainOfSha256Hashes()
         {
-            var key = KeyValidator.EnCryptString("1000", "1", "42009");
+            var key = KeyValidator.EnCryptString("1000", "1", "23456");
             Assert.Matches("^[0-9a-f]{64}$", key);
-            Assert.Equal(key, KeyValidator.EnCryptString("1000", "1", "42009"));
-            Assert.NotEqual(key, KeyValidator.EnCryptString("1000", "14", "2009"));
+            Assert.Equal(key, KeyValidator.EnCryptString("1000", "1", "23456"));
+            Assert.NotEqual(key, KeyValidator.EnCryptString("1000", "12", "3456"));
         }
 
         [Fact]

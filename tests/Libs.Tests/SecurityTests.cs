@@ -66,6 +66,16 @@ namespace Libs.Tests
         }
 
         [Fact]
+        public void ACompanysOwnRightKeepsItsCompanyBesideAnAllCompaniesRight()
+        {
+            var sec = Ejendom("\"*,1\",\"9,3\"");
+            Assert.Equal("((SelskabNr = SelskabNr and EjendomNr in (1)) Or ( Selskabnr = 9 and EjendomNr in (3)) )", Flat(sec.GetEjendomSql()));
+            Assert.True(sec.IsVisible(9, 3));
+            Assert.True(sec.IsVisible(9, 1));
+            Assert.False(sec.IsVisible(2, 3));
+        }
+
+        [Fact]
         public void NoRightsShowNothingAndSwitchedOffShowsAll()
         {
             var sec = Ejendom();

@@ -50,12 +50,13 @@ namespace Tests.Support
             Engine.RunScript(Database, sql);
         }
 
-        /// <summary>The first column of the first row of a query, read through SqlClient.</summary>
-        public object Scalar(string sql)
+        /// <summary>The first column of the first row of a query, read through SqlClient; values are @p0, @p1, ...</summary>
+        public object Scalar(string sql, params object[] values)
         {
             using (var connection = new SqlConnection(ConnectionString))
             using (var command = new SqlCommand(sql, connection))
             {
+                for (var i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
                 connection.Open();
                 return command.ExecuteScalar();
             }

@@ -55,6 +55,26 @@ namespace Toolbox.Tests
         }
 
         [Fact]
+        public void ArchiveKeepsDanishTextAndLongUtf8Values()
+        {
+            var by = new TuObjektMappe { Id = "Adresse", Caption = "Opsætning", ObjektType = ObjektTyper.OtStrenge, ObjektStream = new MemoryStream(), Data = "By=Århus\r\n" };
+            by.ObjektStream = by.CreateStreamData();
+            var lang = new string('x', 291);
+            var lejer = new TuObjektMappe { Id = "LejerL", Caption = "Lejer", ObjektStream = new MemoryStream() };
+            lejer.ForrStatDataList = new DataList { ClassName = "TLejerL", Name = "LejerL" };
+            lejer.ForrStatDataList.Add(new DataItem { PropName = "IndflytJur1Navn1", PropType = (byte)Brconsts.BrTypeString8Encoding, PropValue = lang });
+            lejer.ForrStatDataList.Add(new DataItem { PropName = "IndflytJur1Navn2", PropType = (byte)Brconsts.BrTypeString8Encoding, PropValue = "" });
+            lejer.ForrStatDataList.Add(new DataItem { PropName = "Brev1Nr", PropType = (byte)Brconsts.BrTypeInteger, PropValue = 7 });
+            lejer.ObjektStream = lejer.CreateStreamData();
+
+            var read = DelphiStreamUtil.ReadArchive(new MemoryStream(new BrData { by, lejer }.ToBytes()));
+
+            Assert.Equal("Opsætning", read[0].Caption);
+            Assert.Equal("Århus", read.GetValue("By", ""));
+            Assert.Equal(new object[] { lang, "", 7 }, read[1].ForrStatDataList.Select(d => d.PropValue));
+        }
+
+        [Fact]
         public void ZlibStreamFromAnotherWriterDecompresses()
         {
             var stream = new MemoryStream();

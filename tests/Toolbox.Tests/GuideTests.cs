@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using System.Linq;
 using KonvBririZaToolbox.BrReader;
 using KonvBririZaToolbox.ForretningsgangStatus;
 using KonvBririZaToolbox.Generel;
@@ -22,6 +23,17 @@ namespace Toolbox.Tests
             Assert.Equal("Lejerid and Lejerkey cannot be empty", noTenant[0].Message);
             Assert.Equal(InfoMessageType.ImtError, noDate[0].InfoType);
             Assert.Equal("Create Error fraflytningsdato skal udfyldes", noDate[0].Title);
+        }
+
+        [Fact]
+        public void MessagesKeepTheNumberTheyAreGiven()
+        {
+            var messages = new InfoMessages();
+            messages.AddError("Fejl", "a", 4);
+            messages.AddWarning("Advarsel", "b", 5);
+            messages.AddInformation("Info", "c", 9);
+
+            Assert.Equal(new[] { 4, 5, 9 }, messages.Select(m => m.MessageInt));
         }
 
         [Fact]

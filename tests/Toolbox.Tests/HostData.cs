@@ -74,7 +74,7 @@ SET IDENTITY_INSERT Kode OFF";
             return "0x" + BitConverter.ToString(data.ToBytes()).Replace("-", "");
         }
 
-        /// <summary>Text objects are read back in the machine's default code page.</summary>
-        private static byte[] Encoding(string text) => System.Text.Encoding.Default.GetBytes(text);
+        /// <summary>Text objects are held in Windows-1252.</summary>
+        private static byte[] Encoding(string text) => System.Text.Encoding.GetEncoding(1252).GetBytes(text);
     }
 }

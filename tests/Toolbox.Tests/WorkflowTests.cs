@@ -6,6 +6,7 @@ using KonvBririZaToolbox.BrReader;
 using KonvBririZaToolbox.Db;
 using KonvBririZaToolbox.Forretningsgang;
 using KonvBririZaToolbox.ForretningsgangStatus;
+using KonvBririZaToolbox.Note;
 using Tests.Support;
 using Xunit;
 using static Toolbox.Tests.HostData;
@@ -118,6 +119,23 @@ INSERT INTO FaellesOpdateringLeases (Sel, Afd, Lejemaal, Indflyt) VALUES (1, 1, 
                 forrStat.UpdateGuide(copy, archive);
                 Assert.Equal("Ny Lejer", Values(Guide(forrStat, copy), "LejerL")["IndflytJur1Navn1"]);
                 Assert.Equal("Tidligere Lejer", Values(Guide(forrStat, guide), "LejerL")["IndflytJur1Navn1"]);
+            }
+        }
+
+        [Fact]
+        public void MissingArchiveAndAuthorsAreWrittenAsNull()
+        {
+            using (var sql = new SqlServerHost())
+            {
+                Setup(sql);
+                // Lease 2-1-1 has no move-in guide to copy.
+                sql.Scalar("INSERT INTO FaellesOpdateringLeases (Sel, Afd, Lejemaal, Indflyt) VALUES (@p0, @p1, @p2, @p3)", 2, 1, 1, MoveIn);
+
+                var guide = new ForrStat(sql.ConnectionString).CreateIndflytGuide(2, "ABC");
+                new NoteImport(sql.ConnectionString, new Note { NoteId = 18, TabelNavn = "LEJER", RecordId = 50, Dato = MoveIn, NoteRTF = new byte[] { 1 }, OprettetDato = MoveIn, RettetDato = MoveIn }).Import();
+
+                Assert.Equal(1, sql.Scalar("select count(*) from ForrStat where ForrStatID = @p0 and ForrStatArkiv is null", guide));
+                Assert.Equal(1, sql.Scalar("select count(*) from Note where NoteId = @p0 and OprettetAf is null and RettetAf is null", 18));
             }
         }
 

@@ -80,6 +80,22 @@ namespace Ui.Tests
         }
 
         [Fact]
+        public void AGivenExpressionIsReturnedWhenSavedStraightAway()
+        {
+            Run(() =>
+            {
+                using (var editor = new CronEditor("0 0 8 1/2 * ? *"))
+                {
+                    Show(editor);
+                    Field<SimpleButton>(editor, "simpleButton1").PerformClick();
+                    Application.DoEvents();
+                    Assert.True(editor.getCronStatus());
+                    Assert.Equal("0 0 8 1/2 * ? *", editor.getCronOutput());
+                }
+            });
+        }
+
+        [Fact]
         public void AnInvalidExpressionIsNotDescribedAndNotSaved()
         {
             Run(() =>

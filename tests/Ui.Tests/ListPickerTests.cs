@@ -125,6 +125,34 @@ namespace Ui.Tests
         }
 
         [Fact]
+        public void DblListViewUcTakesAnItemDraggedFromTheOtherList()
+        {
+            Run(() =>
+            {
+                var picker = new DblListViewUc();
+                using (Show(picker))
+                {
+                    var left = Field<SortListView.SortListView>(picker, "tilgangeligeLV");
+                    var right = Field<SortListView.SortListView>(picker, "valgteLV");
+                    var bo = picker.AddLeft("Bo");
+                    bo.Selected = true;
+
+                    // A press on the row arms the drag; the drop gets the text the drag starts with.
+                    Raise(left, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, bo.Bounds.X + 2, bo.Bounds.Y + 2, 0));
+                    Assert.True(Field<Timer>(picker, "timer1").Enabled);
+                    var drop = new DragEventArgs(new DataObject(DataFormats.Text, picker.GetItemText(left)), 0, 0, 0, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
+                    Assert.True(right.AllowDrop);
+                    Raise(right, "OnDragEnter", drop);
+                    Raise(right, "OnDragDrop", drop);
+
+                    Assert.Equal(DragDropEffects.Move, drop.Effect);
+                    Assert.Equal(new[] { "Bo" }, picker.RightItems.Select(i => i.Text));
+                    Assert.Equal(0, picker.LeftItems.Count);
+                }
+            });
+        }
+
+        [Fact]
         public void DoubleListViewShowsColumnsAndReturnsTheChosenItems()
         {
             Run(() =>

@@ -922,7 +922,7 @@ namespace KonvBririZaToolbox.BrReader
 						forrStatCmd.Parameters.AddWithValue("Bruger", bruger);
 						forrStatCmd.Parameters.AddWithValue("LejerId", lejerId);
 						forrStatCmd.Parameters.AddWithValue("Dato", DateTime.Now);
-						forrStatCmd.Parameters.AddWithValue("Arkiv", arkiv);
+						forrStatCmd.Parameters.Add("Arkiv", SqlDbType.VarBinary).Value = (object) arkiv ?? DBNull.Value;
 
 						// Uses the fixed definition id 235 both as the sp_AktForrDef argument and
 						// as ForretningsGang. ForrDefId is taken from the procedure's single

@@ -326,7 +326,7 @@ namespace KonvBririZaToolbox.BrReader
                         if (!string.IsNullOrEmpty(dataItem.PropValue.ToString()))
                             ValdafenDelphiSysStream.StreamWriteStrUTF8(memoryStream, dataItem.PropValue.ToString());
                         else
-                            ValdafenDelphiSysStream.StreamWriteByte(memoryStream, 0);
+                            ValdafenDelphiSysStream.StreamWriteInteger(memoryStream, 0);
                         break;
                     case (12):
                         // xml

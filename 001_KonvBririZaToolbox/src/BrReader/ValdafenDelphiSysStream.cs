@@ -109,13 +109,10 @@ namespace KonvBririZaToolbox.BrReader
         public static string StreamReadStr8E(Stream aStream)
         {
             byte[] b = null;
-            Int16 count = StreamReadInteger8(aStream);
+            int count = StreamReadInteger32(aStream);
             if (!(count > 0))
                 return "";
 
-            // Skips 3 bytes ahead of the UTF-8 text; count covers the text only.
-            Array.Resize(ref b, 3);
-            aStream.Read(b, 0, 3);
             Array.Resize(ref b, count);
             aStream.Read(b, 0, count);
             string s = Encoding.UTF8.GetString(b);
@@ -182,7 +179,7 @@ namespace KonvBririZaToolbox.BrReader
                             if ((old == 13) || (b[0] == 10))
                                 outstr = outstr + " ";
                             else
-                                outstr = outstr + Encoding.Default.GetString(b);
+                                outstr = outstr + Encoding.GetEncoding(1252).GetString(b);
                         }
                     }
                 } while (n >= 1);
@@ -203,7 +200,7 @@ namespace KonvBririZaToolbox.BrReader
                             }
                         }
                         else
-                            outstr = outstr + Encoding.Default.GetString(b);
+                            outstr = outstr + Encoding.GetEncoding(1252).GetString(b);
                     }
                 } while (!((n < 1) | (b[0] == 13)));
             }
@@ -223,7 +220,7 @@ namespace KonvBririZaToolbox.BrReader
             int count = StreamReadInteger(aStream);
             Array.Resize(ref b, count); // Set read buffer
             aStream.Read(b, 0, count); // Read Data from file
-            string s = Encoding.Default.GetString(b);
+            string s = Encoding.GetEncoding(1252).GetString(b);
             // remove 2c2d (/r/n)
             if (s.Length >= 2)
             {
@@ -238,7 +235,7 @@ namespace KonvBririZaToolbox.BrReader
             var count = Convert.ToInt32(aStream.Length);
             var b = new byte[count];
             aStream.Read(b, 0, count);
-            string s = Encoding.Default.GetString(b);
+            string s = Encoding.GetEncoding(1252).GetString(b);
             return s;
         }
 
@@ -312,7 +309,7 @@ namespace KonvBririZaToolbox.BrReader
         {
             string n = aStr;
             int slen = n.Length;
-            byte[] aByte = Encoding.ASCII.GetBytes(aStr);
+            byte[] aByte = Encoding.GetEncoding(1252).GetBytes(aStr);
             var buf = new byte[slen * 2];
             for (int i = 0; i < slen; i++)
             {

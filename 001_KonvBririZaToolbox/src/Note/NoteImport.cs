@@ -153,7 +153,7 @@ namespace KonvBririZaToolbox.Note
 			{
 				ParameterName = "@OprettetAf",
 				DbType = DbType.String,
-				Value = note.OprettetAf
+				Value = note.OprettetAf ?? (object) DBNull.Value
 			});
 			cmd.Parameters.Add(new SqlParameter
 			{
@@ -165,7 +165,7 @@ namespace KonvBririZaToolbox.Note
 			{
 				ParameterName = "@RettetAf",
 				DbType = DbType.String,
-				Value = note.RettetAf
+				Value = note.RettetAf ?? (object) DBNull.Value
 			});
 		}
 

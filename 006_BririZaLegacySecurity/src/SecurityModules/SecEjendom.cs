@@ -357,7 +357,7 @@ public class SecEjendom : ISecEjendom
     /// </summary>
     private int GetLevel(Selskab selskab)
     {
-        if (AllSelskaber)
+        if (selskab.SelskabNr == -1)
         {
             return selskab.AllEjendomme ? 0 : 1;
         }
@@ -523,8 +523,8 @@ public class SecEjendom : ISecEjendom
             return true;
         }
 
-        // With all companies granted, the property rules of the -1 entry apply regardless of
-        // selskabNr.
+        // With all companies granted, the property rules of the -1 entry apply to every company,
+        // besides the company's own rules.
         if (AllSelskaber)
         {
             var fromBackdoor = FindSelskab(-1);
@@ -535,10 +535,11 @@ public class SecEjendom : ISecEjendom
                     return true;
                 }
 
-                return fromBackdoor.Ejendomme.Exists(e => IsCovered(e, ejendomNr));
+                if (fromBackdoor.Ejendomme.Exists(e => IsCovered(e, ejendomNr))) return true;
             }
         }
-        else
+
+        // The company's own rules.
         {
             var selskab = FindSelskab(selskabNr);
             if (selskab != null)

@@ -137,7 +137,11 @@ namespace RennoBex
       if (e.Button == MouseButtons.Right) return;
       var txt = GetItemText(tilgangeligeLV);
       if (txt == "") return;
-      tilgangeligeLV.DoDragDrop(txt, DragDropEffects.Copy | DragDropEffects.Move);
+      // The press is spent once its drag starts, so a mouse move that comes before the drop starts
+      // no second drag. The drag starts when the list is done with this move: after this handler,
+      // Mono's list still looks up the pressed row, which the drop may have removed.
+      TilgangeligeLvMouseUp(sender, e);
+      BeginInvoke(new Action(() => tilgangeligeLV.DoDragDrop(txt, DragDropEffects.Copy | DragDropEffects.Move)));
 
     }
 
@@ -205,7 +209,8 @@ namespace RennoBex
       if (e.Button == MouseButtons.Right) return;
       var txt = GetItemText(valgteLV);
       if (txt == "") return;
-      valgteLV.DoDragDrop(txt, DragDropEffects.Copy | DragDropEffects.Move);
+      TilgangeligeLvMouseUp(sender, e);
+      BeginInvoke(new Action(() => valgteLV.DoDragDrop(txt, DragDropEffects.Copy | DragDropEffects.Move)));
     }
 
     /// <summary>
@@ -439,6 +444,7 @@ namespace RennoBex
       // tilgangeligeLV
       // 
       this.tilgangeligeLV.Activation = System.Windows.Forms.ItemActivation.Standard;
+      this.tilgangeligeLV.AllowDrop = true;
       this.tilgangeligeLV.ColumnAutoWidth = true;
       this.tilgangeligeLV.Dock = System.Windows.Forms.DockStyle.Fill;
       this.tilgangeligeLV.FullRowSelect = false;
@@ -454,7 +460,12 @@ namespace RennoBex
       this.tilgangeligeLV.UseCompatibleStateImageBehavior = false;
       this.tilgangeligeLV.View = System.Windows.Forms.View.LargeIcon;
       this.tilgangeligeLV.DoubleClick += new System.EventHandler(this.TilgangeligeLvDoubleClick);
+      this.tilgangeligeLV.DragDrop += new System.Windows.Forms.DragEventHandler(this.TilgangeligeLvDragDrop);
+      this.tilgangeligeLV.DragEnter += new System.Windows.Forms.DragEventHandler(this.TilgangeligeLvDragEnter);
       this.tilgangeligeLV.KeyDown += new System.Windows.Forms.KeyEventHandler(this.TilgangeligeLvKeyDown);
+      this.tilgangeligeLV.MouseDown += new System.Windows.Forms.MouseEventHandler(this.TilgangeligeLvMouseDown);
+      this.tilgangeligeLV.MouseMove += new System.Windows.Forms.MouseEventHandler(this.TilgangeligeLvMouseMove);
+      this.tilgangeligeLV.MouseUp += new System.Windows.Forms.MouseEventHandler(this.TilgangeligeLvMouseUp);
       // 
       // valgteGB
       // 
@@ -471,6 +482,7 @@ namespace RennoBex
       // valgteLV
       // 
       this.valgteLV.Activation = System.Windows.Forms.ItemActivation.Standard;
+      this.valgteLV.AllowDrop = true;
       this.valgteLV.ColumnAutoWidth = true;
       this.valgteLV.Dock = System.Windows.Forms.DockStyle.Fill;
       this.valgteLV.FullRowSelect = false;
@@ -486,7 +498,12 @@ namespace RennoBex
       this.valgteLV.UseCompatibleStateImageBehavior = false;
       this.valgteLV.View = System.Windows.Forms.View.LargeIcon;
       this.valgteLV.DoubleClick += new System.EventHandler(this.ValgteLvDoubleClick);
+      this.valgteLV.DragDrop += new System.Windows.Forms.DragEventHandler(this.ValgteLvDragDrop);
+      this.valgteLV.DragEnter += new System.Windows.Forms.DragEventHandler(this.ValgteLvDragEnter);
       this.valgteLV.KeyDown += new System.Windows.Forms.KeyEventHandler(this.ValgteLvKeyDown);
+      this.valgteLV.MouseDown += new System.Windows.Forms.MouseEventHandler(this.ValgteLvMouseDown);
+      this.valgteLV.MouseMove += new System.Windows.Forms.MouseEventHandler(this.ValgteLvMouseMove);
+      this.valgteLV.MouseUp += new System.Windows.Forms.MouseEventHandler(this.TilgangeligeLvMouseUp);
       // 
       // gridView1
       // 

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using GridItem = RennoBex.GridItem;
@@ -8,7 +9,8 @@ using GridItem = RennoBex.GridItem;
 namespace SortListView
 {
     /// <summary>
-    /// A ListView whose items are GridItems. It is not built on a grid, so GetGridView gives null.
+    /// A ListView whose items are GridItems. It is not built on a grid, so GetGridView gives the list
+    /// itself, whose hit test sees its rows.
     /// </summary>
     public class SortListView : ListView, ISupportInitialize
     {
@@ -25,7 +27,14 @@ namespace SortListView
         /// <summary>A copy of the items in the order of their text.</summary>
         public GridItems SortedItems => new GridItems(Items.OrderBy(i => i.Text).ToList());
 
-        public DevExpress.XtraGrid.Views.Grid.GridView GetGridView() { return null; }
+        public SortListView GetGridView() { return this; }
+
+        /// <summary>A point on an item is in a row and in its cell.</summary>
+        public ListHitInfo CalcHitInfo(Point point)
+        {
+            var onItem = GetItemAt(point.X, point.Y) != null;
+            return new ListHitInfo { InRow = onItem, InRowCell = onItem };
+        }
 
         public void BeginInit() { }
         public void EndInit() { }
@@ -56,6 +65,13 @@ namespace SortListView
     }
 
     public class SortlvColumnHeaders : List<ColumnHeader> { }
+
+    /// <summary>Where a point falls on a SortListView.</summary>
+    public class ListHitInfo
+    {
+        public bool InRow { get; set; }
+        public bool InRowCell { get; set; }
+    }
 }
 
 namespace RennoBex
