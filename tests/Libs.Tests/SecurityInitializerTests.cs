@@ -25,13 +25,14 @@ namespace Libs.Tests
         {
             public Rights()
             {
-                Run($@"
+                Run(@"
                 insert into OpsaetningProperty values ('SecEjendomActive', '1'), ('SecFinansenhedActive', '1'), ('SecEnhedsKontoActive', '0')
                 insert into Security (Name, Type, Changed) values
                     ('JENS', 1, '2024-01-01'), ('Gruppe A', 12, '2024-02-01'), ('Ejd', 121, '2024-01-01'), ('C', 122, '2024-01-01'), ('Gruppe A', 12, '2020-01-01')
-                insert into SecurityRel values (1, 2, null), (2, 3, '{Encoded("\"1,\"\"5,7\"\"\"")}'), (2, 4, '{Encoded("3")}'), (1, 5, null), (5, 3, '{Encoded("\"*,*\"")}')
+                insert into SecurityRel values (1, 2, null), (2, 3, @p0), (2, 4, @p1), (1, 5, null), (5, 3, @p2)
                 insert into FinSelskab (FinSelskabNr, FinSelskabNavn, MellemregningFinSelskabNr, FinSumSelskabNJ) values
-                    (1, 'Hoved', null, 'N'), (3, 'Afdeling', 1, 'N'), (4, 'Underafdeling', 3, 'N'), (2, 'Anden', 1, 'N'), (9, 'Sum', null, 'J')");
+                    (1, 'Hoved', null, 'N'), (3, 'Afdeling', 1, 'N'), (4, 'Underafdeling', 3, 'N'), (2, 'Anden', 1, 'N'), (9, 'Sum', null, 'J')",
+                    Encoded("\"1,\"\"5,7\"\"\""), Encoded("3"), Encoded("\"*,*\""));
             }
         }
 

@@ -44,10 +44,10 @@ namespace Tests.Support
 
         public string ConnectionString => $"Data Source=127.0.0.1,{_server.Port};Initial Catalog={Database};User ID={User};Password={Password}";
 
-        /// <summary>Runs the test's own SQL (GO-separated batches) in the host database.</summary>
-        public void Run(string sql)
+        /// <summary>Runs the test's own SQL in the host database; values are @p0, @p1, ...</summary>
+        public void Run(string sql, params object[] values)
         {
-            Engine.RunScript(Database, sql);
+            Scalar(sql, values);
         }
 
         /// <summary>The first column of the first row of a query, read through SqlClient; values are @p0, @p1, ...</summary>
@@ -56,7 +56,7 @@ namespace Tests.Support
             using (var connection = new SqlConnection(ConnectionString))
             using (var command = new SqlCommand(sql, connection))
             {
-                for (var i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+                for (var i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
                 connection.Open();
                 return command.ExecuteScalar();
             }

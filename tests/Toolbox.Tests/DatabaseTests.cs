@@ -86,7 +86,7 @@ namespace Toolbox.Tests
         public void ServiceDetailsAreDecodedFromSysparam()
         {
             var data = DelphiObject("TKunde", "Kunde", "#10042\r\nobject Kunde\r\n  Caption=Servicenr.\r\n  System\r\n 4711 \r\nend\r\n");
-            _sql.Run("delete from sysparam; insert into sysparam (ParamNr, Paramdata) values (5, 0x" + BitConverter.ToString(data).Replace("-", "") + ")");
+            _sql.Run("delete from sysparam; insert into sysparam (ParamNr, Paramdata) values (5, @p0)", data);
 
             var details = new BririZaDatabase(_sql.DbId).FindServiceDetaljer(true);
             Assert.Equal("10042", details.Debitor);

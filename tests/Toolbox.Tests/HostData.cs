@@ -66,12 +66,12 @@ SET IDENTITY_INSERT Kode OFF";
             return new DataItem { PropName = name, PropType = (byte)type, PropValue = value };
         }
 
-        /// <summary>A varbinary literal of the archive of the given objects.</summary>
-        public static string Archive(params TuObjektMappe[] objects)
+        /// <summary>The archive of the given objects, as the host stores it.</summary>
+        public static byte[] Archive(params TuObjektMappe[] objects)
         {
             var data = new BrData();
             data.AddRange(objects);
-            return "0x" + BitConverter.ToString(data.ToBytes()).Replace("-", "");
+            return data.ToBytes();
         }
 
         /// <summary>Text objects are held in Windows-1252.</summary>

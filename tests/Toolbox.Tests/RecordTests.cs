@@ -89,11 +89,11 @@ INSERT INTO FinPos (FinSelskabNr, FinKtoPlanArterId, Art, BogforingsDato, Belob)
             var linked = Path.Combine(_folder, "brev.txt");
             File.WriteAllText(linked, "Kære lejer");
             var target = Directory.CreateDirectory(Path.Combine(_folder, "ud")).FullName;
-            _sql.Run(Codes + $@"
-INSERT INTO ForrDef (ForrDefID, Navn, ForretningsGang, ForrDefArkiv) VALUES (900, 'Billedarkiv', 253,
- {Archive(Settings("Indstillinger", $"DatabaseServer={db.Server}\r\nDatabase=Billeder\r\nBrugernavn={db.UserName}\r\nKodeord={db.Password}\r\n"))})
+            _sql.Run(Codes + @"
+INSERT INTO ForrDef (ForrDefID, Navn, ForretningsGang, ForrDefArkiv) VALUES (900, 'Billedarkiv', 253, @p0)
 INSERT INTO Note (NoteId, Type, Filnavn, Henvisning, ExternReferenceID) VALUES
- (1, 3, 'brev.txt', '{linked}', NULL), (2, 5, NULL, NULL, 55), (3, 7, NULL, NULL, NULL), (4, 3, 'væk.txt', '{linked}.væk', NULL)");
+ (1, 3, 'brev.txt', @p1, NULL), (2, 5, NULL, NULL, 55), (3, 7, NULL, NULL, NULL), (4, 3, 'væk.txt', @p2, NULL)",
+                Archive(Settings("Indstillinger", $"DatabaseServer={db.Server}\r\nDatabase=Billeder\r\nBrugernavn={db.UserName}\r\nKodeord={db.Password}\r\n")), linked, linked + ".væk");
 
             Assert.Equal(Path.Combine(target, "brev.txt"), new NoteExport(_sql.ConnectionString).Export(1, target));
             Assert.Equal("Kære lejer", File.ReadAllText(Path.Combine(target, "brev.txt")));

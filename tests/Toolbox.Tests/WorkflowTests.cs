@@ -39,16 +39,16 @@ namespace Toolbox.Tests
                 Component("LejerL", "TLejerL", Item("FraflytJur1Navn1", Brconsts.BrTypeString8, "Tidligere"), Item("GemData", Brconsts.BrTypeString8, "x"),
                     Item("Brev1Nr", Brconsts.BrTypeInteger, 1), Item("FraflytAdresseOpdateret", Brconsts.BrTypeBooleanTrue, true)),
                 Component("Fase1", "TGuideFase", Item("Done", Brconsts.BrTypeBooleanTrue, true), Item("DoneUserInit", Brconsts.BrTypeString8, "XYZ")));
-            sql.Run(Codes + $@"
+            sql.Run(Codes + @"
 INSERT INTO Lejemaal (SelskabNr, EjendomNr, LejemaalNr, Momspligtig) VALUES (1, 1, 1, 'J'), (2, 1, 1, 'N'), (2, 1, 2, 'N')
 SET IDENTITY_INSERT Lejer ON
 INSERT INTO Lejer (LejerID, SelskabNr, EjendomNr, LejemaalNr, LejerNr, LejerStatus) VALUES
  (40, 1, 1, 1, 2, 3), (41, 1, 1, 1, 3, 1), (50, 2, 1, 1, 2, 2), (51, 2, 1, 2, 2, 3)
 SET IDENTITY_INSERT Lejer OFF
-INSERT INTO ForrDef (ForrDefID, Navn, ForretningsGang, ForrDefArkiv) VALUES (100, 'Indflytning', 235, {moveInDefinition}), (200, 'Fraflytning', 236, {moveOutDefinition})
+INSERT INTO ForrDef (ForrDefID, Navn, ForretningsGang, ForrDefArkiv) VALUES (100, 'Indflytning', 235, @p0), (200, 'Fraflytning', 236, @p1)
 INSERT INTO ForrStat (ForrStatID, ForrDefId, ForretningsGang, TabelNavn, RecordId, ForrStatArkiv) VALUES
- (500, 100, 235, 'LEJER', 40, {moveInGuide}), (600, 200, 236, 'LEJER', 51, {moveOutGuide})
-INSERT INTO FaellesOpdateringLeases (Sel, Afd, Lejemaal, Indflyt) VALUES (1, 1, 1, '2024-03-15')");
+ (500, 100, 235, 'LEJER', 40, @p2), (600, 200, 236, 'LEJER', 51, @p3)
+INSERT INTO FaellesOpdateringLeases (Sel, Afd, Lejemaal, Indflyt) VALUES (1, 1, 1, '2024-03-15')", moveInDefinition, moveOutDefinition, moveInGuide, moveOutGuide);
         }
 
         private static BrData Guide(ForrStat forrStat, int id)
@@ -106,12 +106,12 @@ INSERT INTO FaellesOpdateringLeases (Sel, Afd, Lejemaal, Indflyt) VALUES (1, 1, 
                 var guide = forrStat.CreateIndflytGuide(1, "ABC");
 
                 Assert.Equal("4 2 J 15-03-2024", sql.Scalar("select concat(LejerNr, ' ', LejerStatus, ' ', OpkrMomsJN, ' ', convert(varchar, IndflytDato, 105)) from Lejer " +
-                    $"where LejerID = (select RecordId from ForrStat where ForrStatID = {guide} and ForrDefId = 100 and ForretningsGang = 235 and BrugerOprettet = 'ABC')"));
+                    "where LejerID = (select RecordId from ForrStat where ForrStatID = @p0 and ForrDefId = 100 and ForretningsGang = 235 and BrugerOprettet = 'ABC')", guide));
                 Assert.Equal(forrStat.LoadArchiveById(500), forrStat.LoadArchiveById(guide));
 
                 var copy = forrStat.CreateGuideCopy(1, "DEF", guide, true);
 
-                Assert.Equal(-42, sql.Scalar($"select RecordId from ForrStat where ForrStatID = {copy} and ForrDefId = 100 and ForretningsGang = 235 and BrugerRettet = 'DEF'"));
+                Assert.Equal(-42, sql.Scalar("select RecordId from ForrStat where ForrStatID = @p0 and ForrDefId = 100 and ForretningsGang = 235 and BrugerRettet = 'DEF'", copy));
                 var archive = Guide(forrStat, copy);
                 var lejer = archive.First(m => m.Id == "LejerL");
                 lejer.ForrStatDataList[0].PropValue = "Ny Lejer";
@@ -157,11 +157,11 @@ INSERT INTO FaellesOpdateringLeases (Sel, Afd, Lejemaal, Indflyt) VALUES (1, 1, 
 
                 Assert.False(result.HasError(), result[0].Message);
                 var id = result.Single().MessageInt;
-                var lejerId = (int)sql.Scalar($"select RecordId from ForrStat where ForrStatID = {id} and ForrDefId = 100");
+                var lejerId = (int)sql.Scalar("select RecordId from ForrStat where ForrStatID = @p0 and ForrDefId = 100", id);
                 // Terms, start month (the month code's group), method, running days and the one-off due
                 // date (the running days' "+1LM" from the move-in date) come from the definition.
                 Assert.Equal("4 2 4 3 2 20 30-04-2024", sql.Scalar("select concat(LejerNr, ' ', LejerStatus, ' ', OpkrStdAntalTerminer, ' ', OpkrStdStartMd, ' ', OpkrMetode, ' ', " +
-                    $"Lobedage, ' ', convert(varchar, IndflytOpkrEngangDato, 105)) from Lejer where LejerID = {lejerId}"));
+                    "Lobedage, ' ', convert(varchar, IndflytOpkrEngangDato, 105)) from Lejer where LejerID = @p0", lejerId));
                 var forrStat = new ForrStat(sql.ConnectionString);
                 var values = Values(Guide(forrStat, id), "LejerL");
                 Assert.Equal("Søren Ærø", values["IndflytJur1Navn1"]);
@@ -177,7 +177,7 @@ INSERT INTO FaellesOpdateringLeases (Sel, Afd, Lejemaal, Indflyt) VALUES (1, 1, 
 
                 Assert.True(guide.UpdateLetter(lejerId, 3, new DateTime(2024, 4, 2)));
                 Assert.False(guide.UpdateLetter(lejerId, 21, new DateTime(2024, 4, 2)));
-                Assert.Equal(new DateTime(2024, 4, 2), sql.Scalar($"select Brev3AfsendtDato from Lejer where LejerID = {lejerId}"));
+                Assert.Equal(new DateTime(2024, 4, 2), sql.Scalar("select Brev3AfsendtDato from Lejer where LejerID = @p0", lejerId));
             }
         }
 
@@ -198,7 +198,7 @@ INSERT INTO FaellesOpdateringLeases (Sel, Afd, Lejemaal, Indflyt) VALUES (1, 1, 
 
                 Assert.False(result.HasError(), result[0].Message);
                 var id = result.Single().MessageInt;
-                Assert.Equal(50, sql.Scalar($"select RecordId from ForrStat where ForrStatID = {id} and ForrDefId = 200 and ForretningsGang = 236"));
+                Assert.Equal(50, sql.Scalar("select RecordId from ForrStat where ForrStatID = @p0 and ForrDefId = 200 and ForretningsGang = 236", id));
                 Assert.Equal("10-01-2024 31-03-2024 31-03-2024 7 14 5 3 3", sql.Scalar("select concat(convert(varchar, FraflytOpsagtDato, 105), ' ', convert(varchar, FraflytFrigorDato, 105), ' ', " +
                     "convert(varchar, FraflytFrigorDatoNy, 105), ' ', FraflytFrigorAarsag, ' ', FraflytIstandPeriode, ' ', FraflytOpsigAarsag, ' ', FraflytOpsigVarsel, ' ', LejerStatus) from Lejer where LejerID = 50"));
                 var forrStat = new ForrStat(sql.ConnectionString);
