@@ -75,12 +75,12 @@ namespace App.Tests
             db.Opkrlin(2, 30, 1, "1", DorteLeje, start);
             db.BoligPos(dorte, "1", feb, DorteLeje);
             var godkendt = db.BoligPos(dorte, "1", mar, DorteLeje);
-            db.Run($"insert into DsLejeafstemGodkendelse (SelskabNr, EjendomNr, Aar, Maaned, GodkendtAf, GodkendtDato, GodkendtTekst, BoligposId) values (2, 30, {Aar}, {Maaned}, 'JENS', '20240305', 'Marts ok', {godkendt})");
+            db.Run("insert into DsLejeafstemGodkendelse (SelskabNr, EjendomNr, Aar, Maaned, GodkendtAf, GodkendtDato, GodkendtTekst, BoligposId) values (2, 30, @p0, @p1, 'JENS', '20240305', 'Marts ok', @p2)", Aar, Maaned, godkendt);
             db.BoligPos(dorte, "1", new DateTime(Aar, 1, 1), DorteRettelse);
 
             db.Lejemaal(2, 30, 2, familie);
             var erik = db.Lejer(2, 30, 2, 2, "Erik Juhl", new DateTime(Aar, 3, 16));
-            db.Run($"update Lejer set DageKonvention = {reelleDage} where LejerID = {erik}");
+            db.Run("update Lejer set DageKonvention = @p0 where LejerID = @p1", reelleDage, erik);
             db.Opkrlin(2, 30, 2, "1", ErikLeje, new DateTime(Aar, 3, 16), lejerNr: 2);
 
             db.Ejendom(2, 40, "Dalen");

@@ -115,7 +115,7 @@ namespace App.Tests
         {
             var fil = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".lay");
             string min;
-            string Row(string navn, string column) => $"select {column} from DsVinduesOpsaetning where Program = 'Opkraevningstjek' and FormNavn = '{formNavn}' and GridNavn = 'DsOaEjendom' and Navn = '{navn}'";
+            object Row(string navn, string column) => _app.Scalar($"select {column} from DsVinduesOpsaetning where Program = 'Opkraevningstjek' and FormNavn = @p0 and GridNavn = 'DsOaEjendom' and Navn = @p1", formNavn, navn);
             Run(() =>
             {
                 using (var form = open())
@@ -126,8 +126,8 @@ namespace App.Tests
                     var mine = layout(form, 1);
                     Assert.Equal(new[] { "Gem layout" }, Answering(() => User.Click(form, "barButtonItem2"), f => User.NameLayout(f, "Min", false)));
                     Assert.Equal("Min", picker.EditValue);
-                    Assert.Equal("JENS", _app.Scalar(Row("Min", "Bruger")));
-                    Assert.NotEmpty((byte[])_app.Scalar(Row("Min", "Settings")));
+                    Assert.Equal("JENS", (Row("Min", "Bruger")));
+                    Assert.NotEmpty((byte[])(Row("Min", "Settings")));
 
                     var faelles = layout(form, 2);
                     Assert.NotEqual(mine, faelles);
@@ -143,7 +143,7 @@ namespace App.Tests
                         }
                     });
                     Assert.Equal(new[] { "Gem...", "Gem layout", "" }, seen);
-                    Assert.Equal(DBNull.Value, _app.Scalar(Row("Fælles", "Bruger")));
+                    Assert.Equal(DBNull.Value, (Row("Fælles", "Bruger")));
 
                     picker.EditValue = "Min";
                     User.Click(form, "barButtonItem15");
@@ -160,7 +160,7 @@ namespace App.Tests
                     Assert.Equal(min, layout(form, 0));
 
                     Assert.Equal(new[] { "Slet..." }, Answering(() => User.Click(form, "barButtonItem17"), f => User.Press(f, "OK")));
-                    Assert.Null(_app.Scalar(Row("Fælles", "Navn")));
+                    Assert.Null((Row("Fælles", "Navn")));
                     picker.EditValue = "Min";
                     User.Click(form, "barButtonItem15");
                 }
@@ -174,7 +174,7 @@ namespace App.Tests
                     Assert.Equal(min, layout(form, 0));
                 }
             });
-            Assert.Equal(1, _app.Scalar($"select count(*) from DsVinduesOpsaetning where FormNavn = '{formNavn}'"));
+            Assert.Equal(1, _app.Scalar("select count(*) from DsVinduesOpsaetning where FormNavn = @p0", formNavn));
         }
 
         [Fact]

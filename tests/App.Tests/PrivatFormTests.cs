@@ -130,7 +130,7 @@ namespace App.Tests
             _app.Ejendom(3, 50, "Egely");
             _app.Lejemaal(3, 50, 1);
             var gitte = _app.Lejer(3, 50, 1, 2, "Gitte Lind", new System.DateTime(2025, 4, 16));
-            _app.Run($"update Lejer set DageKonvention = (select min(KodeId) from Kode where KodeTabel = 'DAGEKONVENTION') where LejerID = {gitte}");
+            _app.Run("update Lejer set DageKonvention = (select min(KodeId) from Kode where KodeTabel = 'DAGEKONVENTION') where LejerID = @p0", gitte);
             _app.Opkrlin(3, 50, 1, "1", 4500m, new System.DateTime(2020, 1, 1));
             Assert.Empty(IVindue(() => new PrivatForm(AfstemningsLevel.Lejer), form =>
             {

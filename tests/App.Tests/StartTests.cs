@@ -43,7 +43,7 @@ namespace App.Tests
 
                 Assert.NotNull(indstillinger.Data);
                 foreach (var routine in new[] { "Spunikkonvprg_GetLejeAfstemningPrejendom", "Spunikkonvprg_GetLejeAfstemningPrLejer", "DSBolig_LejerOrdinaerPrDato", "DsBolig_LejerOrdinaerEngangPrDato", "Dsfn_GetVarling", "DSSenestAutoReg" })
-                    Assert.Equal(1, sql.Scalar($"select count(*) from sys.objects where name = '{routine}'"));
+                    Assert.Equal(1, sql.Scalar("select count(*) from sys.objects where name = @p0", routine));
                 Assert.Contains("<ProgramVersion>", (string)sql.Scalar("select Data from DsVersionData where ProgramCode = 42009"));
 
                 Call("AddUserToDB", "JENS");
@@ -88,7 +88,7 @@ namespace App.Tests
         public void SingleSignOnLetsAKnownWindowsUserIn()
         {
             var windowsUser = Environment.UserName;
-            _app.Run($"insert into Bruger (BrugerInit, BrugerNavn) values ('{windowsUser}', 'Windows-bruger'); insert into OpsaetningProperty values ('SecLogonAutoLogonEnabled', '1')");
+            _app.Run("insert into Bruger (BrugerInit, BrugerNavn) values (@p0, 'Windows-bruger'); insert into OpsaetningProperty values ('SecLogonAutoLogonEnabled', '1')", windowsUser);
             try
             {
                 Assert.Equal(0, ValidateLogin(windowsUser, "", f => f.Close()));
