@@ -18,7 +18,6 @@ using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraPivotGrid;
 using DevExpress.XtraPrinting;
 using DevExpress.XtraPrinting.Preview;
-using DevExpress.XtraPrintingLinks;
 using DevExpress.XtraRichEdit;
 using KonvToolbox;
 using Opkraevningstjek.Classes;

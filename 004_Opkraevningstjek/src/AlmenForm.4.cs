@@ -5,8 +5,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Security;
 using System.Windows.Forms;
-using DevExpress.PivotGrid;
-using DevExpress.Utils.Crypt;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;

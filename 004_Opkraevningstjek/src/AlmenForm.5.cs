@@ -1,6 +1,5 @@
 using DevExpress.XtraBars.Ribbon;
 using DevExpress.XtraPivotGrid;
-using DevExpress.XtraPivotGrid.Data;
 using KonvUiToolbox;
 using KonvBririZaToolbox.Db;
 using Opkraevningstjek.Classes;

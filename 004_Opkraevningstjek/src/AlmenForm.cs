@@ -15,7 +15,6 @@ using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraPivotGrid;
 using DevExpress.XtraPrinting;
-using DevExpress.XtraPrinting.Export;
 using DevExpress.XtraWaitForm;
 using KonvToolbox;
 using KonvBririZaToolbox.Bolig4Integration;

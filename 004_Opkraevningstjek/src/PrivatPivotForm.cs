@@ -13,7 +13,6 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraPrinting;
-using DevExpress.XtraPrinting.Links;
 using DevExpress.XtraPrinting.Preview;
 using DevExpress.XtraWaitForm;
 

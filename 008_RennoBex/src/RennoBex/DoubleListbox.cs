@@ -8,8 +8,6 @@ using KonvToolbox;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors;
 using DevExpress.Utils;
-using DevExpress.XtraEditors.DXErrorProvider;
-using DevExpress.XtraEditors.ViewInfo;
 
 namespace RennoBex {
     public partial class DoubleListbox : XtraUserControl {

@@ -210,14 +210,3 @@ namespace DevExpress.UserSkins
     }
 }
 
-// Namespaces the sources import without using a type from them.
-namespace DevExpress.Utils.Crypt { public sealed class StandInPlaceholder { } }
-namespace DevExpress.LookAndFeel { public sealed class StandInPlaceholder { } }
-namespace DevExpress.PivotGrid { public sealed class StandInPlaceholder { } }
-namespace DevExpress.XtraBars.Docking { public sealed class StandInPlaceholder { } }
-namespace DevExpress.XtraEditors.DXErrorProvider { public sealed class StandInPlaceholder { } }
-namespace DevExpress.XtraEditors.ViewInfo { public sealed class StandInPlaceholder { } }
-namespace DevExpress.XtraPivotGrid.Data { public sealed class StandInPlaceholder { } }
-namespace DevExpress.XtraPrinting.Export { public sealed class StandInPlaceholder { } }
-namespace DevExpress.XtraPrinting.Links { public sealed class StandInPlaceholder { } }
-namespace DevExpress.XtraPrintingLinks { public sealed class StandInPlaceholder { } }
