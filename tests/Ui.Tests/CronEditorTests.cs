@@ -15,12 +15,12 @@ namespace Ui.Tests
 
         /// <summary>Picks a frequency and its settings as a user does, then saves with "Gem Cron".</summary>
         [Theory]
-        [InlineData("Årligt", "0 0 8 24 3 ? *", "At 08:00, on day 24 of the month, only in March", "Kl. 08:00, på dag 24 i måneden, kun i marts")]
-        [InlineData("Minutter", "0 0/15 * 1/1 * ? *", "Every 15 minutes, every day", "Hvert 15. minut, hver dag")]
-        [InlineData("Timer", "0 30 8/3 1/1 * ? *", "At 30 minutes past the hour, every 3 hours, starting at 08:00, every day", "Ved minut 30 efter timen, hver 3. time, startende kl. 08:00, hver dag")]
-        [InlineData("Dagligt", "0 0 8 1/2 * ? *", "At 08:00, every 2 days", "Kl. 08:00, hver 2. dag")]
-        [InlineData("Ugentligt", "0 0 8 ? * MON,FRI *", "At 08:00, only on Monday and Friday", "Kl. 08:00, kun mandag og fredag")]
-        [InlineData("Månedligt", "0 0 8 1,15 JAN,FEB ? *", "At 08:00, on day 1 and 15 of the month, only in January and February", "Kl. 08:00, på dag 1 og 15 i måneden, kun i januar og februar")]
+        [InlineData("Årligt", "0 0 8 24 3 ? *", "On the 24th of March at 08:00", "Den 24. i marts kl. 08:00")]
+        [InlineData("Minutter", "0 0/15 * 1/1 * ? *", "Every 15 minutes", "Hvert 15. minut")]
+        [InlineData("Timer", "0 30 8/3 1/1 * ? *", "Every 3 hours from 08:30", "Hver 3. time fra kl. 08:30")]
+        [InlineData("Dagligt", "0 0 8 1/2 * ? *", "Every 2nd day of the month at 08:00", "Hver 2. dag i måneden kl. 08:00")]
+        [InlineData("Ugentligt", "0 0 8 ? * MON,FRI *", "Every Monday and Friday at 08:00", "Hver mandag og fredag kl. 08:00")]
+        [InlineData("Månedligt", "0 0 8 1,15,L JAN,FEB ? *", "On the 1st, 15th and last day of January and February at 08:00", "Den 1., 15. og sidste dag i januar og februar kl. 08:00")]
         public void BuildsDescribesAndReturnsTheExpression(string frequency, string cron, string description, string beskrivelse)
         {
             Run(() =>
@@ -64,6 +64,7 @@ namespace Ui.Tests
                             var monthDays = Field<CheckedListBoxControl>(editor, "GentagMdlDageCheckList");
                             monthDays.SetItemChecked(14, true);
                             monthDays.SetItemChecked(0, true);
+                            monthDays.SetItemChecked(31, true);
                             break;
                     }
                     Assert.Equal(cron, Field<TextBox>(editor, "CronOutputEdt").Text);
@@ -100,10 +101,10 @@ namespace Ui.Tests
         {
             Run(() =>
             {
-                using (var editor = new CronEditor("0 0 8 * * ?"))
+                using (var editor = new CronEditor("0 0 8 * * ? *"))
                 {
-                    Assert.Equal("0 0 8 * * ?", Field<TextBox>(editor, "CronInputEdt").Text);
-                    Assert.Throws<FormatException>(() => editor.CronString = "0 0 25 * * ?");
+                    Assert.Equal("0 0 8 * * ? *", Field<TextBox>(editor, "CronInputEdt").Text);
+                    Assert.Throws<FormatException>(() => editor.CronString = "0 0 25 * * ? *");
                     Assert.Throws<FormatException>(() => editor.GetDescription("0 0 8 * *  * * *"));
                     editor.Close();
                     Assert.False(editor.getCronStatus());
