@@ -588,7 +588,7 @@ namespace Opkraevningstjek
                     throw new ArgumentOutOfRangeException("aType");
             }
             // Opens the exported file with the program Windows associates with its extension.
-            Process.Start(filnavn);
+            ExportedFile.Open(filnavn);
         }
 
         private void Print(bool apreview)

@@ -528,7 +528,7 @@ namespace Opkraevningstjek
                     throw new ArgumentOutOfRangeException("aType");
             }
             // The file opens in whatever program the system links to its extension.
-            System.Diagnostics.Process.Start(path);
+            ExportedFile.Open(path);
         }
 
 

@@ -672,7 +672,7 @@ namespace Opkraevningstjek
 
             // The export goes to a new file with a generated name. Process.Start then opens it
             // with whatever program Windows associates with the suffix; if none is associated,
-            // Process.Start throws.
+            // the user is told where the file is.
             String filename = PathHelper.GetRandomFileName(suffix);
             switch (aType)
             {
@@ -700,7 +700,7 @@ namespace Opkraevningstjek
                     throw new ArgumentOutOfRangeException(nameof(aType));
             }
 
-            Process.Start(filename);
+            ExportedFile.Open(filename);
         }
 
         private void Print(bool apreview)

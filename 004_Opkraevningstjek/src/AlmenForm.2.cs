@@ -648,7 +648,7 @@ namespace Opkraevningstjek
                     throw new ArgumentOutOfRangeException(nameof(aType));
             }
 
-            Process.Start(filename);
+            ExportedFile.Open(filename);
         }
 
         private void Print(bool apreview)

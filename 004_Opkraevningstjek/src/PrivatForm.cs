@@ -1143,7 +1143,7 @@ namespace Opkraevningstjek
 				default:
 					throw new ArgumentOutOfRangeException("aType");
 			}
-			Process.Start(fileName);
+			ExportedFile.Open(fileName);
 		}
 
 		/// <summary>

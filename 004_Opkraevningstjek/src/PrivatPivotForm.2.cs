@@ -747,12 +747,7 @@ namespace Opkraevningstjek
                 default:
                     throw new ArgumentOutOfRangeException(nameof(aType));
             }
-            var pi = new ProcessStartInfo(fileName)
-            {
-                UseShellExecute = true
-            };
-            // UseShellExecute opens the file in the program registered for its extension.
-            Process.Start(pi);
+            ExportedFile.Open(fileName);
 
         }
 

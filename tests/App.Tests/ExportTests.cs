@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -82,13 +81,13 @@ namespace App.Tests
             return (DataGridView)User.Find(form, c => c is DataGridView);
         }
 
-        /// <summary>The texts the screen shows: its column headers and its rows' words (numbers and dates left out, as a workbook keeps them as values).</summary>
-        private static List<string> Shown(Form form)
+        /// <summary>The texts the screen shows, its column headers and its rows' cells, that match.</summary>
+        private static List<string> Shown(Form form, Func<string, bool> match)
         {
             var grid = Table(form);
             return grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText)
                 .Concat(grid.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>()).Select(c => c.Value?.ToString() ?? ""))
-                .Where(t => t.Any(char.IsLetter)).Distinct().ToList();
+                .Where(match).Distinct().ToList();
         }
 
         /// <summary>The text a file holds, as a reader of its format sees it.</summary>
@@ -126,20 +125,29 @@ namespace App.Tests
                 {
                     Show(form);
                     Hent(form);
-                    var shown = Shown(form);
+                    // Words, as a workbook keeps numbers and dates as values.
+                    var shown = Shown(form, t => t.Any(char.IsLetter));
                     Assert.Contains(shown, t => t == "Leje" || t == "marts" || t.Contains("Husleje"));
 
                     // Excel, Pdf, Rtf, Html and Word: each writes a new file holding what the screen shows, then has the
-                    // desktop open it, which Mono 6.8 on Linux refuses for a document (Win32Exception).
+                    // desktop open it; Mono 6.8 on Linux refuses a document, so the user is told where the file is.
                     foreach (var export in new[] { "barButtonItem4:xlsx", "barButtonItem5:pdf", "barButtonItem6:rtf", "barButtonItem9:html", "barButtonItem10:docx" })
                     {
                         var pattern = "*." + export.Split(':')[1];
                         var before = Directory.GetFiles(Path.GetTempPath(), pattern);
-                        var opening = Record.Exception(() => User.Click(form, export.Split(':')[0]));
-                        Assert.True(opening == null || opening is Win32Exception, opening?.ToString());
+                        var told = "";
+                        Assert.Equal(new[] { "Eksport" }, Answering(() => User.Click(form, export.Split(':')[0]), f => { told = Field<string>(f, "msgbox_text"); f.Close(); }));
                         var file = Directory.GetFiles(Path.GetTempPath(), pattern).Except(before).Single();
+                        Assert.Contains(file, told);
                         var text = Text(file);
-                        if (file.EndsWith(".pdf")) Assert.Matches(@"^%PDF-[\s\S]*/MediaBox\s*\[0 0 842 595\]", text);
+                        if (file.EndsWith(".pdf"))
+                        {
+                            // Every header and cell whole, in columns as wide as their texts; plain streams, as PDFsharp 6.2's
+                            // Flate streams lack the zlib checksum that readers check.
+                            Assert.Matches(@"^%PDF-[\s\S]*/MediaBox\s*\[0 0 842 595\]", text);
+                            Assert.DoesNotContain("/FlateDecode", text);
+                            Assert.All(Shown(form, t => t != ""), t => Assert.Contains("(" + t + ") Tj", text));
+                        }
                         else Assert.All(shown, t => Assert.Contains(t, text));
                     }
 
@@ -157,6 +165,10 @@ namespace App.Tests
                     User.Click(form, "barButtonItem8");
                     var job = File.ReadAllText(Directory.GetFiles(PrintJobs).Except(jobs).Single());
                     Assert.Matches($@"^%!PS-Adobe-3\.0\n[\s\S]*%%Pages: {previewed}\n[\s\S]*%%DocumentMedia: 297x210mm 841 595 ", job);
+                    // Every header and cell whole: the job spaces a text's letters ("[(1)-20(0)]TJ"), writes "æ" as "\346" and
+                    // draws a ligature ("ff", "fi", "fl") from another font.
+                    var printed = Regex.Replace(Regex.Replace(job, @"\)\s*-?\d+\s*\(", ""), @"\\([0-7]{3})", m => ((char)Convert.ToInt32(m.Groups[1].Value, 8)).ToString());
+                    Assert.All(Shown(form, t => t != "" && !Regex.IsMatch(t, "f[fil]")), t => Assert.Contains("(" + t + ")", printed));
                 }
             });
         }

@@ -10,6 +10,7 @@ using KonvBririZaToolbox.Kode;
 using Opkraevningstjek;
 using Xunit;
 using static App.Tests.Afstemning;
+using static App.Tests.Brugeren;
 using static Opkraevningstjek.Classes.EnumTypes;
 using static Tests.Support.UiThread;
 
@@ -119,6 +120,24 @@ namespace App.Tests
                 Hent(form, 2019, 6);
                 Assert.Empty(Grid(form));
                 Assert.Equal("Data hentet...", Felt<BarStaticItem>(form, "statuslbl").Caption);
+            }));
+        }
+
+        [Fact]
+        public void TheTenantLevelCommentsTheTenantClicked()
+        {
+            // Without due dates the tenant level of property 10 lists Anna (lease 1) and Bo (lease 2).
+            Assert.Equal(new[] { "Kommentar selskab 1,  ejendom 10, lejemaal 2, lejer 2" }, IVindue(() => new PrivatForm(AfstemningsLevel.Ejendom), form =>
+            {
+                Felt<BarEditItem>(form, "selskabCb").EditValue = 1;
+                Hent(form);
+                Ctrl(Tabeller(form)[0], Keys.D);
+                var lejere = form.MdiParent.MdiChildren.OfType<PrivatForm>().Single(f => f != form);
+                Vent(lejere);
+                Felt<BarCheckItem>(lejere, "hentmedforfaldchk").Checked = false;
+                Hent(lejere);
+                Klik(Tabeller(lejere)[0], Grid(lejere).FindIndex(r => r["Felter - Lejemål"] == "2"));
+                Felt<BarButtonItem>(lejere, "barButtonItem12").PerformClick();
             }));
         }
 

@@ -22,6 +22,38 @@ namespace DevExpress.StandIn
         public List<string> Headers { get; } = new List<string>();
         public List<object[]> Values { get; } = new List<object[]>();
         public List<string[]> Texts { get; } = new List<string[]>();
+
+        /// <summary>
+        /// Lays the table out on pages as the printing system does: each column as wide as its widest text, header or
+        /// cell (width gives a text's width with padding, true for a header), at most the page width; as many columns
+        /// side by side as the page holds, the rest continued on further pages; for each run of rows a page holds, each
+        /// group of columns in turn.
+        /// </summary>
+        public List<(int[] Columns, List<string[]> Rows)> Pages(Func<string, bool, double> width, double pageWidth, int rowsPerPage, out double[] widths)
+        {
+            widths = Headers.Select((h, c) => Math.Min(pageWidth, Texts.Select(r => width(c < r.Length ? r[c] : "", false)).Concat(new[] { width(h, true) }).Max())).ToArray();
+            var groups = new List<List<int>> { new List<int>() };
+            var used = 0.0;
+            for (var c = 0; c < widths.Length; c++)
+            {
+                if (groups.Last().Count > 0 && used + widths[c] > pageWidth)
+                {
+                    groups.Add(new List<int>());
+                    used = 0;
+                }
+                groups.Last().Add(c);
+                used += widths[c];
+            }
+            var pages = new List<(int[], List<string[]>)>();
+            var row = 0;
+            do
+            {
+                var rows = Texts.Skip(row).Take(rowsPerPage).ToList();
+                pages.AddRange(groups.Select(g => (g.ToArray(), rows)));
+                row += rowsPerPage;
+            } while (row < Texts.Count);
+            return pages;
+        }
     }
 
     internal static class Exporter
@@ -127,40 +159,40 @@ namespace DevExpress.StandIn
         public static void ToPdf(ExportTable table, string path, bool landscape)
         {
             if (GlobalFontSettings.FontResolver == null) GlobalFontSettings.FontResolver = new FileFontResolver();
-            var font = new XFont("Arial", 8);
-            var bold = new XFont("Arial", 8, XFontStyleEx.Bold);
+            // WinAnsi keeps each text readable in the page's content.
+            var font = new XFont("Arial", 8, XFontStyleEx.Regular, new XPdfFontOptions(PdfFontEncoding.WinAnsi));
+            var bold = new XFont("Arial", 8, XFontStyleEx.Bold, new XPdfFontOptions(PdfFontEncoding.WinAnsi));
             using (var doc = new PdfDocument())
             {
-                PdfPage page = null;
-                XGraphics gfx = null;
-                double y = 0, margin = 36, rowHeight = 12;
-                var widths = new double[0];
-                var rows = new[] { table.Headers.ToArray() }.Concat(table.Texts).ToList();
-                for (var r = 0; r < rows.Count; r++)
+                // PDFsharp 6.2 ends its Flate streams without the zlib checksum (Adler-32) that readers check: streams are written plain.
+                doc.Options.NoCompression = true;
+                doc.Options.CompressContentStreams = false;
+                const double margin = 36, rowHeight = 12;
+                var size = landscape ? new XSize(842, 595) : new XSize(595, 842);
+                double[] widths;
+                List<(int[] Columns, List<string[]> Rows)> pages;
+                using (var measure = XGraphics.CreateMeasureContext(size, XGraphicsUnit.Point, XPageDirection.Downwards))
+                    pages = table.Pages((text, header) => measure.MeasureString(Text(text), header ? bold : font).Width + 4, size.Width - 2 * margin,
+                        Math.Max(1, (int)((size.Height - 2 * margin) / rowHeight) - 1), out widths);
+                foreach (var (columns, rows) in pages)
                 {
-                    if (page == null || y + rowHeight > page.Height.Point - margin)
+                    var page = doc.AddPage();
+                    page.Orientation = landscape ? PdfSharp.PageOrientation.Landscape : PdfSharp.PageOrientation.Portrait;
+                    using (var gfx = XGraphics.FromPdfPage(page))
                     {
-                        gfx?.Dispose();
-                        page = doc.AddPage();
-                        page.Orientation = landscape ? PdfSharp.PageOrientation.Landscape : PdfSharp.PageOrientation.Portrait;
-                        gfx = XGraphics.FromPdfPage(page);
-                        y = margin;
-                        var share = table.Headers.Count == 0 ? 0 : (page.Width.Point - 2 * margin) / table.Headers.Count;
-                        widths = table.Headers.Select(h => share).ToArray();
-                        if (r > 0) DrawRow(gfx, rows[0], widths, margin, ref y, rowHeight, bold);
+                        var y = margin;
+                        DrawRow(gfx, table.Headers.ToArray(), columns, widths, margin, ref y, rowHeight, bold);
+                        foreach (var row in rows) DrawRow(gfx, row, columns, widths, margin, ref y, rowHeight, font);
                     }
-                    DrawRow(gfx, rows[r], widths, margin, ref y, rowHeight, r == 0 ? bold : font);
                 }
-                gfx?.Dispose();
-                if (doc.PageCount == 0) doc.AddPage();
                 doc.Save(path);
             }
         }
 
-        private static void DrawRow(XGraphics gfx, string[] cells, double[] widths, double left, ref double y, double height, XFont font)
+        private static void DrawRow(XGraphics gfx, string[] cells, int[] columns, double[] widths, double left, ref double y, double height, XFont font)
         {
             var x = left;
-            for (var c = 0; c < widths.Length; c++)
+            foreach (var c in columns)
             {
                 gfx.DrawRectangle(XPens.Gray, x, y, widths[c], height);
                 gfx.DrawString(Fit(gfx, c < cells.Length ? cells[c] : "", font, widths[c] - 4), font, XBrushes.Black, new XRect(x + 2, y, widths[c] - 4, height), XStringFormats.CenterLeft);
@@ -169,9 +201,11 @@ namespace DevExpress.StandIn
             y += height;
         }
 
+        private static string Text(string text) => (text ?? "").Replace("\r", " ").Replace("\n", " ");
+
         private static string Fit(XGraphics gfx, string text, XFont font, double width)
         {
-            text = (text ?? "").Replace("\r", " ").Replace("\n", " ");
+            text = Text(text);
             while (text.Length > 0 && gfx.MeasureString(text, font).Width > width) text = text.Substring(0, text.Length - 1);
             return text;
         }

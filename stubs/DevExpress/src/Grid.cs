@@ -547,8 +547,10 @@ namespace DevExpress.XtraGrid.Views.Grid
                 {
                     Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, AllowUserToDeleteRows = false, RowHeadersVisible = false,
                     SelectionMode = DataGridViewSelectionMode.FullRowSelect, MultiSelect = OptionsSelection.MultiSelect,
-                    ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize
+                    ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize, BindingContext = new BindingContext()
                 };
+                // With a binding context of its own the grid keeps its current row when Relayout moves it: Mono rebinds a
+                // grid that inherits its parent's context and puts the current cell on the first row.
                 _grid.ColumnHeadersDefaultCellStyle.WrapMode = DataGridViewTriState.True;
                 _grid.CurrentCellChanged += (s, e) =>
                 {

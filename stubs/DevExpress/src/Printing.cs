@@ -91,13 +91,15 @@ namespace DevExpress.XtraPrinting
         }
     }
 
-    /// <summary>Prints a table: the header on every page, rows below it, columns sharing the page width.</summary>
+    /// <summary>Prints a table on pages laid out as ExportTable.Pages does, the header on every page.</summary>
     internal sealed class TablePrintDocument : PrintDocument
     {
         private readonly Func<ExportTable> _table;
         private readonly PrintableComponentLink _link;
         private ExportTable _current;
-        private int _row;
+        private List<(int[] Columns, List<string[]> Rows)> _pages;
+        private double[] _widths;
+        private int _page;
 
         public TablePrintDocument(Func<ExportTable> table, PrintableComponentLink link)
         {
@@ -123,11 +125,10 @@ namespace DevExpress.XtraPrinting
             base.OnPrintPage(e);
             // Drawn in points: in the printer's default unit (hundredths of an inch) libgdiplus misplaces text and clips it away.
             e.Graphics.PageUnit = GraphicsUnit.Point;
-            var m = e.MarginBounds;
-            e.HasMorePages = DrawPage(e.Graphics, Rectangle.Round(new RectangleF(m.X * 0.72f, m.Y * 0.72f, m.Width * 0.72f, m.Height * 0.72f)));
+            e.HasMorePages = DrawPage(e.Graphics, e.MarginBounds);
         }
 
-        /// <summary>The pages drawn as pictures, one unit a pixel, without a printer.</summary>
+        /// <summary>The pages drawn as pictures, one pixel a hundredth of an inch, without a printer.</summary>
         internal List<Bitmap> RenderPages()
         {
             Start();
@@ -141,6 +142,7 @@ namespace DevExpress.XtraPrinting
                 using (var g = Graphics.FromImage(page))
                 {
                     g.Clear(Color.White);
+                    InPoints(g);
                     more = DrawPage(g, new Rectangle(m.Left, m.Top, size.Width - m.Left - m.Right, size.Height - m.Top - m.Bottom));
                 }
                 pages.Add(page);
@@ -151,38 +153,48 @@ namespace DevExpress.XtraPrinting
         private void Start()
         {
             _current = _table();
-            _row = 0;
+            _pages = null;
+            _page = 0;
         }
 
-        /// <summary>Draws the header and as many rows as fit; true while rows are left.</summary>
-        private bool DrawPage(Graphics g, Rectangle bounds)
+        /// <summary>Lets a picture of one pixel a hundredth of an inch be drawn in points (in the unit Point libgdiplus draws a picture's text too small and out of place).</summary>
+        private static void InPoints(Graphics g) { g.ScaleTransform(100f / 72, 100f / 72); }
+
+        /// <summary>Draws the next page, in points, within the margins (in hundredths of an inch); true while pages are left.</summary>
+        private bool DrawPage(Graphics g, Rectangle margins)
         {
-            using (var font = new Font(FontFamily.GenericSansSerif, 8))
+            var bounds = new RectangleF(margins.X * 0.72f, margins.Y * 0.72f, margins.Width * 0.72f, margins.Height * 0.72f);
+            // 8 points: a font in world units is drawn to scale (one in points libgdiplus draws a third too big on the printer).
+            using (var font = new Font(FontFamily.GenericSansSerif, 8, GraphicsUnit.World))
             using (var bold = new Font(font, FontStyle.Bold))
             {
-                var height = font.GetHeight(g) + 4;
-                var width = _current.Headers.Count == 0 ? 0 : (float)bounds.Width / _current.Headers.Count;
-                var y = (float)bounds.Top;
-                Draw(g, _current.Headers, bounds.Left, y, width, height, bold);
-                y += height;
-                var first = _row;
-                while (_row < _current.Texts.Count && (y + height <= bounds.Bottom || _row == first))
-                {
-                    Draw(g, _current.Texts[_row++], bounds.Left, y, width, height, font);
-                    y += height;
-                }
+                var height = font.GetHeight(72) + 4;
+                // Measured once, as the preview draws (a little wider than the printer), so both have the same pages.
+                if (_pages == null)
+                    using (var bitmap = new Bitmap(1, 1))
+                    using (var measure = Graphics.FromImage(bitmap))
+                    {
+                        InPoints(measure);
+                        _pages = _current.Pages((text, header) => measure.MeasureString(text ?? "", header ? bold : font).Width + 6, bounds.Width,
+                            Math.Max(1, (int)(bounds.Height / height) - 1), out _widths);
+                    }
+                var (columns, rows) = _pages[_page++];
+                var y = bounds.Top;
+                Draw(g, _current.Headers, columns, bounds.Left, y, height, bold);
+                foreach (var row in rows) Draw(g, row, columns, bounds.Left, y += height, height, font);
             }
-            return _row < _current.Texts.Count;
+            return _page < _pages.Count;
         }
 
-        private static void Draw(Graphics g, IList<string> cells, float x, float y, float width, float height, Font font)
+        private void Draw(Graphics g, IList<string> cells, int[] columns, float x, float y, float height, Font font)
         {
             using (var format = new StringFormat(StringFormatFlags.NoWrap) { Trimming = StringTrimming.EllipsisCharacter })
-                for (var c = 0; c < cells.Count; c++)
+                foreach (var c in columns)
                 {
-                    var cell = new RectangleF(x + c * width, y, width, height);
+                    var cell = new RectangleF(x, y, (float)_widths[c], height);
                     g.DrawRectangle(Pens.Gray, cell.X, cell.Y, cell.Width, cell.Height);
-                    g.DrawString(cells[c] ?? "", font, Brushes.Black, RectangleF.Inflate(cell, -2, -1), format);
+                    g.DrawString(c < cells.Count ? cells[c] ?? "" : "", font, Brushes.Black, RectangleF.Inflate(cell, -2, -1), format);
+                    x += cell.Width;
                 }
         }
     }
