@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -30,13 +31,21 @@ namespace Tests.Support
                     catch (Exception e) { error = e; }
                     finally { done.Set(); }
                 });
-                done.Wait();
+                // A window left waiting for an answer would stop the whole run: end it with that window's caption instead.
+                if (!done.Wait(TimeSpan.FromMinutes(5)))
+                {
+                    Console.Error.WriteLine("A test's window is still open and waiting: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.Text)));
+                    Environment.Exit(1);
+                }
             }
             if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
         }
 
         private static BlockingCollection<Action> Start()
         {
+            // Mono's file dialog opens in the folder it was last used in, else on the desktop, and stops at a notice
+            // when that is gone too: give the user a desktop, as a desktop user has.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop, Environment.SpecialFolderOption.DoNotVerify));
             var work = new BlockingCollection<Action>();
             var thread = new Thread(() => { foreach (var action in work.GetConsumingEnumerable()) action(); }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
