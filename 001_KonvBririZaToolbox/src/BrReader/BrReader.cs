@@ -665,8 +665,8 @@ namespace KonvBririZaToolbox.BrReader
         }
 
         /// <summary>
-        /// Writes the signature and each entry's type, id and caption, but no payload length or
-        /// payload.
+        /// Writes the signature and each entry's type, id, caption, payload length and payload,
+        /// and returns the stream positioned at its start.
         /// </summary>
         public Stream Save()
         {
@@ -686,11 +686,20 @@ namespace KonvBririZaToolbox.BrReader
                 ValdafenDelphiSysStream.StreamWriteStr(arkivStream, item.Value.Id);
                 ValdafenDelphiSysStream.StreamWriteStr(arkivStream, item.Value.Caption);
 
+                ValdafenDelphiSysStream.StreamWriteInteger(arkivStream, Convert.ToInt32(item.Value.ObjektStream.Length));
+
+                if (item.Value.ObjektStream.Length > 0)
+                {
+                    item.Value.ObjektStream.Position = 0;
+                    item.Value.ObjektStream.CopyTo(arkivStream);
+                }
+
 
       }
 
 
 
+            arkivStream.Position = 0;
             return arkivStream;
         }
 
