@@ -81,14 +81,15 @@ namespace KonvBririZaToolbox.BrReader
                             Stream = ObjektStream,
                             StringData = Data,
                         };
-                        // CRLF becomes "|" so each entry is one element. A value holding "=" loses
-                        // its tail after Split, and a line with no "=" throws on keyvalue[1].
+                        // CRLF becomes "|" so each entry is one element. Each entry splits at its
+                        // first "=", so values may contain "="; entries without "=" are skipped.
                         string[] lines = _forrStatDataList.StringData.Replace("\r\n", "|").Split('|');
 
                         foreach (string line in lines)
                         {
                             if (string.IsNullOrEmpty(line)) continue;
-                            string[] keyvalue = line.Split('=');
+                            string[] keyvalue = line.Split(new[] { '=' }, 2);
+                            if (keyvalue.Length < 2) continue;
                             _forrStatDataList.Add(new DataItem()
                             {
                                 PropName = keyvalue[0],
@@ -258,9 +259,9 @@ namespace KonvBririZaToolbox.BrReader
                         // dato
                         DateTime d = Convert.ToDateTime(dataItem.PropValue);
                         double oad = d.ToOADate();
-                        // Rounds the OLE date to whole days; only the low 2 bytes of the day count
+                        // Truncates the OLE date to whole days; only the low 2 bytes of the day count
                         // are kept.
-                        int abe = Convert.ToInt32(oad);
+                        int abe = (int)oad;
                         byte[] days = BitConverter.GetBytes(abe);
                         byte[] dateBytes = new byte[10];
                         dateBytes[0] = 0;
@@ -279,7 +280,7 @@ namespace KonvBririZaToolbox.BrReader
                         // oankdato
                         DateTime d2 = Convert.ToDateTime(dataItem.PropValue);
                         double oad2 = d2.ToOADate();
-                        int abe2 = Convert.ToInt32(oad2);
+                        int abe2 = (int)oad2;
                         byte[] days2 = BitConverter.GetBytes(abe2);
                         byte[] oaDateBytes = new byte[10];
                         oaDateBytes[0] = 0;
@@ -332,6 +333,8 @@ namespace KonvBririZaToolbox.BrReader
                         // xml
                         if (!string.IsNullOrEmpty(dataItem.PropValue.ToString()))
                             ValdafenDelphiSysStream.StreamWriteStrAscii32(memoryStream, dataItem.PropValue.ToString());
+                        else
+                            ValdafenDelphiSysStream.StreamWriteInteger(memoryStream, 0);
                         break;
                 }
             }
@@ -376,17 +379,18 @@ namespace KonvBririZaToolbox.BrReader
         // Change value into data from Selected Dictionary - soft not supporting memo
         public void ChangeValue(string property, string value)
         {
-            // Finds the first ordinal match anywhere in Data, which can be inside another name or
-            // value.
-            int idx = Data.IndexOf(property, StringComparison.Ordinal);
+            // Finds the first ordinal match of the name followed by "=" at the start of a line.
+            int idx = Data.IndexOf(property + "=", StringComparison.Ordinal);
+            while (idx > 0 && Data[idx - 1] != '\r' && Data[idx - 1] != '\n')
+                idx = Data.IndexOf(property + "=", idx + 1, StringComparison.Ordinal);
             if (idx == -1)
             {
                 throw new Exception("Unable to set property '" + property + "' as it wasn't present in the existing data");
             }
             idx = idx + property.Length; // a boolean value is actually a string, or empty
             int endofpropval = idx;
-            // Scans forward to the last character above space, i.e. to the end of the value.
-            for (int i = idx; i < Data.Length && Data[i] > ' '; i++)
+            // Scans forward to the last character before the line break, i.e. to the end of the value.
+            for (int i = idx; i < Data.Length && Data[i] != '\r' && Data[i] != '\n'; i++)
             {
                 endofpropval = i;
             }
