@@ -363,12 +363,13 @@ namespace KonvBririZaToolbox.BrReader
         }
 
         /// <summary>
-        /// Only one byte is allocated, so any string longer than one character throws in Write.
+        /// Each character is written as one byte, with no length prefix.
         /// </summary>
         public static void StreamWriteString(Stream aStream, string aStr)
         {
-            var buf = new byte[1];
-            buf[0] = Convert.ToByte(aStr[0]);
+            var buf = new byte[aStr.Length];
+            for (int i = 0; i < aStr.Length; i++)
+            { buf[i] = Convert.ToByte(aStr[i]); }
             aStream.Write(buf, 0, aStr.Length);
         }
     }
