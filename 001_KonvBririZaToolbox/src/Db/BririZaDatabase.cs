@@ -943,8 +943,8 @@ END";
 		}        
 		
 	    /// <summary>
-	    /// The connection stays open if ExecuteNonQuery throws, and a later Open on it would then
-	    /// fail.
+	    /// The connection is closed again even if ExecuteNonQuery throws, so a later Open on it
+	    /// still works.
 	    /// </summary>
 	    public int UpdateDB(string sql)
 	    {
@@ -957,9 +957,15 @@ END";
 				sc.CommandTimeout = 480;
 					
 				sc.CommandType = CommandType.Text;
-				int result = sc.ExecuteNonQuery();
-				cn.Close();
-				return result;
+				try
+				{
+					int result = sc.ExecuteNonQuery();
+					return result;
+				}
+				finally
+				{
+					cn.Close();
+				}
 		    }
 	    }
 
