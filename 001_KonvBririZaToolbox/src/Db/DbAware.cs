@@ -130,12 +130,11 @@ namespace KonvBririZaToolbox.Db
         }
 
         /// <summary>
-        /// defaultValue is not forwarded, so this overload behaves the same as
-        /// GetValue&lt;T&gt;(value).
+        /// defaultValue is returned when value is null or DBNull or cannot be converted.
         /// </summary>
         protected T GetValue<T>(object value, T defaultValue)
         {
-            return BririZaDatabase.GetValue<T>(value);
+            return BririZaDatabase.GetValue<T>(value, defaultValue);
         }
 
         protected T GetValue<T>(object value)
