@@ -78,6 +78,10 @@ namespace KonvBririZaToolbox.Db
                         CommandTimeout = SqlTimeOut
                     };
 
+                    if (Params != null)
+                        foreach (var p in Params)
+                            cmd.Parameters.AddWithValue(p.Key, (object)p.Value ?? DBNull.Value);
+
                     var adapter = new SqlDataAdapter(cmd);
                     // Fill adds or merges the rows into the table named _tablename. It creates the
                     // table if the table is missing.
