@@ -6,8 +6,8 @@ namespace KonvBririZaToolbox.Db
     {
         /// <summary>
         /// This builds a SQL literal. null becomes NULL, DateTime becomes a style-121 convert, and
-        /// string becomes a quoted value. Any other type uses ToString(), which for decimals and
-        /// doubles follows the current culture.
+        /// string becomes a quoted value. Any other type is converted to text with the invariant
+        /// culture.
         /// </summary>
         public static string ConvertToSqlString(this object value)
         {
@@ -24,7 +24,7 @@ namespace KonvBririZaToolbox.Db
             {
                 return StringToSqlString(value);
             }
-            return value.ToString();
+            return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         private static string StringToSqlString(object value)
