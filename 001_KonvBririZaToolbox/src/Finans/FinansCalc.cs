@@ -52,8 +52,8 @@ namespace KonvBririZaToolbox.Finans
                     {
                         if (reader.Read())
                         {
-                            // Any failure, including a bad connection string, is swallowed and
-                            // returns 0. A caller cannot tell an error from a true zero balance.
+                            // Any failure, including a bad connection string, is passed on to
+                            // the caller, so an error is never mistaken for a true zero balance.
                             result = reader.GetDecimal(0);
                         }
                     }
@@ -61,6 +61,7 @@ namespace KonvBririZaToolbox.Finans
             }
             catch
             {
+                throw;
             }
 
             return result;
@@ -113,6 +114,7 @@ namespace KonvBririZaToolbox.Finans
             }
             catch
             {
+                throw;
             }
 
             return result;
