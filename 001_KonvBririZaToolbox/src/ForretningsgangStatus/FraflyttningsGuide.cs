@@ -102,10 +102,9 @@ namespace KonvBririZaToolbox.ForretningsgangStatus
                 var db = new BririZaDatabase(_server, _database, _username, _password, _integrated);
                 var forretningsgangStatus = new ForretningsgangStatus(db.Server, db.Database, db.UserName, db.Password, false);
                 forretningsgangStatus.LoadById(forrStatId);
-                // Called with reset false, so the FraflytJur1 fields and GemData are kept; it also
-                // uses the default database settings rather than the constructor's connection
-                // values.
-                UpdateData(forretningsgangStatus, data, false);
+                // Called with reset false, so the FraflytJur1 fields and GemData are kept; it uses
+                // the constructor's connection values.
+                UpdateData(db, forretningsgangStatus, data, false);
                 forretningsgangStatus.Save();
                 infomessages.AddSucces("Update fraflytningsguide","", forrStatId);
             }
@@ -131,8 +130,8 @@ namespace KonvBririZaToolbox.ForretningsgangStatus
 
         /// <summary>
         /// Returns false both for an out-of-range letter number and for any database error, so
-        /// callers cannot tell the two apart. Uses the default database settings, not the ones
-        /// given to the constructor.
+        /// callers cannot tell the two apart. Uses the connection values given to the
+        /// constructor.
         /// </summary>
         public bool UpdateLetter(int lejerid, int letterno, DateTime? date)
         {
@@ -143,7 +142,7 @@ namespace KonvBririZaToolbox.ForretningsgangStatus
                 // column can be targeted.
                 if (letterno < 1 || letterno > 8) return false;
 
-                var db = new BririZaDatabase();
+                var db = new BririZaDatabase(_server, _database, _username, _password, _integrated);
 
                 using (var dbConnection = db.DbConnection)
                 {
