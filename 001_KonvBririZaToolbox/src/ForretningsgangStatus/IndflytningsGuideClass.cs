@@ -365,7 +365,7 @@ namespace KonvBririZaToolbox.ForretningsgangStatus
             BririZaDatabase db = new BririZaDatabase();
             using (SqlConnection con = db.DbConnection)
             {
-                string sql = string.Format(LjerUpdateSql, forretningsgangStatus.RecordId, opkrAntalTerminer, startMdKode.KodeTabelGruppe,  opkrMetode, lobedage, fraFlyt, SqlHelper.ConvertToSqlString(engangsDato));
+                string sql = string.Format(LjerUpdateSql, forretningsgangStatus.RecordId, opkrAntalTerminer, startMdKode.KodeTabelGruppe,  opkrMetode, iLobedage, fraFlyt, SqlHelper.ConvertToSqlString(engangsDato));
                 using (SqlCommand command = new SqlCommand(sql, con))
                 {
                     con.Open();
@@ -469,7 +469,7 @@ namespace KonvBririZaToolbox.ForretningsgangStatus
                 }
                 else if (antalTerminer == "pvEjendomPrio")
                 {
-                    if (fraflytterLobeDage != null)
+                    if (fraflytterLobeDage != null && fraflytterLobeDage != 0)
                     {
                         lobedage = Convert.ToInt32(fraflytterLobeDage);
                     }
