@@ -124,7 +124,7 @@ namespace KonvBririZaToolbox.Note
 
 		private string GetMimeTypeFromFilename(string filnavn)
 		{
-			var mt =  MimeMapping.GetMimeMapping(filnavn);
+			var mt = filnavn == null ? null : MimeMapping.GetMimeMapping(filnavn);
 
 			if (string.IsNullOrWhiteSpace(mt))
 				mt = "text/richtext";
