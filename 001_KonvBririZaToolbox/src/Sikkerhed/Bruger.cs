@@ -8,6 +8,8 @@ namespace KonvBririZaToolbox.Sikkerhed
 	{
 		public Bruger(string server, string database, string user, string psw, bool integrated = false) : base(server, database, user, psw, integrated)
 		{
+			if (!_storedProcedureExist)
+				EnsureStoredProcedureExists();
 		}
 
 		public Bruger(string connectionString) : base(connectionString)
