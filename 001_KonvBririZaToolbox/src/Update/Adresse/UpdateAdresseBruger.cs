@@ -40,11 +40,13 @@ namespace KonvBririZaToolbox.Update.Adresse
                         using (SqlCommand cmd = new SqlCommand())
                         {
                             con.Open();
+                            SqlTransaction tran = con.BeginTransaction();
                             // The timeout is 10 seconds. The batch runs a compare, an update, an
                             // id fetch and an insert, and all of them must finish inside that
                             // time.
                             cmd.CommandTimeout = 10;
                             cmd.Connection = con;
+                            cmd.Transaction = tran;
                             cmd.CommandType = CommandType.Text;
 
 
@@ -338,13 +340,18 @@ namespace KonvBririZaToolbox.Update.Adresse
                             // from an unchanged address. Other exceptions propagate.
                             try
                             {
-                                // The whole batch runs as one command without an explicit
-                                // transaction. If it fails partway, the old row may already be
-                                // closed with no new version inserted.
+                                // The whole batch runs as one command inside a transaction. If it
+                                // fails partway, the transaction is rolled back so the old row
+                                // stays open.
                                 cmd.ExecuteNonQuery();
+                                tran.Commit();
                             }
                             catch (SqlException ex)
                             {
+                                if (tran.Connection != null)
+                                {
+                                    tran.Rollback();
+                                }
                                 Console.WriteLine(Environment.NewLine + Environment.NewLine +
                                                   FlattenException(ex));
                             }
