@@ -415,7 +415,7 @@ namespace Opkraevningstjek
                 return displayData;
             }
         }
-        private async void HentData()
+        private async Task HentData()
         {
             // The field lists and master columns are rebuilt before the data arrives, so any
             // restored layout on view1 is replaced on every fetch.
@@ -437,6 +437,7 @@ namespace Opkraevningstjek
             try
             {
                 datagridctrl1.DataSource = _ejendomDisplayData;
+                datagridctrl1.RefreshDataSource();
             }
             finally
             {
@@ -482,19 +483,23 @@ namespace Opkraevningstjek
             }
             list.Add(field);
         }
-        private void barButtonItem1_ItemClick(object sender, ItemClickEventArgs e)
+        private async void barButtonItem1_ItemClick(object sender, ItemClickEventArgs e)
         {
             progressPanel1.Caption = "Vent venligst";
             progressPanel1.Description = "Henter data...";
             progresspanel.Visible = true;
             try
             {
-                HentData();
+                await HentData();
+                SetStatus("Data hentet...", true);
+            }
+            catch (Exception ex)
+            {
+                Dialogs.ErrorBox(ex.Message, "");
             }
             finally
             {
                 progresspanel.Visible = false; 
-                SetStatus("Data hentet...", true);
             }
         }
         private void barButtonItem2_ItemClick(object sender, ItemClickEventArgs e)
@@ -791,6 +796,7 @@ namespace Opkraevningstjek
         /// </summary>
         private void selskabercb_SelectedIndexChanged(object sender, EventArgs e)
         {
+            selskabCb.EditValue = ((DevExpress.XtraEditors.BaseEdit)sender).EditValue;
             VisEjendomme();
         }
 

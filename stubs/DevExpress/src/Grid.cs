@@ -84,6 +84,9 @@ namespace DevExpress.XtraGrid
             if (_lock > 0 && --_lock == 0) RefreshViews();
         }
 
+        /// <summary>Reads the rows of DataSource again.</summary>
+        public void RefreshDataSource() { RefreshViews(); }
+
         internal bool Locked => _lock > 0;
 
         internal void RefreshViews() { if (!Locked) _mainView?.RefreshData(); }
