@@ -95,10 +95,10 @@ namespace Opkraevningstjek.Classes
 				command.Parameters.Add(new SqlParameter() { ParameterName = "@paraar", DbType = DbType.Int32, Value = aar });
 				command.Parameters.Add(new SqlParameter() { ParameterName = "@parmaaned", DbType = DbType.Int32, Value = maaned });
 				command.Parameters.Add(new SqlParameter() { ParameterName = "@parboligposid", DbType = DbType.Int32, Value = boligposid });
-				// Not mapped to DBNull, so a null name or comment leaves the parameter without a
-				// value and the command fails.
-				command.Parameters.Add(new SqlParameter() { ParameterName = "@pargodkendtaf", DbType = DbType.String, Value = godkendtaf });
-				command.Parameters.Add(new SqlParameter() { ParameterName = "@parkommentar", DbType = DbType.String, Value = dlgKommentar });
+				// A bare null value would make SqlClient treat the parameter as missing, so null
+				// is mapped to DBNull.
+				command.Parameters.Add(new SqlParameter() { ParameterName = "@pargodkendtaf", DbType = DbType.String, Value = godkendtaf ?? (object)DBNull.Value });
+				command.Parameters.Add(new SqlParameter() { ParameterName = "@parkommentar", DbType = DbType.String, Value = dlgKommentar ?? (object)DBNull.Value });
 				command.Parameters.Add(new SqlParameter() { ParameterName = "@pardato", DbType = DbType.DateTime, Value = godkendtDt });
 				command.ExecuteNonQuery();
 			}
