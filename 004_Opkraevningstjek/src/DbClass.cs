@@ -140,7 +140,7 @@ namespace Opkraevningstjek
 
             sql.AppendLine("DECLARE @NowDate datetime = dbo.fn_Dato()");
             sql.AppendLine("select distinct ");
-            sql.AppendLine("CASE WHEN Dato is not null \r\n      THEN 'Godkendt til Opkrævning.'\r\n      WHEN AcceptDato is not null \r\n      THEN 'Godkendt til boligberegning.'\r\n      WHEN Dato is not null and AcceptDato is not null\r\n      THEN 'Godkendt til opkrævning og boligberegning.'\r\n      ELSE 'Ikke godkendt'\r\n      END as GodkendtStatus,");
+            sql.AppendLine("CASE WHEN Dato is not null and AcceptDato is not null\r\n      THEN 'Godkendt til opkrævning og boligberegning.'\r\n      WHEN Dato is not null \r\n      THEN 'Godkendt til Opkrævning.'\r\n      WHEN AcceptDato is not null \r\n      THEN 'Godkendt til boligberegning.'\r\n      ELSE 'Ikke godkendt'\r\n      END as GodkendtStatus,");
 
             sql.AppendLine("COALESCE((");
 
@@ -822,11 +822,11 @@ namespace Opkraevningstjek
                 var currentmonthdate = new DateTime(aar, maaned, 1);
                 sql.AppendLine("and 1 = case coalesce(OpkrStdAntalTerminer, 12) ");
                 sql.AppendLine(@"         when 12 then 1");
-                sql.AppendLine($@"        when 6 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in ((({currentmonthdate.Month} +0) % 12) , (({currentmonthdate.Month} +2)%12), (({currentmonthdate.Month} +4)%12 ),(({currentmonthdate.Month} +6)%12),(({currentmonthdate.Month} +8)%12),(({currentmonthdate.Month} +10)%12)))");
-                sql.AppendLine($@"        when 4 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in ((({currentmonthdate.Month} +0) % 12) , (({currentmonthdate.Month} +3)%12), (({currentmonthdate.Month} +6)%12 ),(({currentmonthdate.Month} +9)%12)))");
-                sql.AppendLine($@"        when 3 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in ((({currentmonthdate.Month} +0) % 12) , (({currentmonthdate.Month} +4)%12), (({currentmonthdate.Month} +8)%12 )))");
-                sql.AppendLine($@"        when 2 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in ((({currentmonthdate.Month} +0) % 12) , (({currentmonthdate.Month} +6)%12)))");
-                sql.AppendLine($@"        when 1 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in ((({currentmonthdate.Month} +0) % 12)))");
+                sql.AppendLine($@"        when 6 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in (((({currentmonthdate.Month} +0 -1) % 12) +1) , ((({currentmonthdate.Month} +2 -1)%12) +1), ((({currentmonthdate.Month} +4 -1)%12 ) +1),((({currentmonthdate.Month} +6 -1)%12) +1),((({currentmonthdate.Month} +8 -1)%12) +1),((({currentmonthdate.Month} +10 -1)%12) +1)))");
+                sql.AppendLine($@"        when 4 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in (((({currentmonthdate.Month} +0 -1) % 12) +1) , ((({currentmonthdate.Month} +3 -1)%12) +1), ((({currentmonthdate.Month} +6 -1)%12 ) +1),((({currentmonthdate.Month} +9 -1)%12) +1)))");
+                sql.AppendLine($@"        when 3 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in (((({currentmonthdate.Month} +0 -1) % 12) +1) , ((({currentmonthdate.Month} +4 -1)%12) +1), ((({currentmonthdate.Month} +8 -1)%12 ) +1)))");
+                sql.AppendLine($@"        when 2 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in (((({currentmonthdate.Month} +0 -1) % 12) +1) , ((({currentmonthdate.Month} +6 -1)%12) +1)))");
+                sql.AppendLine($@"        when 1 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in (((({currentmonthdate.Month} +0 -1) % 12) +1)))");
                 sql.AppendLine("\t\t\t\t else");
                 sql.AppendLine("\t\t\t\t    0");
                 sql.AppendLine("\t\t\t\t end");
@@ -1304,11 +1304,11 @@ namespace Opkraevningstjek
                     var currentmonthdate = new DateTime(aar, maaned, 1);
                     sql.AppendLine("and 1 = case coalesce(OpkrStdAntalTerminer, 12) ");
                     sql.AppendLine("         when 12 then 1");
-                    sql.AppendLine($@"        when 6 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in ((({currentmonthdate.Month} +0) % 12) , (({currentmonthdate.Month} +2)%12), (({currentmonthdate.Month} +4)%12 ),(({currentmonthdate.Month} +6)%12),(({currentmonthdate.Month} +8)%12),(({currentmonthdate.Month} +10)%12)))");
-                    sql.AppendLine($@"        when 4 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in ((({currentmonthdate.Month} +0) % 12) , (({currentmonthdate.Month} +3)%12), (({currentmonthdate.Month} +6)%12 ),(({currentmonthdate.Month} +9)%12)))");
-                    sql.AppendLine($@"        when 3 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in ((({currentmonthdate.Month} +0) % 12) , (({currentmonthdate.Month} +4)%12), (({currentmonthdate.Month} +8)%12 )))");
-                    sql.AppendLine($@"        when 2 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in ((({currentmonthdate.Month} +0) % 12) , (({currentmonthdate.Month} +6)%12)))");
-                    sql.AppendLine($@"        when 1 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in ((({currentmonthdate.Month} +0) % 12)))");
+                    sql.AppendLine($@"        when 6 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in (((({currentmonthdate.Month} +0 -1) % 12) +1) , ((({currentmonthdate.Month} +2 -1)%12) +1), ((({currentmonthdate.Month} +4 -1)%12 ) +1),((({currentmonthdate.Month} +6 -1)%12) +1),((({currentmonthdate.Month} +8 -1)%12) +1),((({currentmonthdate.Month} +10 -1)%12) +1)))");
+                    sql.AppendLine($@"        when 4 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in (((({currentmonthdate.Month} +0 -1) % 12) +1) , ((({currentmonthdate.Month} +3 -1)%12) +1), ((({currentmonthdate.Month} +6 -1)%12 ) +1),((({currentmonthdate.Month} +9 -1)%12) +1)))");
+                    sql.AppendLine($@"        when 3 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in (((({currentmonthdate.Month} +0 -1) % 12) +1) , ((({currentmonthdate.Month} +4 -1)%12) +1), ((({currentmonthdate.Month} +8 -1)%12 ) +1)))");
+                    sql.AppendLine($@"        when 2 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in (((({currentmonthdate.Month} +0 -1) % 12) +1) , ((({currentmonthdate.Month} +6 -1)%12) +1)))");
+                    sql.AppendLine($@"        when 1 then  (select 1 where coalesce(datepart(month, L.{opkrkey}),1) in (((({currentmonthdate.Month} +0 -1) % 12) +1)))");
                     sql.AppendLine("\t\t\t\t else");
                     sql.AppendLine("\t\t\t\t    0");
                     sql.AppendLine("\t\t\t\t end");
