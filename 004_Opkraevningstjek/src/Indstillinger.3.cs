@@ -303,9 +303,7 @@ namespace Opkraevningstjek
             // The union returns up to two rows, and TOP 1 ... ORDER BY Sort prefers the Sort 1
             // row. When no row comes back at all, the outer COALESCE makes the result 'Ja'.
             sql.AppendLine("select @godkendJaNej = COALESCE((select top 1 Godkendt from (");
-            // Branch 1 finds the tenant by the line's own LejerNr. COALESCE(OL.LejerNr,-1) means a
-            // line without a LejerNr matches no tenant here, so L's columns are NULL and the
-            // move-in comparison in the CASE cannot be true.
+            // Branch 1 applies only to lines with a LejerNr and finds the tenant by it.
             sql.AppendLine("select 1 as Sort, ");
             sql.AppendLine("\t\t   CASE ");
             sql.AppendLine("           WHEN OL.IndflyttetEfterDato > L.IndflytDato THEN 'Afventer Indflytning'");
@@ -321,7 +319,7 @@ namespace Opkraevningstjek
                 "\t\t    LEFT JOIN OpkrType t  (NOLOCK)  on (t.opkrtypenr = ol.OpkrTypeNr and OL.OpkrTekst = t.OpkrTypeNavn)");
             sql.AppendLine(
                 "\t\t\t LEFT JOIN Lejer l  (NOLOCK)  ON (l.SelskabNr = OL.SelskabNr and l.EjendomNr = OL.EjendomNr and l.LejemaalNr = OL.LejemaalNr and l.LejerNr = coalesce(OL.LejerNr,-1))");
-            sql.AppendLine("\t\t\t where OL.OpkrLinId = @opkrlinid");
+            sql.AppendLine("\t\t\t where OL.OpkrLinId = @opkrlinid and OL.LejerNr is not null");
             sql.AppendLine("union all");
             // Branch 2 applies only to lines without a LejerNr. It picks the tenant who lives in
             // the lease on @lejerdate, so that tenant's move-in date drives 'Afventer
@@ -448,6 +446,7 @@ namespace Opkraevningstjek
         private string GetSenestAutoregSQL()
         {
             var sql = new System.Text.StringBuilder();
+            sql.AppendLine("--Version002");
             sql.AppendLine("CREATE FUNCTION [dbo].[DSSenestAutoReg](");
             sql.AppendLine("  @SelskabNr INT,");
             sql.AppendLine("  @EjendomNr INT,");
