@@ -49,11 +49,11 @@ namespace Opkraevningstjek
             // to the ELSE branch and gives 0.
             OrdinaerPrDatoFunc.AppendLine("  case (  case COALESCE(min(ol.TerminerPrAar),12) when @TermPrAar then @TermPrAar else COALESCE(min(ol.TerminerPrAar),12) end )");
             OrdinaerPrDatoFunc.AppendLine("        when 12  then 1");
-            OrdinaerPrDatoFunc.AppendLine("        when 6 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in (((@checkMonth +0) % 12) , ((@checkMonth +2)%12), ((@checkMonth +4)%12 ),((@checkMonth +6)%12),((@checkMonth +8)%12),((@checkMonth +10)%12))),0)");
-            OrdinaerPrDatoFunc.AppendLine("        when 4 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in (((@checkMonth +0) % 12) , ((@checkMonth +3)%12), ((@checkMonth +6)%12 ),((@checkMonth +9)%12))),0)");
-            OrdinaerPrDatoFunc.AppendLine("        when 3 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in (((@checkMonth +0) % 12) , ((@checkMonth +4)%12), ((@checkMonth +8)%12 ))),0)");
-            OrdinaerPrDatoFunc.AppendLine("        when 2 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in (((@checkMonth +0) % 12) , ((@checkMonth +6)%12))),0)");
-            OrdinaerPrDatoFunc.AppendLine("        when 1 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in (((@checkMonth +0) % 12))),0)  ");
+            OrdinaerPrDatoFunc.AppendLine("        when 6 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in ((((@checkMonth +0 -1) % 12) +1) , (((@checkMonth +2 -1)%12) +1), (((@checkMonth +4 -1)%12 ) +1),(((@checkMonth +6 -1)%12) +1),(((@checkMonth +8 -1)%12) +1),(((@checkMonth +10 -1)%12) +1))),0)");
+            OrdinaerPrDatoFunc.AppendLine("        when 4 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in ((((@checkMonth +0 -1) % 12) +1) , (((@checkMonth +3 -1)%12) +1), (((@checkMonth +6 -1)%12 ) +1),(((@checkMonth +9 -1)%12) +1))),0)");
+            OrdinaerPrDatoFunc.AppendLine("        when 3 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in ((((@checkMonth +0 -1) % 12) +1) , (((@checkMonth +4 -1)%12) +1), (((@checkMonth +8 -1)%12 ) +1))),0)");
+            OrdinaerPrDatoFunc.AppendLine("        when 2 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in ((((@checkMonth +0 -1) % 12) +1) , (((@checkMonth +6 -1)%12) +1))),0)");
+            OrdinaerPrDatoFunc.AppendLine("        when 1 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in ((((@checkMonth +0 -1) % 12) +1))),0)  ");
             OrdinaerPrDatoFunc.AppendLine("\t\t\t\t ");
             OrdinaerPrDatoFunc.AppendLine("\t\t\t\t else ");
             OrdinaerPrDatoFunc.AppendLine("\t\t\t\t 0");
@@ -218,11 +218,11 @@ namespace Opkraevningstjek
 
             LejerOrdinaerPrDatoFunc.AppendLine("  case (  case COALESCE(min(ol.TerminerPrAar),12) when @TermPrAar then @TermPrAar else COALESCE(min(ol.TerminerPrAar),12) end )");
             LejerOrdinaerPrDatoFunc.AppendLine("        when 12  then 1");
-            LejerOrdinaerPrDatoFunc.AppendLine("        when 6 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in (((@checkMonth +0) % 12) , ((@checkMonth +2)%12), ((@checkMonth +4)%12 ),((@checkMonth +6)%12),((@checkMonth +8)%12),((@checkMonth +10)%12))),0)");
-            LejerOrdinaerPrDatoFunc.AppendLine("        when 4 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in (((@checkMonth +0) % 12) , ((@checkMonth +3)%12), ((@checkMonth +6)%12 ),((@checkMonth +9)%12))),0)");
-            LejerOrdinaerPrDatoFunc.AppendLine("        when 3 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in (((@checkMonth +0) % 12) , ((@checkMonth +4)%12), ((@checkMonth +8)%12 ))),0)");
-            LejerOrdinaerPrDatoFunc.AppendLine("        when 2 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in (((@checkMonth +0) % 12) , ((@checkMonth +6)%12))),0)");
-            LejerOrdinaerPrDatoFunc.AppendLine("        when 1 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in (((@checkMonth +0) % 12))),0)  ");
+            LejerOrdinaerPrDatoFunc.AppendLine("        when 6 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in ((((@checkMonth +0 -1) % 12) +1) , (((@checkMonth +2 -1)%12) +1), (((@checkMonth +4 -1)%12 ) +1),(((@checkMonth +6 -1)%12) +1),(((@checkMonth +8 -1)%12) +1),(((@checkMonth +10 -1)%12) +1))),0)");
+            LejerOrdinaerPrDatoFunc.AppendLine("        when 4 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in ((((@checkMonth +0 -1) % 12) +1) , (((@checkMonth +3 -1)%12) +1), (((@checkMonth +6 -1)%12 ) +1),(((@checkMonth +9 -1)%12) +1))),0)");
+            LejerOrdinaerPrDatoFunc.AppendLine("        when 3 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in ((((@checkMonth +0 -1) % 12) +1) , (((@checkMonth +4 -1)%12) +1), (((@checkMonth +8 -1)%12 ) +1))),0)");
+            LejerOrdinaerPrDatoFunc.AppendLine("        when 2 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in ((((@checkMonth +0 -1) % 12) +1) , (((@checkMonth +6 -1)%12) +1))),0)");
+            LejerOrdinaerPrDatoFunc.AppendLine("        when 1 then  coalesce((select 1 where coalesce(datepart(month, @Dato),1) in ((((@checkMonth +0 -1) % 12) +1))),0)  ");
             LejerOrdinaerPrDatoFunc.AppendLine("\t\t\t\t ");
             LejerOrdinaerPrDatoFunc.AppendLine("\t\t\t\t else ");
             LejerOrdinaerPrDatoFunc.AppendLine("\t\t\t\t 0");
