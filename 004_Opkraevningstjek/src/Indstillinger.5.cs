@@ -130,6 +130,7 @@ namespace Opkraevningstjek
             script.AppendLine("                       AND  StartDato        <= @Dato");
             script.AppendLine("                       AND  @Dato <= COALESCE(SlutDato, @Dato)");
             script.AppendLine("                       AND  BogforingsNiveau  = 14");
+            script.AppendLine("                       AND  TilknytNiveau     = 14");
             script.AppendLine("                       AND  EngangsOpkrJN     = 'J'))");
             script.AppendLine("  ");
             // Among active lines with the same attachment level and type, only the one with the
