@@ -514,6 +514,10 @@ namespace Opkraevningstjek
                 _valgtmaaned = Convert.ToInt32(maanededt.EditValue);
                 await HentData(medforfald, prboligtype, prterminer);
             }
+            catch (Exception ex)
+            {
+                KonvUiToolbox.Dialogs.ErrorBox(ex.Message, "");
+            }
             finally
             {
                 progresspanel.Visible = false;
