@@ -424,7 +424,7 @@ namespace Opkraevningstjek
                 savedata.ValgtAar = _valgtaar;
                 savedata.ValgtMaaned = _valgtmaaned;
 
-                var s1 = CreateDefaultXmlSerializer(typeof(SaveData));
+                var s1 = CreateDefaultXmlSerializer(typeof(SaveDataTable));
                 
                 using (var sw = XmlWriter.Create(saveDataDialog.FileName))
                 {
