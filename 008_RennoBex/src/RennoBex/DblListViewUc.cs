@@ -259,6 +259,7 @@ namespace RennoBex
     {
       if (from.SelectedItems.Count > 0)
       {
+        _moves.Clear();
         foreach (GridItem element in from.SelectedItems)
         {
           _moves.Add(element);
