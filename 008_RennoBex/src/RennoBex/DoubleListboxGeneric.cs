@@ -71,7 +71,7 @@ namespace RennoBex
             {
                 List<T> retLst = new List<T>();
 
-                foreach (var item in addedItemsListBox.Items) { retLst.Add((T)Convert.ChangeType(item, typeof(T))); }               
+                foreach (var item in addedItemsListBox.Items) { retLst.Add(item is T ? (T)item : (T)Convert.ChangeType(item, typeof(T))); }               
                 
                 return retLst;
             }
@@ -85,7 +85,7 @@ namespace RennoBex
             // Selected items are copied first because removing them while enumerating
             // SelectedItems would change that collection mid-loop. An empty selection leaves both
             // lists untouched.
-            foreach (var item in availableItemsListBox.SelectedItems) { templist.Add((T)Convert.ChangeType(item, typeof(T))); }
+            foreach (var item in availableItemsListBox.SelectedItems) { templist.Add(item is T ? (T)item : (T)Convert.ChangeType(item, typeof(T))); }
 
             if (templist.Count > 0)
             {
@@ -135,7 +135,7 @@ namespace RennoBex
 
             foreach (var item in addedItemsListBox.SelectedItems)
             {
-                templist.Add((T)Convert.ChangeType(item, typeof(T)));
+                templist.Add(item is T ? (T)item : (T)Convert.ChangeType(item, typeof(T)));
             }
 
             if (templist.Count > 0)
