@@ -133,7 +133,7 @@ namespace KonvBririZaToolbox.ForretningsgangStatus
 
                 // A null date becomes the SQL literal null, clearing the column.
                 string datevalue = date == null ? "null" : SqlHelper.ConvertToSqlString(date);
-                BririZaDatabase db = new BririZaDatabase();
+                BririZaDatabase db = new BririZaDatabase(_server, _database, _username, _password, _integrated);
                 using (SqlConnection con = db.DbConnection)
                 {
                     string sql = string.Format(LejerUpdateDateSql, lejerid, datevalue, letterno);
@@ -167,7 +167,7 @@ namespace KonvBririZaToolbox.ForretningsgangStatus
         /// </summary>
         private void UpdateForrStatFromforrDef(ForretningsgangStatus forretningsgangStatus, DateTime? indflytDato)
         {
-            BririZaDatabase db = new BririZaDatabase();
+            BririZaDatabase db = new BririZaDatabase(_server, _database, _username, _password, _integrated);
             BrReader.BrReader brReader = new BrReader.BrReader(db.Server, db.Database, db.UserName, db.Password, false);
             var list = brReader.LoadById(forretningsgangStatus.ForrDefId);
             BrReader.BrData brData = list[0];
@@ -362,7 +362,7 @@ namespace KonvBririZaToolbox.ForretningsgangStatus
             var engangsDato = BeregnEngangsForfald(indflytDato ?? DateTime.Today, rykForfaldTilLejerLobedage.Equals("true", StringComparison.InvariantCultureIgnoreCase), lobedageForEngangsPoster,
                 tidligsteForfaldEngangsPoster, iLobedage);
 
-            BririZaDatabase db = new BririZaDatabase();
+            BririZaDatabase db = new BririZaDatabase(_server, _database, _username, _password, _integrated);
             using (SqlConnection con = db.DbConnection)
             {
                 string sql = string.Format(LjerUpdateSql, forretningsgangStatus.RecordId, opkrAntalTerminer, startMdKode.KodeTabelGruppe,  opkrMetode, iLobedage, fraFlyt, SqlHelper.ConvertToSqlString(engangsDato));
@@ -412,7 +412,7 @@ namespace KonvBririZaToolbox.ForretningsgangStatus
         private int GetValueFromSql(string sql)
         {
             int result = 0;
-            BririZaDatabase db = new BririZaDatabase();
+            BririZaDatabase db = new BririZaDatabase(_server, _database, _username, _password, _integrated);
             using (SqlConnection con = db.DbConnection)
             {
                 using (SqlCommand command = new SqlCommand(sql, con))
@@ -438,7 +438,7 @@ namespace KonvBririZaToolbox.ForretningsgangStatus
 
         private Kode.Kode GetKodeFromId(int id)
         {
-            BririZaDatabase db = new BririZaDatabase();
+            BririZaDatabase db = new BririZaDatabase(_server, _database, _username, _password, _integrated);
             Koder koder = new Koder(db.Connectionstring);
             return koder.GetKoderByKodeId(id);
         }
