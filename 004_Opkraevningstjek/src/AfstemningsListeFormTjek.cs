@@ -760,6 +760,7 @@ namespace Opkraevningstjek
 
         private void selskabercb_SelectedIndexChanged(object sender, EventArgs e)
         {
+            selskabCb.EditValue = ((DevExpress.XtraEditors.BaseEdit)sender).EditValue;
             VisEjendomme();
         }
 

@@ -251,6 +251,7 @@ namespace Opkraevningstjek
 
         private void selskabercb_SelectedIndexChanged(object sender, EventArgs e)
         {
+            selskabCb.EditValue = ((DevExpress.XtraEditors.BaseEdit)sender).EditValue;
             VisEjendomme();
         }
         private void MakeTitle(string title, int aar, int maaned, bool gl)

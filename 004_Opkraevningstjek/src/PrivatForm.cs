@@ -608,6 +608,7 @@ namespace Opkraevningstjek
 
 		private void selskabercb_SelectedIndexChanged(object sender, EventArgs e)
 		{
+			selskabCb.EditValue = ((DevExpress.XtraEditors.BaseEdit)sender).EditValue;
 			// Der er ændret selskab. Find evt ejendomme.
 			VisEjendomme();
 		}
