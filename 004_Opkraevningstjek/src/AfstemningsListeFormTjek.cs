@@ -369,6 +369,7 @@ namespace Opkraevningstjek
             try
             {
                 datagridctrl1.DataSource = _godkendelsesDisplayData;
+                datagridctrl1.RefreshDataSource();
             }
             finally
             {
@@ -419,10 +420,6 @@ namespace Opkraevningstjek
             list.Add(field);
         }
 
-        /// <summary>
-        /// async void because it is an event handler; an exception from the load is not caught
-        /// here, but the finally block still hides the panel and reports data as fetched.
-        /// </summary>
         private async void barButtonItem1_ItemClick(object sender, ItemClickEventArgs e)
         {
             progressPanel1.Caption = "Vent venligst";
@@ -432,12 +429,15 @@ namespace Opkraevningstjek
             try
             {
                 await HentData();
+                SetStatus("Data hentet...", true);
+            }
+            catch (Exception ex)
+            {
+                Dialogs.ErrorBox(ex.Message, "");
             }
             finally
             {
                 progresspanel.Visible = false;
-                // The status text says the data was fetched even when the load failed.
-                SetStatus("Data hentet...", true);
             }
         }
 

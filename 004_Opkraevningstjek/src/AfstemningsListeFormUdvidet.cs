@@ -478,12 +478,7 @@ namespace Opkraevningstjek
             }
         }
 
-        /// <summary>
-        /// This is async void, so callers cannot await it. It returns to the caller at its first
-        /// await, and any exception after that goes to the synchronization context instead of the
-        /// caller.
-        /// </summary>
-        private async void HentData()
+        private async Task HentData()
         {
             CreateDisplayFields();
             LavKolonner();
@@ -512,6 +507,7 @@ namespace Opkraevningstjek
             try
             {
                 datagridctrl1.DataSource = _godkendelsesDisplayData;
+                datagridctrl1.RefreshDataSource();
             }
             finally
             {
@@ -575,21 +571,23 @@ namespace Opkraevningstjek
             list.Add(field);
         }
 
-        private void barButtonItem1_ItemClick(object sender, ItemClickEventArgs e)
+        private async void barButtonItem1_ItemClick(object sender, ItemClickEventArgs e)
         {
             progressPanel1.Caption = "Vent venligst";
             progressPanel1.Description = "Henter data...";
             progresspanel.Visible = true;
             try
             {
-                // HentData returns at its first await. The finally block below therefore runs, and
-                // the status is set, while the query may still be in progress.
-                HentData();
+                await HentData();
+                SetStatus("Data hentet...", true);
+            }
+            catch (Exception ex)
+            {
+                Dialogs.ErrorBox(ex.Message, "");
             }
             finally
             {
                 progresspanel.Visible = false;
-                SetStatus("Data hentet...", true);
             }
         }
 
