@@ -444,6 +444,7 @@ namespace Opkraevningstjek
             OrdinaerPrDatoEngang.AppendLine("                       AND  StartDato        <= @Dato");
             OrdinaerPrDatoEngang.AppendLine("                       AND  @Dato <= COALESCE(SlutDato, @Dato)");
             OrdinaerPrDatoEngang.AppendLine("                       AND  BogforingsNiveau  = 14");
+            OrdinaerPrDatoEngang.AppendLine("                       AND  TilknytNiveau     = 14");
             OrdinaerPrDatoEngang.AppendLine("                       AND  EngangsOpkrJN     = 'J'))");
             OrdinaerPrDatoEngang.AppendLine("  ");
             // Only the latest-starting one-off line per type and link level active on @Dato is

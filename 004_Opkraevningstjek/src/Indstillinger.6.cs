@@ -122,7 +122,7 @@ namespace Opkraevningstjek
             // The amount falls due only in months whose month number matches the start month of
             // the billing standard, stepped in twos with modulo 12. For example, with @fradato in
             // July the set is 7, 9, 11, 1, 3, 5. Every other month returns 0.
-            sb.AppendLine("\t\t\tWHEN DATEPART(month, @Opkrstdstartdato) IN(((DATEPART(month, @fradato) + 0) % 12), ((DATEPART(month, @fradato) + 2) % 12), ((DATEPART(month, @fradato) + 4) % 12), ((DATEPART(month, @fradato) + 6) % 12), ((DATEPART(month, @fradato) + 8) % 12), ((DATEPART(month, @fradato) + 10) % 12))");
+            sb.AppendLine("\t\t\tWHEN DATEPART(month, @Opkrstdstartdato) % 12 IN(((DATEPART(month, @fradato) + 0) % 12), ((DATEPART(month, @fradato) + 2) % 12), ((DATEPART(month, @fradato) + 4) % 12), ((DATEPART(month, @fradato) + 6) % 12), ((DATEPART(month, @fradato) + 8) % 12), ((DATEPART(month, @fradato) + 10) % 12))");
             sb.AppendLine("\t\t\tTHEN \t\t\t");
             sb.AppendLine("\t\t\t     dbo.DSBolig_LejerOrdinaerPrDato(@SelskabNr, @EjendomNr, @LejemaalNr, @LejerNr, @fradato, @periodefradato, COALESCE(@OpkrStdAntalTerminer, 12), @OpkrTypeNr, NULL, @RealiseretJN)");
             sb.AppendLine("\t\t\t\t *");
@@ -177,7 +177,7 @@ namespace Opkraevningstjek
             sb.AppendLine("\t\t\tCASE");
             // For quarterly billing the month offsets are 0, 3, 6 and 9. For example, with
             // @fradato in February the set is 2, 5, 8, 11.
-            sb.AppendLine("\t\t\t\t\t WHEN DATEPART(month, @Opkrstdstartdato) IN(((DATEPART(month, @fradato) + 0) % 12), ((DATEPART(month, @fradato) + 3) % 12), ((DATEPART(month, @fradato) + 6) % 12), ((DATEPART(month, @fradato) + 9) % 12))");
+            sb.AppendLine("\t\t\t\t\t WHEN DATEPART(month, @Opkrstdstartdato) % 12 IN(((DATEPART(month, @fradato) + 0) % 12), ((DATEPART(month, @fradato) + 3) % 12), ((DATEPART(month, @fradato) + 6) % 12), ((DATEPART(month, @fradato) + 9) % 12))");
             sb.AppendLine("\t\t\t\t\t   THEN dbo.DSBolig_LejerOrdinaerPrDato(@SelskabNr, @EjendomNr, @LejemaalNr, @LejerNr, @fradato,@periodefradato, COALESCE(@OpkrStdAntalTerminer, 12), @OpkrTypeNr, NULL, @RealiseretJN)*");
             sb.AppendLine("\t\t\t\t\t       (CASE WHEN COALESCE(@FraFlytFrigordato, @periodetildato) < @periodetildato THEN ");
             sb.AppendLine("\t\t\t\t\t\t\t\t(CASE COALESCE(");
@@ -220,7 +220,7 @@ namespace Opkraevningstjek
             sb.AppendLine("\t\tSET @result =  CASE");
             // For billing in thirds of a year the month offsets are 0, 4 and 8. For example, with
             // @fradato in January the set is 1, 5, 9.
-            sb.AppendLine("\t\t\t\t\t WHEN DATEPART(month, @Opkrstdstartdato) IN(((DATEPART(month, @fradato) + 0) % 12), ((DATEPART(month, @fradato) + 4) % 12), ((DATEPART(month, @fradato) + 8) % 12))");
+            sb.AppendLine("\t\t\t\t\t WHEN DATEPART(month, @Opkrstdstartdato) % 12 IN(((DATEPART(month, @fradato) + 0) % 12), ((DATEPART(month, @fradato) + 4) % 12), ((DATEPART(month, @fradato) + 8) % 12))");
             sb.AppendLine("\t\t\t\t\t THEN dbo.DSBolig_LejerOrdinaerPrDato(@SelskabNr, @EjendomNr, @LejemaalNr, @LejerNr, @fradato,@periodefradato, COALESCE(@OpkrStdAntalTerminer, 12), @OpkrTypeNr, NULL ,@RealiseretJN)");
             sb.AppendLine("\t\t\t\t\t *");
             sb.AppendLine("\t\t\t\t\t       (CASE WHEN COALESCE(@FraFlytFrigordato, @periodetildato) < @periodetildato THEN ");
@@ -264,7 +264,7 @@ namespace Opkraevningstjek
             sb.AppendLine("\t\tSET @result = CASE");
             // For half-yearly billing the month offsets are 0 and 6. For example, with @fradato in
             // March the set is 3, 9.
-            sb.AppendLine("\t\t\t\t\t WHEN DATEPART(month, @Opkrstdstartdato) IN(((DATEPART(month, @fradato) + 0) % 12), ((DATEPART(month, @fradato) + 6) % 12))");
+            sb.AppendLine("\t\t\t\t\t WHEN DATEPART(month, @Opkrstdstartdato) % 12 IN(((DATEPART(month, @fradato) + 0) % 12), ((DATEPART(month, @fradato) + 6) % 12))");
             sb.AppendLine("\t\t\t\t\t THEN dbo.DSBolig_LejerOrdinaerPrDato(@SelskabNr, @EjendomNr, @LejemaalNr, @LejerNr, @fradato,@periodefradato, COALESCE(@OpkrStdAntalTerminer, 12), @OpkrTypeNr, NULL, @RealiseretJN)*");
             sb.AppendLine("\t\t\t\t\t       (CASE WHEN COALESCE(@FraFlytFrigordato, @periodetildato) < @periodetildato THEN ");
             sb.AppendLine("\t\t\t\t\t\t\t\t(CASE COALESCE(");
