@@ -22,14 +22,14 @@ namespace Opkraevningstjek
             var ejendomProcedureHandling =   SettingsExists(Ejendomstoredprocedurename, "P", "--Version012");
             var lejerProcedureHandling = SettingsExists(Lejerstoredprocedurename, "P", LejerstoredprocedurenameVersion);
             var valdafenBeforeProcedureHandling = SettingsExists(LejerSaldoBefore, "FN", "--Version003");
-            var varsletFunkProcedureHandling = SettingsExists(VarsletFunk, "FN", "--Version011");
+            var varsletFunkProcedureHandling = SettingsExists(VarsletFunk, "FN", "--Version012");
             var engangVarsletFunkProcedureHandling = SettingsExists(VarsletEngangFunk, "FN", "--Version008");
             var varsletLejerFunkProcedureHandling = SettingsExists(VarsletLejerFunk, "FN", "--Version002");
             var varsletLejerEngangFunkProcedureHandling = SettingsExists(VarsletLejerEngangFunk, "FN", "--Version001");
-            var engangFunkProcedureHandling = SettingsExists(EngangFunk, "FN", "--Version008");
-            var engangLejerFunkProcedureHandling = SettingsExists(LejerEngangFunk, "FN", "--Version001");
-            var ordinaerFunkProcedureHandling = SettingsExists(OrdinaerFunk, "FN", "--Version010");
-            var lejerOrdinaerFunkProcedureHandling = SettingsExists(LejerOrdinaerFunk, "FN", "--Version001");
+            var engangFunkProcedureHandling = SettingsExists(EngangFunk, "FN", "--Version009");
+            var engangLejerFunkProcedureHandling = SettingsExists(LejerEngangFunk, "FN", "--Version002");
+            var ordinaerFunkProcedureHandling = SettingsExists(OrdinaerFunk, "FN", "--Version011");
+            var lejerOrdinaerFunkProcedureHandling = SettingsExists(LejerOrdinaerFunk, "FN", "--Version002");
             var autoreguleringFunkProcedureHandling = SettingsExists(AutoreguleringFunk, "FN", "--Version001");
             // This version comes from a shared value that GetGodkendJaNejSql also writes into the
             // function text, so the check and the generated text cannot drift apart.

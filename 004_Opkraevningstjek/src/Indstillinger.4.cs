@@ -7,7 +7,7 @@ namespace Opkraevningstjek
             System.Text.StringBuilder OrdinaerPrDatoFunc = new System.Text.StringBuilder();
             // This marker is the first line of the generated text, so anything that reads the
             // function's text back sees it before CREATE FUNCTION.
-            OrdinaerPrDatoFunc.AppendLine("--Version010");
+            OrdinaerPrDatoFunc.AppendLine("--Version011");
             OrdinaerPrDatoFunc.AppendLine("CREATE FUNCTION [dbo].[DSBolig_LejerOrdinaerPrDato](");
             OrdinaerPrDatoFunc.AppendLine(" @SelskabNr INT,");
             OrdinaerPrDatoFunc.AppendLine("  @EjendomNr INT,");
@@ -187,7 +187,7 @@ namespace Opkraevningstjek
         private string GetLejerOrdinaerPrDato()
         {
             System.Text.StringBuilder LejerOrdinaerPrDatoFunc = new System.Text.StringBuilder();
-            LejerOrdinaerPrDatoFunc.AppendLine("--Version001");
+            LejerOrdinaerPrDatoFunc.AppendLine("--Version002");
             LejerOrdinaerPrDatoFunc.AppendLine("CREATE FUNCTION [dbo].[DSBolig_KunLejerOrdinaerPrDato](");
             LejerOrdinaerPrDatoFunc.AppendLine(" @SelskabNr INT,");
             LejerOrdinaerPrDatoFunc.AppendLine("  @EjendomNr INT,");
@@ -342,7 +342,7 @@ namespace Opkraevningstjek
         private string GetEngangOrdinaerPrDato()
         {
             System.Text.StringBuilder OrdinaerPrDatoEngang = new System.Text.StringBuilder();
-            OrdinaerPrDatoEngang.AppendLine("--Version008");
+            OrdinaerPrDatoEngang.AppendLine("--Version009");
             OrdinaerPrDatoEngang.AppendLine("Create FUNCTION [dbo].[DsBolig_LejerOrdinaerEngangPrDato](");
             OrdinaerPrDatoEngang.AppendLine("  @SelskabNr INT,");
             OrdinaerPrDatoEngang.AppendLine("  @EjendomNr INT,");

@@ -14,7 +14,7 @@ namespace Opkraevningstjek
         {
             StringBuilder script = new StringBuilder();
 
-            script.AppendLine("--Version001");
+            script.AppendLine("--Version002");
             script.AppendLine("Create FUNCTION [dbo].[DsBolig_KunLejerOrdinaerEngangPrDato](");
             script.AppendLine("  @SelskabNr INT,");
             script.AppendLine("  @EjendomNr INT,");

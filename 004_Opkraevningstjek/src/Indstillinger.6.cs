@@ -8,7 +8,7 @@ namespace Opkraevningstjek
         private string GetVarsletFunkSql()
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            sb.AppendLine("--Version011");
+            sb.AppendLine("--Version012");
             sb.AppendLine("CREATE FUNCTION [dbo].[Dsfn_GetVarling]");
             sb.AppendLine("(@SelskabNr            INT, ");
             sb.AppendLine("                                @EjendomNr            INT, ");

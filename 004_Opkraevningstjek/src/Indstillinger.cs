@@ -48,7 +48,7 @@ namespace Opkraevningstjek
         public const string LejerOrdinaerFunk = "DSBolig_KunLejerOrdinaerPrDato";
         private const string AutoreguleringFunkVersion = "--Version001";
         public const string AutoreguleringFunk = "Dsfn_GetAutoregulering";
-        private const string GodkendJaNejFunkVersion = "--Version004";
+        private const string GodkendJaNejFunkVersion = "--Version005";
         public const string GodkendJaNejFunk = "Dsfn_GetGodkendFromOpkraevning";
         public const string GetYdelseFromLaanVersion = "--Version001";
         public const string GetYdelseFromLaanFunk = "DSBolig_LaanPrDato";
