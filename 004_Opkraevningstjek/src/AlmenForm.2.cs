@@ -429,6 +429,10 @@ namespace Opkraevningstjek
                 _valgtmaaned = Convert.ToInt32(maanededt.EditValue);
                 await HentData();
             }
+            catch (Exception ex)
+            {
+                KonvUiToolbox.Dialogs.ErrorBox(ex.Message, "");
+            }
             finally
             {
                 progresspanel.Visible = false;

@@ -911,6 +911,10 @@ namespace Opkraevningstjek
 
 				await HentData(medforfald, prboligtype, prterminer);
 			}
+			catch (Exception ex)
+			{
+				Dialogs.ErrorBox(ex.Message, "");
+			}
 			finally
 			{
 				progresspanel.Visible = false;
