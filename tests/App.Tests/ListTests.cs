@@ -143,6 +143,10 @@ namespace App.Tests
                     Klik(tabel, 1);
                     Klik(form, "fjerngodkendbtn", Svar());
                     Assert.Equal(new[] { "10||||", "20|JENS|Også opkrævning||", "30|JENS|Ny||" }, _app.Rows(godkendelser));
+                    // Approved for both collection and the calculation.
+                    AcceptClass.SaveAcceptanceBefore(db, 1, 20, "ANNE", new DateTime(2024, 4, 3), "Beregnet", 2024, 3);
+                    Hent(form, 2024, 3);
+                    Assert.Contains("Godkendt til opkrævning og boligberegning.|20", Raekker(Tabeller(form)[0], "Godkendelsesstatus", "Ejendomnr"));
                 }
             });
         }
