@@ -73,7 +73,7 @@ INSERT INTO FaellesOpdateringLeases (Sel, Afd, Lejemaal, Indflyt) VALUES (1, 1, 
                 var board = new List<KeyValuePair<string, TuObjektMappe>>
                     { Pair(Settings("Indstillinger", "-")), Pair(Component("Fase1", "TGuideFase", Item("Done", Brconsts.BrTypeBooleanFalse, false))) };
                 var boards = new List<List<KeyValuePair<string, TuObjektMappe>>> { board };
-                const string settings = "Brev1BrevNr=3\r\nDigitalSignaturBenyttes=J\r\n";
+                const string settings = "Brev1BrevNr=3\r\nDigitalSignaturBenyttes=J\r\nEmne=Ny lejer\r\n";
 
                 Assert.Equal("Forretningsgang nu oprettet.", reader.CopyToDatabase(settings, board, boards, 300, "235", "Indflytning"));
                 Assert.Equal("Databasen er nu opdateret.", reader.CopyToDatabase(settings, board, boards, 300, "235", "Indflytning"));
@@ -83,6 +83,7 @@ INSERT INTO FaellesOpdateringLeases (Sel, Afd, Lejemaal, Indflyt) VALUES (1, 1, 
                 Assert.Equal("TGuideFase", loaded[0][1].ForrStatDataList.ClassName);
 
                 loaded[0].ChangeValue("Brev1BrevNr", "5");
+                loaded[0].ChangeValue("Emne", "Velkommen");
                 reader.Save(loaded, 300);
                 reader.CreateCopy(reader.LoadById(300), 301, "236", "Kopi");
 
@@ -90,6 +91,7 @@ INSERT INTO FaellesOpdateringLeases (Sel, Afd, Lejemaal, Indflyt) VALUES (1, 1, 
                 var definition = new ForretningsgangDefinition(sql.ConnectionString);
                 definition.LoadById(301);
                 Assert.Equal("5", definition.DefinitionData[0].GetValue("Brev1BrevNr", "0"));
+                Assert.Equal("Velkommen", definition.DefinitionData[0].GetValue("Emne", ""));
                 Assert.Equal("true", definition.DefinitionData[0].GetValue("DigitalSignaturBenyttes", "N"));
                 Assert.Equal(false, definition.DefinitionData[0][1].ForrStatDataList.Single().PropValue);
             }
@@ -174,6 +176,11 @@ INSERT INTO FaellesOpdateringLeases (Sel, Afd, Lejemaal, Indflyt) VALUES (1, 1, 
                 Assert.Equal(MoveIn, values["BogforFraflytterDato"]);
                 Assert.Equal(new Dictionary<string, object> { ["Done"] = false }, Values(Guide(forrStat, id), "Fase1"));
                 Assert.Equal("Tekst=0\r\nStatusSLVersion=2\r\n", Guide(forrStat, id).First(m => m.Id == "Noter").Data);
+                // The stored archive is written back whole and reads back the same.
+                var stored = forrStat.LoadForrStatById(id);
+                var copy = new ForrstatData();
+                copy.LoadFromStream(stored.Save());
+                Assert.Equal(stored.Select(p => p.Key + "=" + p.Value.Data), copy.Select(p => p.Key + "=" + p.Value.Data));
 
                 Assert.True(guide.UpdateLetter(lejerId, 3, new DateTime(2024, 4, 2)));
                 Assert.False(guide.UpdateLetter(lejerId, 21, new DateTime(2024, 4, 2)));
