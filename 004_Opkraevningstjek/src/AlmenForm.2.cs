@@ -251,6 +251,7 @@ namespace Opkraevningstjek
 
         private void selskabercb_SelectedIndexChanged(object sender, EventArgs e)
         {
+            selskabCb.EditValue = ((DevExpress.XtraEditors.BaseEdit)sender).EditValue;
             VisEjendomme();
         }
         private void MakeTitle(string title, int aar, int maaned, bool gl)
@@ -427,6 +428,10 @@ namespace Opkraevningstjek
                 _valgtaar = Convert.ToInt32(aaredt.EditValue);
                 _valgtmaaned = Convert.ToInt32(maanededt.EditValue);
                 await HentData();
+            }
+            catch (Exception ex)
+            {
+                KonvUiToolbox.Dialogs.ErrorBox(ex.Message, "");
             }
             finally
             {

@@ -608,6 +608,7 @@ namespace Opkraevningstjek
 
 		private void selskabercb_SelectedIndexChanged(object sender, EventArgs e)
 		{
+			selskabCb.EditValue = ((DevExpress.XtraEditors.BaseEdit)sender).EditValue;
 			// Der er ændret selskab. Find evt ejendomme.
 			VisEjendomme();
 		}
@@ -909,6 +910,10 @@ namespace Opkraevningstjek
 				_valgtmaaned = Convert.ToInt32(maanededt.EditValue);
 
 				await HentData(medforfald, prboligtype, prterminer);
+			}
+			catch (Exception ex)
+			{
+				Dialogs.ErrorBox(ex.Message, "");
 			}
 			finally
 			{

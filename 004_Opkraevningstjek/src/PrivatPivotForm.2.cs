@@ -200,6 +200,7 @@ namespace Opkraevningstjek
 
         private void selskabercb_SelectedIndexChanged(object sender, EventArgs e)
         {
+            selskabCb.EditValue = ((DevExpress.XtraEditors.BaseEdit)sender).EditValue;
             VisEjendomme();
         }
 
@@ -513,6 +514,10 @@ namespace Opkraevningstjek
                 _valgtaar = Convert.ToInt32(aaredt.EditValue);
                 _valgtmaaned = Convert.ToInt32(maanededt.EditValue);
                 await HentData(medforfald, prboligtype, prterminer);
+            }
+            catch (Exception ex)
+            {
+                KonvUiToolbox.Dialogs.ErrorBox(ex.Message, "");
             }
             finally
             {
