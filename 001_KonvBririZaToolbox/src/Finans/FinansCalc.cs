@@ -38,30 +38,23 @@ namespace KonvBririZaToolbox.Finans
             sqlQuery.AppendLine(String.Format("            where fa.FinSelskabNr = {0} and fa.Datofra <= @fromDate order by fa.Datofra desc)", finSelskabNr));
             sqlQuery.AppendLine("                      end ");
             
-            try
+            using (var connection = new SqlConnection(connectionString))
             {
-                using (var connection = new SqlConnection(connectionString))
+                var objCmd = new SqlCommand(sqlQuery.ToString(), connection);
+                // A null art is sent as DBNull, and "P.Art = NULL" matches no rows, so the
+                // result is 0.
+                objCmd.Parameters.Add("@art", SqlDbType.VarChar).Value = (object)art ?? DBNull.Value;
+                objCmd.Parameters.Add("@fromDate", SqlDbType.DateTime).Value = fromDate;
+                connection.Open();
+                using (var reader = objCmd.ExecuteReader())
                 {
-                    var objCmd = new SqlCommand(sqlQuery.ToString(), connection);
-                    // A null art is sent as DBNull, and "P.Art = NULL" matches no rows, so the
-                    // result is 0.
-                    objCmd.Parameters.Add("@art", SqlDbType.VarChar).Value = (object)art ?? DBNull.Value;
-                    objCmd.Parameters.Add("@fromDate", SqlDbType.DateTime).Value = fromDate;
-                    connection.Open();
-                    using (var reader = objCmd.ExecuteReader())
+                    if (reader.Read())
                     {
-                        if (reader.Read())
-                        {
-                            // Any failure, including a bad connection string, is passed on to
-                            // the caller, so an error is never mistaken for a true zero balance.
-                            result = reader.GetDecimal(0);
-                        }
+                        // Any failure, including a bad connection string, is passed on to
+                        // the caller, so an error is never mistaken for a true zero balance.
+                        result = reader.GetDecimal(0);
                     }
                 }
-            }
-            catch
-            {
-                throw;
             }
 
             return result;
@@ -94,27 +87,20 @@ namespace KonvBririZaToolbox.Finans
             sqlQuery.AppendLine(String.Format("            where fa.FinSelskabNr = {0} and fa.Datofra <= @fromDate order by fa.Datofra desc)", finSelskabNr));
             sqlQuery.AppendLine("                      end ");
             
-            try
+            using (var connection = new SqlConnection(connectionString))
             {
-                using (var connection = new SqlConnection(connectionString))
+                var objCmd = new SqlCommand(sqlQuery.ToString(), connection);
+                objCmd.Parameters.Add("@art", SqlDbType.VarChar).Value = (object)art ?? DBNull.Value;
+                objCmd.Parameters.Add("@toDate", SqlDbType.DateTime).Value = todate;
+                objCmd.Parameters.Add("@fromDate", SqlDbType.DateTime).Value = fromdate;
+                connection.Open();
+                using (var reader = objCmd.ExecuteReader())
                 {
-                    var objCmd = new SqlCommand(sqlQuery.ToString(), connection);
-                    objCmd.Parameters.Add("@art", SqlDbType.VarChar).Value = (object)art ?? DBNull.Value;
-                    objCmd.Parameters.Add("@toDate", SqlDbType.DateTime).Value = todate;
-                    objCmd.Parameters.Add("@fromDate", SqlDbType.DateTime).Value = fromdate;
-                    connection.Open();
-                    using (var reader = objCmd.ExecuteReader())
+                    if (reader.Read())
                     {
-                        if (reader.Read())
-                        {
-                            result = reader.GetDecimal(0);
-                        }
+                        result = reader.GetDecimal(0);
                     }
                 }
-            }
-            catch
-            {
-                throw;
             }
 
             return result;
