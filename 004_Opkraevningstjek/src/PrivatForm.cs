@@ -2070,7 +2070,7 @@ namespace Opkraevningstjek
 					ValgtMaaned = _valgtmaaned
 				};
 
-				var saveSerializer = CreateDefaultXmlSerializer(typeof(SaveData));
+				var saveSerializer = CreateDefaultXmlSerializer(typeof(SaveDataTable));
 
 				using (var sw = XmlWriter.Create(saveDataDialog.FileName))
 				{
