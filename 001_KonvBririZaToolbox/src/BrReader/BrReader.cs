@@ -137,16 +137,16 @@ namespace KonvBririZaToolbox.BrReader
         /// </summary>
         public void WriteToTemporaryTable(List<KeyValuePair<string, TuObjektMappe>> list2, int id)
         {
-            StringBuilder id1 = new StringBuilder("");
-            StringBuilder id2 = new StringBuilder("");
+            StringBuilder noegler = new StringBuilder("");
+            StringBuilder vaerdier = new StringBuilder("");
             int antal = 0;
 
             foreach (KeyValuePair<string, string> item in list2[0].Value.DataList)
             {
-                id1.Append(item.Key);
-                id1.Append(";::;");
-                id2.Append(item.Value);
-                id2.Append(";::;");
+                noegler.Append(item.Key);
+                noegler.Append(";::;");
+                vaerdier.Append(item.Value);
+                vaerdier.Append(";::;");
                 antal++;
             }
 
@@ -171,8 +171,8 @@ namespace KonvBririZaToolbox.BrReader
                 SqlCommand ccmd = new SqlCommand(createTableStr, dbCon);
                 ccmd.ExecuteNonQuery();
 
-                SqlParameter col1 = new SqlParameter("Col1", System.Data.SqlDbType.NVarChar) {Value = id1.ToString()};
-                SqlParameter col2 = new SqlParameter("Col2", System.Data.SqlDbType.NVarChar) { Value = id2.ToString() };
+                SqlParameter col1 = new SqlParameter("Col1", System.Data.SqlDbType.NVarChar) {Value = noegler.ToString()};
+                SqlParameter col2 = new SqlParameter("Col2", System.Data.SqlDbType.NVarChar) { Value = vaerdier.ToString() };
                 SqlParameter antalCol = new SqlParameter("Antal", System.Data.SqlDbType.Int) { Value = antal };
 
                 SqlCommand iccmd = new SqlCommand(insertBackupStr, dbCon);
@@ -705,7 +705,7 @@ namespace KonvBririZaToolbox.BrReader
 
         public void ChangeValue(string gruppe ,string property, string newvalue)
         {
-            KeyValuePair<string,TuObjektMappe> tem  = this.FirstOrDefault(d => d.Key.Equals(gruppe));
+            KeyValuePair<string,TuObjektMappe> fundetGruppe  = this.FirstOrDefault(d => d.Key.Equals(gruppe));
          
         }
 

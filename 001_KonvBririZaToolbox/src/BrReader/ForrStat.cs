@@ -537,7 +537,7 @@ namespace KonvBririZaToolbox.BrReader
 				{
 					using (var transaction = connection.BeginTransaction())
 					using (var insertCmd = connection.CreateCommand())
-					using (var findkage = connection.CreateCommand())
+					using (var findLejerCmd = connection.CreateCommand())
 					using (var cmd = connection.CreateCommand())
 					{
                        
@@ -545,20 +545,20 @@ namespace KonvBririZaToolbox.BrReader
 
 
 						var lejerId = 0;
-						var LejerNr = 0;
+						var nyLejerNr = 0;
 						// All tenant work here runs inside the same transaction as the guide
 						// insert. A thrown exception leaves the transaction uncommitted, so
 						// neither row is kept.
 						if (!onlyCreateGuide)
 						{
-						findkage.Transaction = transaction;
-						findkage.CommandText =
+						findLejerCmd.Transaction = transaction;
+						findLejerCmd.CommandText =
 							"select top 1 lejernr, lejerStatus from Lejer (NOLOCK) WHERE SelskabNr = @SelskabNr AND EjendomNr = @EjendomNr AND LejemaalNr = @LejemaalNr order by LejerNr desc";
-						findkage.Parameters.AddWithValue("SelskabNr", selskabNr);
-						findkage.Parameters.AddWithValue("EjendomNr", ejendomNr);
-						findkage.Parameters.AddWithValue("LejemaalNr", lejemaalNr);
+						findLejerCmd.Parameters.AddWithValue("SelskabNr", selskabNr);
+						findLejerCmd.Parameters.AddWithValue("EjendomNr", ejendomNr);
+						findLejerCmd.Parameters.AddWithValue("LejemaalNr", lejemaalNr);
 
-						var reader = findkage.ExecuteReader();
+						var reader = findLejerCmd.ExecuteReader();
 						if (reader.Read())
 							{
 								int tomgangsleajernr = reader.GetInt32(0);
@@ -575,7 +575,7 @@ namespace KonvBririZaToolbox.BrReader
 									var koder=new Kode.Koder(_connectionString);
 									var kode=koder.GetKoderByKodeId(tomgangsleajerstatus);
 									if (kode.KodeTabelGruppe == 1)
-										LejerNr = tomgangsleajernr + 1;
+										nyLejerNr = tomgangsleajernr + 1;
 									else
 										throw new Exception($"Aktuelle Lejer '{selskabNr}-{ejendomNr}-{lejemaalNr}-{tomgangsleajernr}{Environment.NewLine}'skal være tomgang, aktuelt '{kode.KodeTekst}'");
                                 }
@@ -595,7 +595,7 @@ namespace KonvBririZaToolbox.BrReader
 						insertCmd.Parameters.AddWithValue("SelskabNr", selskabNr);
 						insertCmd.Parameters.AddWithValue("EjendomNr", ejendomNr);
 						insertCmd.Parameters.AddWithValue("LejemaalNr", lejemaalNr);
-						insertCmd.Parameters.AddWithValue("LejerNr", LejerNr);
+						insertCmd.Parameters.AddWithValue("LejerNr", nyLejerNr);
 						insertCmd.Parameters.AddWithValue("IndflytDato", indflytDato);
 						insertCmd.Parameters.AddWithValue("LejerStatusGruppe", lejerstatus);
 
@@ -725,16 +725,16 @@ namespace KonvBririZaToolbox.BrReader
 
 		        var lejerId = 0;
 		        var tomgangslerid = 0;
-		        var LejerNr = 0;
-		        using (var findkage = connection.CreateCommand())
+		        var nyLejerNr = 0;
+		        using (var findLejerCmd = connection.CreateCommand())
 		        {
-		            findkage.CommandText =
+		            findLejerCmd.CommandText =
 		                "select top 1 lejerid, lejernr, lejerStatus from Lejer (NOLOCK) WHERE SelskabNr = @SelskabNr AND EjendomNr = @EjendomNr AND LejemaalNr = @LejemaalNr order by LejerNr desc";
-		            findkage.Parameters.AddWithValue("SelskabNr", selskabNr);
-		            findkage.Parameters.AddWithValue("EjendomNr", ejendomNr);
-		            findkage.Parameters.AddWithValue("LejemaalNr", lejemaalNr);
+		            findLejerCmd.Parameters.AddWithValue("SelskabNr", selskabNr);
+		            findLejerCmd.Parameters.AddWithValue("EjendomNr", ejendomNr);
+		            findLejerCmd.Parameters.AddWithValue("LejemaalNr", lejemaalNr);
 
-		            var reader = findkage.ExecuteReader();
+		            var reader = findLejerCmd.ExecuteReader();
 		            if (reader.Read())
 		            {
 		                int oldlejernr = reader.GetInt32(1);
@@ -758,9 +758,9 @@ namespace KonvBririZaToolbox.BrReader
 		                    if (!new[] {2, 3}.Contains(kode.KodeTabelGruppe))
 		                        throw new Exception(
 		                            $"Aktuelle Lejer '{selskabNr}-{ejendomNr}-{lejemaalNr}-{oldlejernr}{Environment.NewLine}'skal være boende, aktuelt '{kode.KodeTekst}'");
-		                    // LejerNr is computed here but never inserted in this overload. Only
+		                    // nyLejerNr is computed here but never inserted in this overload. Only
 		                    // the guide row below is written.
-		                    LejerNr = oldlejernr + 1;
+		                    nyLejerNr = oldlejernr + 1;
 		                    lejerId = 0;
 		                }
 		                else

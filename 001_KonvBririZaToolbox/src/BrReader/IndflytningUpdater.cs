@@ -50,10 +50,10 @@ namespace KonvBririZaToolbox.BrReader
         /// </summary>
         public string CreateUpdateData(int forrstatid)
         {
-            BrReader loadforr = new BrReader(_server, _database, _user, _psw, _integrated);
-            // Only the first loaded record is used; an empty result throws on l[0].
-            var l = loadforr.LoadforrDefByForrStatId(forrstatid);
-            _brData = l[0];
+            BrReader brReader = new BrReader(_server, _database, _user, _psw, _integrated);
+            // Only the first loaded record is used; an empty result throws on brDatas[0].
+            var brDatas = brReader.LoadforrDefByForrStatId(forrstatid);
+            _brData = brDatas[0];
             StringBuilder data = new StringBuilder("");
             // Brev
             data.Append(GetValue("Brev1Nr", "0", "Brev1BrevNr"));

@@ -110,11 +110,11 @@ namespace KonvBririZaToolbox.BrReader
         public DataList ReadForrStream(MemoryStream nyobjektStream)
         {
             nyobjektStream.Seek(0, SeekOrigin.Begin);
-            // StreamReadByte reverses its bytes and this reverses them again, so strp1 keeps
+            // StreamReadByte reverses its bytes and this reverses them again, so header keeps
             // stream order, e.g. "TPF0".
-            byte[] p1 = ValdafenDelphiSysStream.StreamReadByte(nyobjektStream, 4);
-            string strp1 = System.Text.Encoding.GetEncoding(1252).GetString(ValdafenDelphiSysStream.ReverseBytes(p1));
-            if (strp1.ToLower().Equals("tpf0"))
+            byte[] headerBytes = ValdafenDelphiSysStream.StreamReadByte(nyobjektStream, 4);
+            string header = System.Text.Encoding.GetEncoding(1252).GetString(ValdafenDelphiSysStream.ReverseBytes(headerBytes));
+            if (header.ToLower().Equals("tpf0"))
             {
                 return ReadForrStreamClass(nyobjektStream);
             }
@@ -140,61 +140,61 @@ namespace KonvBririZaToolbox.BrReader
             while (objektStream.Position < objektStream.Length)
             {
                 // An empty property name marks the end of the property list.
-                string si = ValdafenDelphiSysStream.StreamReadStr8(objektStream);
-                if (string.IsNullOrEmpty(si))
+                string propName = ValdafenDelphiSysStream.StreamReadStr8(objektStream);
+                if (string.IsNullOrEmpty(propName))
                 {
                     break;
                 }
-                byte b = ValdafenDelphiSysStream.StreamReadByte(objektStream);
+                byte propType = ValdafenDelphiSysStream.StreamReadByte(objektStream);
                 // numerical value indicating string/int etc
-                switch ((Brconsts)b)
+                switch ((Brconsts)propType)
                 {
                     // Reads no value bytes.
                     case Brconsts.BrTypeNull:
-                        if (!string.IsNullOrEmpty(si))
-                            output.Add(new DataItem() { PropName = si, PropType = b, PropValue = null });
+                        if (!string.IsNullOrEmpty(propName))
+                            output.Add(new DataItem() { PropName = propName, PropType = propType, PropValue = null });
                         break;
                     case Brconsts.BrTypeByte:
                         // byte
                         byte bs = ValdafenDelphiSysStream.StreamReadByte(objektStream);
                         // 255 is stored as -1, matching the writer, which emits 255 for -1.
                         if (bs == 255)
-                            output.Add(new DataItem() { PropName = si, PropType = b, PropValue = -1 });
+                            output.Add(new DataItem() { PropName = propName, PropType = propType, PropValue = -1 });
                         else
-                            output.Add(new DataItem() { PropName = si, PropType = b, PropValue = bs });
+                            output.Add(new DataItem() { PropName = propName, PropType = propType, PropValue = bs });
                         break;
                     case Brconsts.BrTypeInteger16:
                         // integer16
                         short i16 = ValdafenDelphiSysStream.StreamReadInteger16(objektStream);
-                        output.Add(new DataItem() { PropName = si, PropType = b, PropValue = i16 });
+                        output.Add(new DataItem() { PropName = propName, PropType = propType, PropValue = i16 });
                         break;
                     case Brconsts.BrTypeInteger:
                         // integer
                         int i32 = ValdafenDelphiSysStream.StreamReadInteger(objektStream);
-                        output.Add(new DataItem() { PropName = si, PropType = b, PropValue = i32 });
+                        output.Add(new DataItem() { PropName = propName, PropType = propType, PropValue = i32 });
                         break;
                     case Brconsts.BrTypeDateTime:
                         // oankdato, dato
                         byte[] date2byte = ValdafenDelphiSysStream.StreamReadByte(objektStream, 10);
                         byte[] date2 = {date2byte[0], date2byte[1], date2byte[2], date2byte[3]};
                         ushort days = BitConverter.ToUInt16(ValdafenDelphiSysStream.ReverseBytes(date2), 0);
-                        output.Add(new DataItem() { PropName = si, PropType = b, PropValue = DateTime.FromOADate(days) });
+                        output.Add(new DataItem() { PropName = propName, PropType = propType, PropValue = DateTime.FromOADate(days) });
                         break;
                     case Brconsts.BrTypeString8:
                         // streng
                         string ss = ValdafenDelphiSysStream.StreamReadStr8(objektStream);
-                        output.Add(new DataItem() { PropName = si, PropType = b, PropValue = ss });
+                        output.Add(new DataItem() { PropName = propName, PropType = propType, PropValue = ss });
                         break;
                     case Brconsts.BrTypeString8A:
                         // ascii
                         string sa = ValdafenDelphiSysStream.StreamReadStr8(objektStream);
-                        output.Add(new DataItem() { PropName = si, PropType = b, PropValue = sa });
+                        output.Add(new DataItem() { PropName = propName, PropType = propType, PropValue = sa });
                         break;
                     case Brconsts.BrTypeBooleanFalse:
-                        output.Add(new DataItem() { PropName = si, PropType = b, PropValue = false });
+                        output.Add(new DataItem() { PropName = propName, PropType = propType, PropValue = false });
                         break;
                     case Brconsts.BrTypeBooleanTrue:
-                        output.Add(new DataItem() { PropName = si, PropType = b, PropValue = true });
+                        output.Add(new DataItem() { PropName = propName, PropType = propType, PropValue = true });
                         break;
                     case Brconsts.BrTypeOaDate:
                         // Takes 8 bytes, unlike the 10 for BrTypeDateTime; the day count is read
@@ -202,15 +202,15 @@ namespace KonvBririZaToolbox.BrReader
                         byte[] dt = ValdafenDelphiSysStream.StreamReadByte(objektStream, 8);
                         byte[] dt1 = {dt[0], dt[1], dt[2], dt[3]};
                         ushort days2 = BitConverter.ToUInt16(ValdafenDelphiSysStream.ReverseBytes(dt1), 0);
-                        output.Add(new DataItem() { PropName = si, PropType = b, PropValue = DateTime.FromOADate(days2) });
+                        output.Add(new DataItem() { PropName = propName, PropType = propType, PropValue = DateTime.FromOADate(days2) });
                         break;
                     case Brconsts.BrTypeString8Encoding:
                         string brevStr = ValdafenDelphiSysStream.StreamReadStr8E(objektStream);
-                        output.Add(new DataItem() { PropName = si, PropType = b, PropValue = brevStr });
+                        output.Add(new DataItem() { PropName = propName, PropType = propType, PropValue = brevStr });
                         break;
                     case Brconsts.BrTypeXml:
                         string xml = ValdafenDelphiSysStream.StreamReadStr32(objektStream);
-                        output.Add(new DataItem() { PropName = si, PropType = b, PropValue = xml });
+                        output.Add(new DataItem() { PropName = propName, PropType = propType, PropValue = xml });
                         break;
                 }
             }
@@ -261,8 +261,8 @@ namespace KonvBririZaToolbox.BrReader
                         double oad = d.ToOADate();
                         // Truncates the OLE date to whole days; only the low 2 bytes of the day count
                         // are kept.
-                        int abe = (int)oad;
-                        byte[] days = BitConverter.GetBytes(abe);
+                        int dayCount = (int)oad;
+                        byte[] days = BitConverter.GetBytes(dayCount);
                         byte[] dateBytes = new byte[10];
                         dateBytes[0] = 0;
                         dateBytes[1] = 0;
@@ -280,8 +280,8 @@ namespace KonvBririZaToolbox.BrReader
                         // oankdato
                         DateTime d2 = Convert.ToDateTime(dataItem.PropValue);
                         double oad2 = d2.ToOADate();
-                        int abe2 = (int)oad2;
-                        byte[] days2 = BitConverter.GetBytes(abe2);
+                        int dayCount2 = (int)oad2;
+                        byte[] days2 = BitConverter.GetBytes(dayCount2);
                         byte[] oaDateBytes = new byte[10];
                         oaDateBytes[0] = 0;
                         oaDateBytes[1] = 0;

@@ -346,11 +346,11 @@ END";
 
 		private static bool IsIntegrated(string dbid)
 		{
-		  var inte = (string)Registry.GetValue(@"HKEY_CURRENT_USER\Software\Valdafen System Design\" + dbid, "INTEGRATED_SECURITY", "");
-		  if (string.IsNullOrEmpty(inte))
+		  var integratedSecurity = (string)Registry.GetValue(@"HKEY_CURRENT_USER\Software\Valdafen System Design\" + dbid, "INTEGRATED_SECURITY", "");
+		  if (string.IsNullOrEmpty(integratedSecurity))
 		    return false;
 
-		  return inte.ToLower().Equals("sspi");
+		  return integratedSecurity.ToLower().Equals("sspi");
 		}
 
 		private static string ReadString(string dbid, string key)

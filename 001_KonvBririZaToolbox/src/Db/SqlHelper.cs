@@ -34,8 +34,8 @@ namespace KonvBririZaToolbox.Db
                 
             // Each single quote is doubled so it stays inside the literal. Example: O'Hara becomes
             // 'O''Hara'.
-            string x = value.ToString().Replace("'", "''");
-            return "'" + x + "'";
+            string escaped = value.ToString().Replace("'", "''");
+            return "'" + escaped + "'";
         }
 
         private static string DateTimeToSqlString(DateTime value)

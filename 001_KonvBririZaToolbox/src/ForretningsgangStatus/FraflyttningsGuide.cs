@@ -249,11 +249,11 @@ namespace KonvBririZaToolbox.ForretningsgangStatus
                 var di = forretningsgangStatus.GetProperty(tuObjekt.Id, "Done");
                 if (di != null) di.SetToDefault();
 
-                var di1 = forretningsgangStatus.GetProperty(tuObjekt.Id, "DoneUserInit");
-                if (di1 != null) tuObjekt.ForrStatDataList.Remove(di1);
+                var itemDoneUserInit = forretningsgangStatus.GetProperty(tuObjekt.Id, "DoneUserInit");
+                if (itemDoneUserInit != null) tuObjekt.ForrStatDataList.Remove(itemDoneUserInit);
 
-                var di2 = forretningsgangStatus.GetProperty(tuObjekt.Id, "DoneDateTime");
-                if (di2 != null) tuObjekt.ForrStatDataList.Remove(di2);
+                var itemDoneDateTime = forretningsgangStatus.GetProperty(tuObjekt.Id, "DoneDateTime");
+                if (itemDoneDateTime != null) tuObjekt.ForrStatDataList.Remove(itemDoneDateTime);
             }
         }
 

@@ -27,13 +27,13 @@ namespace KonvBririZaToolbox.Update.Adresse
         /// </summary>
         public void UpdateUserFromAD(UpdateAdresseBruger UAB, string connectionstring)
         {
-            Bruger B = new Bruger(connectionstring);
+            Bruger bruger = new Bruger(connectionstring);
             // Only the empty string is rejected here. A null BrugerInit still reaches
             // FindesBrugerIValdafen and the query.
             if (UAB.BrugerInit != "")
             {
                 
-                    if (B.FindesBrugerIValdafen(UAB.BrugerInit))
+                    if (bruger.FindesBrugerIValdafen(UAB.BrugerInit))
                 {
                     using (SqlConnection con = new SqlConnection(connectionstring))
                     {
