@@ -53,7 +53,7 @@ namespace KonvBririZaToolbox.BrReader
 	  {
 	    var ms = new MemoryStream();
 
-	    ValdafenDelphiSysStream.StreamWriteInteger(ms, Convert.ToInt32(ValdafenDelphiSysArkiv.ArkivSignature1));
+	    ValdafenDelphiSysStream.StreamWriteInteger(ms, ValdafenDelphiSysArkiv.ArkivSignature1);
 
 	    foreach (var om in this)
 	    {

@@ -213,7 +213,7 @@ namespace KonvBririZaToolbox.BrReader
                     Stream arkivStream = new MemoryStream();
                     arkivStream.SetLength(0);
                     // The archive always starts with ArkivSignature1 so ReadArchive accepts it.
-                    ValdafenDelphiSysStream.StreamWriteInteger(arkivStream, Convert.ToInt32(ValdafenDelphiSysArkiv.ArkivSignature1));
+                    ValdafenDelphiSysStream.StreamWriteInteger(arkivStream, ValdafenDelphiSysArkiv.ArkivSignature1);
 
                     foreach (List<KeyValuePair<string, TuObjektMappe>> board in list1)
                     {
@@ -349,7 +349,7 @@ namespace KonvBririZaToolbox.BrReader
 
                 Stream arkivStream = new MemoryStream();
                 arkivStream.SetLength(0);
-                ValdafenDelphiSysStream.StreamWriteInteger(arkivStream, Convert.ToInt32(ValdafenDelphiSysArkiv.ArkivSignature1));
+                ValdafenDelphiSysStream.StreamWriteInteger(arkivStream, ValdafenDelphiSysArkiv.ArkivSignature1);
                 foreach (BrData board in list2)
                 {
                     foreach (TuObjektMappe tuo in board)
@@ -643,7 +643,6 @@ namespace KonvBririZaToolbox.BrReader
 
 
 
-                ForrStreamReader fsr = new ForrStreamReader();
 
 
 
@@ -672,7 +671,7 @@ namespace KonvBririZaToolbox.BrReader
         {
             Stream arkivStream = new MemoryStream();
             arkivStream.SetLength(0);
-            ValdafenDelphiSysStream.StreamWriteInteger(arkivStream, Convert.ToInt32(ValdafenDelphiSysArkiv.ArkivSignature1));
+            ValdafenDelphiSysStream.StreamWriteInteger(arkivStream, ValdafenDelphiSysArkiv.ArkivSignature1);
 
 
             foreach (System.Collections.Generic.KeyValuePair<string, TuObjektMappe> item in this)
@@ -765,7 +764,7 @@ namespace KonvBririZaToolbox.BrReader
                 // A boolean true is stored as type 9 and false as type 8, whichever of the two
                 // came in. Text other than "True" or "False", in any case, makes Convert.ToBoolean
                 // throw.
-                case 8: if ((bool)Convert.ToBoolean(value))
+                case 8: if (Convert.ToBoolean(value))
                     {
                         PropType = 9;
                         PropValue = Convert.ToBoolean(value);
@@ -777,7 +776,7 @@ namespace KonvBririZaToolbox.BrReader
                     }
                     break; // HBoolean  
                 case 9:
-                    if ((bool)Convert.ToBoolean(value))
+                    if (Convert.ToBoolean(value))
                     {
                         PropType = 9;
                         PropValue = Convert.ToBoolean(value);
@@ -819,7 +818,7 @@ namespace KonvBririZaToolbox.BrReader
                             PropType = 8;
                             PropValue = Convert.ToBoolean(value);
                         }; break; // HBoolean  
-                case 9: if ((bool)Convert.ToBoolean(value))
+                case 9: if (Convert.ToBoolean(value))
                     {
                         PropType = 9;
                         PropValue = Convert.ToBoolean(value);
@@ -850,7 +849,7 @@ namespace KonvBririZaToolbox.BrReader
                 case 17: PropValue = Convert.ToDateTime(value, CultureInfo.CurrentCulture); break; // HDateTime             
                 case 6: PropValue = value; break; // HChar 
                 case 7: PropValue = value; break; // HString
-                case 8: if ((bool)Convert.ToBoolean(value))
+                case 8: if (Convert.ToBoolean(value))
                     {
                         PropType = 9;
                         PropValue = Convert.ToBoolean(value);
@@ -862,7 +861,7 @@ namespace KonvBririZaToolbox.BrReader
                     }
                     break; // HBoolean  
                 case 9:
-                    if ((bool)Convert.ToBoolean(value))
+                    if (Convert.ToBoolean(value))
                     {
                         PropType = 9;
                         PropValue = Convert.ToBoolean(value);

@@ -35,13 +35,12 @@ namespace KonvBririZaToolbox.BrReader
         /// </summary>
         private string GetValue(string field, string defaultvalue, string brFieldname = "", bool addSep = true)
         {
-            string fieldname = field;
             string brname = brFieldname;
-            if (string.IsNullOrEmpty(brname)) brname = fieldname;
+            if (string.IsNullOrEmpty(brname)) brname = field;
             if (addSep)
-                return fieldname + "=" + _brData.GetValue(brname, defaultvalue) + "|";
+                return field + "=" + _brData.GetValue(brname, defaultvalue) + "|";
             else
-                return fieldname + "=" + _brData.GetValue(brname, defaultvalue);
+                return field + "=" + _brData.GetValue(brname, defaultvalue);
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using KonvBririZaToolbox.BrReader.Compression;
@@ -41,8 +40,7 @@ namespace KonvBririZaToolbox.BrReader
             var b = new byte[2];
             aStream.Read(b, 0, 1);
             b[1] = 0;
-            Int16 count = BitConverter.ToInt16(b, 0);
-            return count;
+            return BitConverter.ToInt16(b, 0);
         }
 
         public static Int16 StreamReadInteger16(Stream aStream)
@@ -50,8 +48,7 @@ namespace KonvBririZaToolbox.BrReader
             Int16 count = 0;
             byte[] b = new byte[Marshal.SizeOf(count)];
             aStream.Read(b, 0, Marshal.SizeOf(count));
-            Int16 outcount = BitConverter.ToInt16(b, 0);
-            return outcount;
+            return BitConverter.ToInt16(b, 0);
         }
 
         public static int StreamReadInteger32(Stream aStream)
@@ -59,8 +56,7 @@ namespace KonvBririZaToolbox.BrReader
             Int32 count = 0;
             byte[] b = new byte[Marshal.SizeOf(count)];
             aStream.Read(b, 0, Marshal.SizeOf(count));
-            Int32 outcount = BitConverter.ToInt32(b, 0);
-            return outcount;
+            return BitConverter.ToInt32(b, 0);
         }
 
         public static string StreamReadStr16(Stream aStream)
@@ -70,8 +66,7 @@ namespace KonvBririZaToolbox.BrReader
             // A negative length throws from Array.Resize.
             Array.Resize(ref b, count);
             aStream.Read(b, 0, count);
-            string s = Encoding.GetEncoding(1252).GetString(b);
-            return s;
+            return Encoding.GetEncoding(1252).GetString(b);
         }
 
         public static byte StreamReadByte(Stream aStream)
@@ -90,8 +85,7 @@ namespace KonvBririZaToolbox.BrReader
                 return "";
             Array.Resize(ref b, count);
             aStream.Read(b, 0, count);
-            string s = Encoding.GetEncoding(1252).GetString(b);
-            return s;
+            return Encoding.GetEncoding(1252).GetString(b);
         }
 
         public static string StreamReadStr8(Stream aStream)
@@ -102,8 +96,7 @@ namespace KonvBririZaToolbox.BrReader
                 return "";
             Array.Resize(ref b, count);
             aStream.Read(b, 0, count);
-            string s = Encoding.GetEncoding(1252).GetString(b);
-            return s;
+            return Encoding.GetEncoding(1252).GetString(b);
         }
 
         public static string StreamReadStr8E(Stream aStream)
@@ -115,8 +108,7 @@ namespace KonvBririZaToolbox.BrReader
 
             Array.Resize(ref b, count);
             aStream.Read(b, 0, count);
-            string s = Encoding.UTF8.GetString(b);
-            return s;
+            return Encoding.UTF8.GetString(b);
         }
 
         public static string StreamReadStr32(Stream aStream)
@@ -128,14 +120,12 @@ namespace KonvBririZaToolbox.BrReader
             Array.Resize(ref b, count);
             aStream.Read(b, 0, count);
 
-            string s = Encoding.UTF8.GetString(b);
-            return s;
+            return Encoding.UTF8.GetString(b);
         }
 
         public static bool StreamIsCompressed(Stream aStream)
         {
-            var retval = ValdafenDelphiSysZlib.StreamIsCompressed(aStream);
-            return retval;
+            return ValdafenDelphiSysZlib.StreamIsCompressed(aStream);
         }
 
         public static void CompressStream(Stream aStream, TuCompressionLevel aLevel)
@@ -153,8 +143,7 @@ namespace KonvBririZaToolbox.BrReader
             int count = 0;
             byte[] b = new byte[Marshal.SizeOf(count)];
             aStream.Read(b, 0, Marshal.SizeOf(count));
-            int outcount = BitConverter.ToInt32(b, 0);
-            return outcount;
+            return BitConverter.ToInt32(b, 0);
         }
 
         public static string StreamReadLine(Stream aStream, bool aRemoveCrLf)
@@ -210,8 +199,7 @@ namespace KonvBririZaToolbox.BrReader
 
         public static string StreamReadLine(Stream aStream)
         {
-            string l = StreamReadLine(aStream, false);
-            return l;
+            return StreamReadLine(aStream, false);
         }
 
         public static string StreamReadStr(Stream aStream)
@@ -235,8 +223,7 @@ namespace KonvBririZaToolbox.BrReader
             var count = Convert.ToInt32(aStream.Length);
             var b = new byte[count];
             aStream.Read(b, 0, count);
-            string s = Encoding.GetEncoding(1252).GetString(b);
-            return s;
+            return Encoding.GetEncoding(1252).GetString(b);
         }
 
         public static void StreamWriteInteger(Stream aStream, int aInteger)
@@ -267,9 +254,7 @@ namespace KonvBririZaToolbox.BrReader
 
         public static void StreamWriteStrUTF8(Stream aStream, string aStr)
         {
-            var n = aStr;
-
-            byte[] aByte = Encoding.UTF8.GetBytes(n);
+            byte[] aByte = Encoding.UTF8.GetBytes(aStr);
             int slen = aByte.Length;
             StreamWriteInteger(aStream, slen);
             // Each byte is written to buf[i] and buf[i+1], and the next pass overwrites buf[i+1],
@@ -284,7 +269,7 @@ namespace KonvBririZaToolbox.BrReader
                 }
             }
             // Writes the 4-byte length then slen raw UTF-8 bytes.
-            aStream.Write(buf.Select(x => (byte)x).ToArray(), 0, slen);
+            aStream.Write(buf, 0, slen);
 
         }
 
@@ -302,13 +287,12 @@ namespace KonvBririZaToolbox.BrReader
                 { buf[i + j] = cb[j]; }
             }
             StreamWriteInteger(aStream, slen);
-            aStream.Write(buf.Select(x => (byte)x).ToArray(), 0, slen);
+            aStream.Write(buf, 0, slen);
         }
 
         public static void StreamWriteStrAsciiNoLength(Stream aStream, string aStr)
         {
-            string n = aStr;
-            int slen = n.Length;
+            int slen = aStr.Length;
             byte[] aByte = Encoding.GetEncoding(1252).GetBytes(aStr);
             var buf = new byte[slen * 2];
             for (int i = 0; i < slen; i++)
@@ -319,7 +303,7 @@ namespace KonvBririZaToolbox.BrReader
                     buf[i + j] = cb[j];
                 }
             }
-            aStream.Write(buf.Select(x => (byte)x).ToArray(), 0, slen);
+            aStream.Write(buf, 0, slen);
         }
 
         /// <summary>
@@ -328,8 +312,7 @@ namespace KonvBririZaToolbox.BrReader
         /// </summary>
         public static void StreamWriteStrAscii(Stream aStream, string aStr)
         {
-            string n = aStr;
-            Int16 slen = Convert.ToInt16(n.Length);
+            Int16 slen = Convert.ToInt16(aStr.Length);
             StreamWriteByte(aStream, slen);
 
             byte[] aByte = Encoding.GetEncoding(1252).GetBytes(aStr);
@@ -340,13 +323,12 @@ namespace KonvBririZaToolbox.BrReader
                 for (int j = 0; j < 2; j++)
                 { buf[i + j] = cb[j]; }
             }
-            aStream.Write(buf.Select(x => (byte)x).ToArray(), 0, slen);
+            aStream.Write(buf, 0, slen);
         }
 
         public static void StreamWriteStrAscii32(Stream aStream, string aStr)
         {
-            string n = aStr;
-            var slen = Convert.ToInt32(n.Length);
+            var slen = aStr.Length;
             StreamWriteInteger32(aStream, slen);
 
             byte[] aByte = Encoding.ASCII.GetBytes(aStr);
@@ -359,7 +341,7 @@ namespace KonvBririZaToolbox.BrReader
                     buf[i + j] = cb[j];
                 }
             }
-            aStream.Write(buf.Select(x => (byte)x).ToArray(), 0, slen);
+            aStream.Write(buf, 0, slen);
         }
 
         /// <summary>

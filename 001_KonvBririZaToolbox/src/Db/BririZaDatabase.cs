@@ -605,8 +605,6 @@ END";
 		/// </summary>
 		public static T DoSql<T>(SqlConnection connection, string sql, bool openclose)
 		{
-			var result = default(T);
-			
 			using (var query = connection.CreateCommand())
             {
 				query.CommandText = sql;
@@ -638,7 +636,7 @@ END";
 				}	
 			}
 			
-			return result;
+			return default(T);
 		}
 		
 		public static void DoExecute(SqlConnection connection, string sql, bool openclose)
@@ -959,8 +957,7 @@ END";
 				sc.CommandType = CommandType.Text;
 				try
 				{
-					int result = sc.ExecuteNonQuery();
-					return result;
+					return sc.ExecuteNonQuery();
 				}
 				finally
 				{

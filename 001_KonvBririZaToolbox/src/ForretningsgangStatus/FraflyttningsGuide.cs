@@ -118,8 +118,7 @@ namespace KonvBririZaToolbox.ForretningsgangStatus
 
         private bool Validate(InfoMessages infomessages, Fraflytningsdata data)
         {
-            int lejerId = data.LejerId;
-            if (lejerId <= 0)
+            if (data.LejerId <= 0)
             {
                 infomessages.AddError("Input validation error", "Lejerid and Lejerkey cannot be empty", -1);
                 return false;

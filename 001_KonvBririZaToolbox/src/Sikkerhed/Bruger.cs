@@ -57,9 +57,7 @@ END";
 
 		private int LaesBruger(SqlDataReader dataReader)
 		{
-			var findesBruger = GetValue<int>(dataReader["Result"], 0);		
-		   
-			return findesBruger;
+			return GetValue<int>(dataReader["Result"], 0);
 		}
 
 		public bool FindesBrugerIValdafen(string valdafenInit)
