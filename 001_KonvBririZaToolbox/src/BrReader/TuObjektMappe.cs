@@ -236,26 +236,26 @@ namespace KonvBririZaToolbox.BrReader
                 switch (dataItem.PropType)
                 {
                     // Type codes here must match the Brconsts values the reader switches on.
-                    case 0:
+                    case (byte)Brconsts.BrTypeNull:
                         break;
-                    case (2):
+                    case (byte)Brconsts.BrTypeByte:
                         short i = Convert.ToInt16(dataItem.PropValue);
                         if (i == -1)
                             ValdafenDelphiSysStream.StreamWriteByte(memoryStream, 255);
                         else
                             ValdafenDelphiSysStream.StreamWriteByte(memoryStream, i);
                         break;
-                    case (3):
+                    case (byte)Brconsts.BrTypeInteger16:
                         // integer16
                         short i16 = Convert.ToInt16(dataItem.PropValue);
                         ValdafenDelphiSysStream.StreamWriteInteger16(memoryStream, i16);
                         break;
-                    case (4):
+                    case (byte)Brconsts.BrTypeInteger:
                         // integer
                         int i32 = Convert.ToInt32(dataItem.PropValue);
                         ValdafenDelphiSysStream.StreamWriteInteger(memoryStream, i32);
                         break;
-                    case (17):
+                    case (byte)Brconsts.BrTypeOaDate:
                         // dato
                         DateTime d = Convert.ToDateTime(dataItem.PropValue);
                         double oad = d.ToOADate();
@@ -276,7 +276,7 @@ namespace KonvBririZaToolbox.BrReader
                         for (int x = 0; x < 8; x++)
                             ValdafenDelphiSysStream.StreamWriteByte(memoryStream, dateBytes[x]);
                         break;
-                    case (5):
+                    case (byte)Brconsts.BrTypeDateTime:
                         // oankdato
                         DateTime d2 = Convert.ToDateTime(dataItem.PropValue);
                         double oad2 = d2.ToOADate();
@@ -296,24 +296,24 @@ namespace KonvBririZaToolbox.BrReader
                         for (int x = 0; x < 10; x++)
                             ValdafenDelphiSysStream.StreamWriteByte(memoryStream, oaDateBytes[x]);
                         break;
-                    case (6):
+                    case (byte)Brconsts.BrTypeString8:
                         // streng
                         if (!string.IsNullOrEmpty(dataItem.PropValue.ToString()))
                             ValdafenDelphiSysStream.StreamWriteStrAscii(memoryStream, dataItem.PropValue.ToString());
                         else
                             ValdafenDelphiSysStream.StreamWriteByte(memoryStream, 0);
                         break;
-                    case (7):
+                    case (byte)Brconsts.BrTypeString8A:
                         // ascii
                         if (!string.IsNullOrEmpty(dataItem.PropValue.ToString()))
                             ValdafenDelphiSysStream.StreamWriteStrAscii(memoryStream, dataItem.PropValue.ToString());
                         else
                             ValdafenDelphiSysStream.StreamWriteByte(memoryStream, 0);
                         break;
-                    case (8):
+                    case (byte)Brconsts.BrTypeBooleanFalse:
                         // false
                         break;
-                    case (9):
+                    case (byte)Brconsts.BrTypeBooleanTrue:
                         // true
                         break;
                     case (18):
@@ -322,14 +322,14 @@ namespace KonvBririZaToolbox.BrReader
                         else
                             ValdafenDelphiSysStream.StreamWriteByte(memoryStream, 0);
                         break;
-                    case (20):
+                    case (byte)Brconsts.BrTypeString8Encoding:
                         // encoding
                         if (!string.IsNullOrEmpty(dataItem.PropValue.ToString()))
                             ValdafenDelphiSysStream.StreamWriteStrUTF8(memoryStream, dataItem.PropValue.ToString());
                         else
                             ValdafenDelphiSysStream.StreamWriteInteger(memoryStream, 0);
                         break;
-                    case (12):
+                    case (byte)Brconsts.BrTypeXml:
                         // xml
                         if (!string.IsNullOrEmpty(dataItem.PropValue.ToString()))
                             ValdafenDelphiSysStream.StreamWriteStrAscii32(memoryStream, dataItem.PropValue.ToString());

@@ -322,12 +322,12 @@ namespace KonvBririZaToolbox.ForretningsgangStatus
                 // ChangeValue.
                 if (toType == Brconsts.BrTypeBooleanFalse)
                 {
-                    if (di.PropValue.ToString() == "J") di.PropType = 9;
+                    if (di.PropValue.ToString() == "J") di.PropType = (byte)Brconsts.BrTypeBooleanTrue;
                 }
 
                 if (toType == Brconsts.BrTypeBooleanTrue)
                 {
-                    if (di.PropValue.ToString() == "N") di.PropType = 8;
+                    if (di.PropValue.ToString() == "N") di.PropType = (byte)Brconsts.BrTypeBooleanFalse;
                 }
 
                 forretningsgangStatus.AddValue(mappeid, di);
