@@ -26,7 +26,7 @@ namespace RennoBex
     public DblListViewUc()
     {
       Columns = new SortlvColumnHeaders();
-      _moves = new List<GridItem>();
+      _moves = new List<ListViewItem>();
       OnItemMovedLeft = (c, e) => { };
       OnItemMovedRight = (c, e) => { };
       InitializeComponent();
@@ -48,11 +48,11 @@ namespace RennoBex
     }
     public string Fra { get; set; }
     public string Til { get; set; }
-    public GridItem AddLeft(string aCaption)
+    public ListViewItem AddLeft(string aCaption)
     {
       return tilgangeligeLV.Items.Add(aCaption);
     }
-    public GridItem AddRight(string aCaption)
+    public ListViewItem AddRight(string aCaption)
     {
       return valgteLV.Items.Add(aCaption);
     }
@@ -222,7 +222,7 @@ namespace RennoBex
     {
       _moves.Clear();
       _fromview = lview;
-      foreach (GridItem element in lview.SelectedItems)
+      foreach (ListViewItem element in lview.SelectedItems)
       {
         _moves.Add(element);
       }
@@ -231,7 +231,7 @@ namespace RennoBex
       if (i <= 0) return "";
       var iter = (System.Collections.IEnumerator)lview.SelectedItems.GetEnumerator();
       iter.MoveNext();
-      var firstitem = (GridItem)iter.Current;
+      var firstitem = (ListViewItem)iter.Current;
       var sb = "";
       // The first selected item's sub-items are joined with commas: "A", "B" gives "A,B,", and the
       // trailing comma is cut off below. Only the first item goes into the drag text; all selected
@@ -260,7 +260,7 @@ namespace RennoBex
       if (from.SelectedItems.Count > 0)
       {
         _moves.Clear();
-        foreach (GridItem element in from.SelectedItems)
+        foreach (ListViewItem element in from.SelectedItems)
         {
           _moves.Add(element);
         }
@@ -282,7 +282,7 @@ namespace RennoBex
       valgteLV.BeginUpdate();
       try
       {
-        foreach (GridItem it in _moves)
+        foreach (ListViewItem it in _moves)
         {
           var newele = to.Items.Add(it.SubItems[0].Text);
           for (var i = 1; i < it.SubItems.Count; i++)

@@ -4,12 +4,11 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using GridItem = RennoBex.GridItem;
 
 namespace SortListView
 {
     /// <summary>
-    /// A ListView whose items are GridItems. It is not built on a grid, so GetGridView gives the list
+    /// A ListView whose items are ListViewItems. It is not built on a grid, so GetGridView gives the list
     /// itself, whose hit test sees its rows.
     /// </summary>
     public class SortListView : ListView, ISupportInitialize
@@ -41,26 +40,26 @@ namespace SortListView
     }
 
     /// <summary>The items of a SortListView, or a detached list of them.</summary>
-    public class GridItems : IEnumerable<GridItem>
+    public class GridItems : IEnumerable<ListViewItem>
     {
         private readonly IList _items;
 
         internal GridItems(IList items) { _items = items; }
 
         public int Count => _items.Count;
-        public GridItem this[int index] => (GridItem)_items[index];
+        public ListViewItem this[int index] => (ListViewItem)_items[index];
 
-        public GridItem Add(string text)
+        public ListViewItem Add(string text)
         {
-            var item = new GridItem(text);
+            var item = new ListViewItem(text);
             _items.Add(item);
             return item;
         }
 
-        public void Remove(GridItem item) { _items.Remove(item); }
+        public void Remove(ListViewItem item) { _items.Remove(item); }
         public void Clear() { _items.Clear(); }
 
-        public IEnumerator<GridItem> GetEnumerator() { return _items.Cast<GridItem>().GetEnumerator(); }
+        public IEnumerator<ListViewItem> GetEnumerator() { return _items.Cast<ListViewItem>().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
@@ -71,14 +70,5 @@ namespace SortListView
     {
         public bool InRow { get; set; }
         public bool InRowCell { get; set; }
-    }
-}
-
-namespace RennoBex
-{
-    /// <summary>A row of a SortListView: its text and sub-items.</summary>
-    public class GridItem : ListViewItem
-    {
-        public GridItem(string text) : base(text) { }
     }
 }
