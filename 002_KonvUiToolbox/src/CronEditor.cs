@@ -67,7 +67,7 @@ namespace KonvUiToolbox {
             GentagDagligRB.Select();
         }
 
-        private string _crontStringToReturn = "";
+        private string _cronStringToReturn = "";
         private bool isCronSaved = false;
 
         private void GentagRB_CheckedChanged(object sender, System.EventArgs e) {
@@ -223,7 +223,7 @@ namespace KonvUiToolbox {
         }
 
         private void SimpleButton1_Click(object sender, System.EventArgs e) {
-            _crontStringToReturn = CronOutputEdt.Text;
+            _cronStringToReturn = CronOutputEdt.Text;
             isCronSaved = true;
             Close();
         }
@@ -232,7 +232,7 @@ namespace KonvUiToolbox {
         /// Returns the empty string unless the save button was pressed before closing.
         /// </summary>
         public string getCronOutput() {
-            return _crontStringToReturn;
+            return _cronStringToReturn;
         }
 
         /// <summary>
