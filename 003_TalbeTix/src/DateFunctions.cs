@@ -53,9 +53,9 @@ namespace TalbeTix
         /// </summary>
         private DateTime MandagUge1(int AktAar)
         {
-            DateTime k = new System.DateTime(AktAar, 1, 1);
-            int p = ((System.Int32)k.DayOfWeek + 6) % 7;
-            return p <= 3 ? k.AddDays(-p) : k.AddDays(7 - p);
+            DateTime nytaarsdag = new System.DateTime(AktAar, 1, 1);
+            int dageEfterMandag = ((System.Int32)nytaarsdag.DayOfWeek + 6) % 7;
+            return dageEfterMandag <= 3 ? nytaarsdag.AddDays(-dageEfterMandag) : nytaarsdag.AddDays(7 - dageEfterMandag);
         }
 
         private DateTime PrimoNextYear(DateTime aDate)
@@ -277,12 +277,12 @@ namespace TalbeTix
         /// </summary>
         public DateTime GetBankDatoKonvention(DateTime Dato, int BankDageKonvention)
         {
-            bool ErResulBankDag = false;
+            bool ErResultBankDag = false;
             DateTime ResultDato = Dato;
-            while (!(ErResulBankDag))
+            while (!(ErResultBankDag))
             {
-                ErResulBankDag = ErBankDag(ResultDato);
-                if (!(ErResulBankDag))
+                ErResultBankDag = ErBankDag(ResultDato);
+                if (!(ErResultBankDag))
                 {
                     if ((BankDageKonvention == 0) || (BankDageKonvention == 2))
                     {
@@ -494,8 +494,8 @@ namespace TalbeTix
             int Pos = -1; Int32 Count; Int32 StartCount; Int32 OffSet;
             string Tal = "";
             char bogstav;
-            bool Negativ;
-            bool isForward, isBackwards;
+            bool Positiv;
+            bool isUltimo, isPrimo;
 
             // Each pass cuts one segment from IndexStr, running from one '+' or '-' up to the
             // next. Segments are taken from IndexStr as passed, not from the upper-cased copy, so
@@ -503,7 +503,7 @@ namespace TalbeTix
             while (LastChars != "")
             {
                 StartCount = Pos + 1;
-                Int32 MathPos, MinusPos;
+                Int32 PlusPos, MinusPos;
                 OffSet = StartCount + 1;
                 Count = IndexStr.Length - StartCount - 1;
                 if (OffSet < IndexStr.Length)
@@ -515,13 +515,13 @@ namespace TalbeTix
                     StartCount = IndexStr.Length;
                     Tal = "";
                 }
-                MathPos = Tal.IndexOf('+');
+                PlusPos = Tal.IndexOf('+');
                 MinusPos = Tal.IndexOf('-');
-                if ((MathPos >= 0) | (MinusPos >= 0))
+                if ((PlusPos >= 0) | (MinusPos >= 0))
                 {
-                    if (MathPos == -1) MathPos = Tal.Length - 1;
+                    if (PlusPos == -1) PlusPos = Tal.Length - 1;
                     if (MinusPos == -1) MinusPos = Tal.Length - 1;
-                    if (MathPos < MinusPos) Pos = MathPos + StartCount;
+                    if (PlusPos < MinusPos) Pos = PlusPos + StartCount;
                     else
                         Pos = MinusPos + StartCount;
                 }
@@ -543,11 +543,9 @@ namespace TalbeTix
                 if (LastChars != "")
                 {
                     TempIndex = 0;
-                    isBackwards = false;
-                    isForward = false;
-                    // Negativ true means the amount is added, and a '-' in the segment sets it
-                    // false so the amount is subtracted.
-                    Negativ = true;
+                    isPrimo = false;
+                    isUltimo = false;
+                    Positiv = true;
                     // All digits in a segment form one count. L moves the result to the last day
                     // of the period, P to the first day, and the final character picks the unit.
                     for (k = 0; k < LastChars.Length; k++)
@@ -562,13 +560,13 @@ namespace TalbeTix
                             switch (bogstav)
                             {
                                 case 'L':
-                                    isForward = true;
+                                    isUltimo = true;
                                     break;
                                 case 'P':
-                                    isBackwards = true;
+                                    isPrimo = true;
                                     break;
                                 case '-':
-                                    Negativ = false;
+                                    Positiv = false;
                                     break;
                             }
                         }
@@ -581,59 +579,59 @@ namespace TalbeTix
                     switch (bogstav)
                     {
                         case 'Å': // Year
-                            if (Negativ)
+                            if (Positiv)
                                 ResultDato = ResultDato.AddYears(TempIndex);
                             else
                                 ResultDato = ResultDato.AddYears(-TempIndex);
-                            if (isForward)
+                            if (isUltimo)
                             {
                                 ResultDato = PrimoNextYear(ResultDato);
                                 ResultDato = ResultDato.AddDays(-1);
                             }
-                            if (isBackwards)
+                            if (isPrimo)
                                 ResultDato = PrimoThisYear(ResultDato);
                             break;
                         case 'M': // Month
-                            if (Negativ)
+                            if (Positiv)
                                 ResultDato = ResultDato.AddMonths(TempIndex);
                             else
                                 ResultDato = ResultDato.AddMonths(-TempIndex);
-                            if (isForward)
+                            if (isUltimo)
                             {
                                 ResultDato = PrimoNextMonth(ResultDato);
                                 ResultDato = ResultDato.AddDays(-1);
                             }
-                            if (isBackwards)
+                            if (isPrimo)
                                 ResultDato = PrimoThisMonth(ResultDato);
                             break;
                         case 'K': // Quarter
-                            if (Negativ)
+                            if (Positiv)
                                 ResultDato = ResultDato.AddMonths(TempIndex * 3);
                             else
                                 ResultDato = ResultDato.AddMonths(-TempIndex * 3);
-                            if (isForward)
+                            if (isUltimo)
                             {
                                 ResultDato = PrimoNextQuarter(ResultDato);
                                 ResultDato = ResultDato.AddDays(-1);
                             }
-                            if (isBackwards)
+                            if (isPrimo)
                                 ResultDato = PrimoThisQuarter(ResultDato);
                             break;
                         case 'U': // Week
-                            if (Negativ)
+                            if (Positiv)
                                 ResultDato = ResultDato.AddDays(TempIndex * 7);
                             else
                                 ResultDato = ResultDato.AddDays(-TempIndex * 7);
-                            if (isForward)
+                            if (isUltimo)
                             {
                                 ResultDato = PrimoNextWeek(ResultDato);
                                 ResultDato = ResultDato.AddDays(-1);
                             }
-                            if (isBackwards)
+                            if (isPrimo)
                                 ResultDato = PrimoThisWeek(ResultDato);
                             break;
                         case 'B': // Bank Day
-                            if (Negativ)
+                            if (Positiv)
                             {
                                 // Only bank days are counted, so from a Friday "+1B" lands on the
                                 // next Monday unless that Monday is a holiday. A count of zero
@@ -654,7 +652,7 @@ namespace TalbeTix
                             }
                             break;
                         default: // Day
-                            if (Negativ)
+                            if (Positiv)
                                 ResultDato = ResultDato.AddDays(TempIndex);
                             else
                                 ResultDato = ResultDato.AddDays(-TempIndex);
