@@ -266,16 +266,16 @@ public class SecurityInitializer
                 {
                     using (var oReader = myCommand.ExecuteReader())
                     {
-                        var secItems = new List<StruktureFinansEnhed>();
+                        var strukturItems = new List<StruktureFinansEnhed>();
                         while (oReader.Read())
                         {
                             var item = ReadStruktureFinansEnhed(oReader);
                             if (item != null)
                             {
-                                secItems.Add(item);
+                                strukturItems.Add(item);
                             }
                         }
-                        _financialStructure.Parse(secItems);
+                        _financialStructure.Parse(strukturItems);
                     }
                 }
             }
@@ -355,16 +355,16 @@ public class SecurityInitializer
                 {
                     using (var oReader = await myCommand.ExecuteReaderAsync())
                     {
-                        var secItems = new List<StruktureFinansEnhed>();
+                        var strukturItems = new List<StruktureFinansEnhed>();
                         while (await oReader.ReadAsync())
                         {
                             var item = ReadStruktureFinansEnhed(oReader);
                             if (item != null)
                             {
-                                secItems.Add(item);
+                                strukturItems.Add(item);
                             }
                         }
-                        _financialStructure.Parse(secItems);
+                        _financialStructure.Parse(strukturItems);
                     }
                 }
             }
