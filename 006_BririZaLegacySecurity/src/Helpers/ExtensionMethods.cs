@@ -41,32 +41,32 @@ namespace BririZa.Legacy.Security.Helpers
         {
             var state = 0;
 
-            var roption = new StringBuilder("");
+            var result = new StringBuilder("");
 
             foreach (var tkn in input)
                 if (state == 0)
                 {
                     if (tkn == delimiter)
                     {
-                        roption.Append('¤');
+                        result.Append('¤');
                     }
                     else if (tkn == '\"')
                     {
                         state = 1;
-                        roption.Append(tkn);
+                        result.Append(tkn);
                     }
                     else
                     {
-                        roption.Append(tkn);
+                        result.Append(tkn);
                     }
                 }
                 else
                 {
                     if (tkn == '\"') state = 0;
-                    roption.Append(tkn);
+                    result.Append(tkn);
                 }
 
-            return roption.ToString();
+            return result.ToString();
         }
     }
 }

@@ -56,14 +56,14 @@ namespace BririZa.Legacy.Security.Mellemregning
             }
         }
 
-        private void AddSubUnits(List<MellemRegnFinselskab> enhed, int? finselskabNr)
+        private void AddSubUnits(List<MellemRegnFinselskab> underEnheder, int? finselskabNr)
         {
             // The ToList snapshot allows removing from StrukturUnits inside the loop; removal also
             // keeps a unit from being placed twice.
             foreach (var strukturUnit in StrukturUnits.Where(e => e.MellemregningFinSelskabNr == finselskabNr).ToList())
             {
                 var item = new MellemRegnFinselskab { Finselskab = strukturUnit };
-                enhed.Add(item);
+                underEnheder.Add(item);
                 AllUnits.Add(item);
                 StrukturUnits.Remove(strukturUnit);
                 AddSubUnits(item.UnderEnheder, strukturUnit.FinSelskabNr);
@@ -89,10 +89,10 @@ namespace BririZa.Legacy.Security.Mellemregning
         public IEnumerable<int> FindFinansEnhederInStructureAsInt(int fromFinSelskabNr, int toFinSelskabNr)
         {
             var list = new List<int>();
-            var regns = AllUnits.Where(e => e.Finselskab.FinSelskabNr >= fromFinSelskabNr && e.Finselskab.FinSelskabNr <= toFinSelskabNr).ToList();
-            if (regns.Any())
+            var unitsInRange = AllUnits.Where(e => e.Finselskab.FinSelskabNr >= fromFinSelskabNr && e.Finselskab.FinSelskabNr <= toFinSelskabNr).ToList();
+            if (unitsInRange.Any())
             {
-                var candidates = regns.Select(c => c.Finselskab.FinSelskabNr).ToList();
+                var candidates = unitsInRange.Select(c => c.Finselskab.FinSelskabNr).ToList();
                 candidates.Sort();
                 list.AddRange(candidates);
             }

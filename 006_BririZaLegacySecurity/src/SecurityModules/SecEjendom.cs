@@ -194,8 +194,8 @@ public class SecEjendom : ISecEjendom
             }
             else
             {
-                var removeNr = Convert.ToInt32(ejendomTo);
-                AddEjendom(inputSelskab, removeNr, Direction.Smaller);
+                var ejendomNr = Convert.ToInt32(ejendomTo);
+                AddEjendom(inputSelskab, ejendomNr, Direction.Smaller);
             }
 
             return;
@@ -203,8 +203,8 @@ public class SecEjendom : ISecEjendom
 
         if (ejendomTo.Equals("*"))
         {
-            var removeNr = Convert.ToInt32(ejendomFrom);
-            AddEjendom(inputSelskab, removeNr, Direction.Larger);
+            var ejendomNr = Convert.ToInt32(ejendomFrom);
+            AddEjendom(inputSelskab, ejendomNr, Direction.Larger);
             return;
         }
 
