@@ -109,7 +109,7 @@ namespace RennoBex
     /// Returns true only when the point is over a row or row cell. Any exception, including a
     /// missing grid view, counts as not on a row.
     /// </summary>
-    bool IsLoaded(SortListView.SortListView sortListView, MouseEventArgs e)
+    bool IsOnRow(SortListView.SortListView sortListView, MouseEventArgs e)
     {
       try
       {
@@ -129,7 +129,7 @@ namespace RennoBex
     private void TilgangeligeLvMouseDown(object sender, MouseEventArgs e)
     {
       timer1.Stop();
-      timer1.Enabled = IsLoaded(tilgangeligeLV, e);
+      timer1.Enabled = IsOnRow(tilgangeligeLV, e);
     }
     private void TilgangeligeLvMouseMove(object sender, MouseEventArgs e)
     {
@@ -200,7 +200,7 @@ namespace RennoBex
     private void ValgteLvMouseDown(object sender, MouseEventArgs e)
     {
       timer2.Stop();
-      timer2.Enabled = IsLoaded(valgteLV, e);
+      timer2.Enabled = IsOnRow(valgteLV, e);
     }
 
     private void ValgteLvMouseMove(object sender, MouseEventArgs e)
@@ -232,13 +232,13 @@ namespace RennoBex
       var iter = (System.Collections.IEnumerator)lview.SelectedItems.GetEnumerator();
       iter.MoveNext();
       var firstitem = (ListViewItem)iter.Current;
-      var sb = "";
+      var text = "";
       // The first selected item's sub-items are joined with commas: "A", "B" gives "A,B,", and the
       // trailing comma is cut off below. Only the first item goes into the drag text; all selected
       // items go into _moves.
-      for (var e = 0; e < firstitem.SubItems.Count; e++) sb = sb + (firstitem.SubItems[e].Text + ",");
-      sb = sb.Substring(0, sb.Length - 1);
-      return sb;
+      for (var e = 0; e < firstitem.SubItems.Count; e++) text = text + (firstitem.SubItems[e].Text + ",");
+      text = text.Substring(0, text.Length - 1);
+      return text;
     }
 
     private void ValgteLvDoubleClick(object sender, EventArgs e)

@@ -16,23 +16,23 @@ namespace RennoBex {
         /// would otherwise be enumerated.
         /// </summary>
         public void AddButton_Click(object sender, EventArgs e) {
-            List<object> tempRow = new List<object>();
+            List<object> selectedItems = new List<object>();
             foreach (object item in this.availableItemsListBox.SelectedItems) {
-                tempRow.Add(item);
+                selectedItems.Add(item);
             }
 
             // With nothing selected, neither list is touched.
-            if (tempRow.Count > 0) {
+            if (selectedItems.Count > 0) {
                 // BeginUpdate/EndUpdate batch the repaint. Moved items are appended at the end of
                 // the chosen list, not at their former position.
                 this.availableItemsListBox.BeginUpdate();
-                foreach (object item in tempRow) {
+                foreach (object item in selectedItems) {
                     this.availableItemsListBox.Items.Remove(item);
                 }
                 this.availableItemsListBox.EndUpdate();
 
                 this.addedItemsListBox.BeginUpdate();
-                foreach (object item in tempRow) {
+                foreach (object item in selectedItems) {
                     this.addedItemsListBox.Items.Add(item);
                 }
                 this.addedItemsListBox.EndUpdate();
@@ -79,20 +79,20 @@ namespace RennoBex {
         /// list.
         /// </summary>
         public void RemoveButton_Click(object sender, EventArgs e) {
-            List<object> tempRow = new List<object>();
+            List<object> selectedItems = new List<object>();
             foreach (object item in this.addedItemsListBox.SelectedItems) {
-                tempRow.Add(item);
+                selectedItems.Add(item);
             }
 
-            if (tempRow.Count > 0) {
+            if (selectedItems.Count > 0) {
                 this.addedItemsListBox.BeginUpdate();
-                foreach (object item in tempRow) {
+                foreach (object item in selectedItems) {
                     this.addedItemsListBox.Items.Remove(item);
                 }
                 this.addedItemsListBox.EndUpdate();
 
                 this.availableItemsListBox.BeginUpdate();
-                foreach (object item in tempRow) {
+                foreach (object item in selectedItems) {
                     this.availableItemsListBox.Items.Add(item);
                 }
                 this.availableItemsListBox.EndUpdate();
