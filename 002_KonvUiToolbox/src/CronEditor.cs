@@ -121,12 +121,11 @@ namespace KonvUiToolbox {
         }
 
         private string CreateCronTimePiece() {
-            string cron = string.Format("{0} {1} {2}",
+            return string.Format("{0} {1} {2}",
                 GentagTimePick.Time.Second,
                 GentagTimePick.Time.Minute,
                 GentagTimePick.Time.Hour
             );
-            return cron;
         }
 
         private string CreateCronFromGentagEnkelt() {
@@ -141,19 +140,17 @@ namespace KonvUiToolbox {
         private string CreateCronFromGentagMinut() {
             // Minutes step from minute 0 and ignore the start time. For example, a value of 15
             // gives "0 0/15 * 1/1 * ? *".
-            string cron = string.Format("0 0/{0} * 1/1 * ? *",
+            return string.Format("0 0/{0} * 1/1 * ? *",
                 GentagMinutEdt.Value
             );
-            return cron;
         }
 
         private string CreateCronFromGentagTimer() {
             // The step is appended to the hour field, so hours start at the picked hour. For
             // example, 08:30:00 with 3 gives "0 30 8/3 1/1 * ? *".
-            string cron = CreateCronTimePiece() + string.Format("/{0} 1/1 * ? *",
+            return CreateCronTimePiece() + string.Format("/{0} 1/1 * ? *",
                 GentagTimeEdt.Value
             );
-            return cron;
         }
 
         private string CreateCronFromGentagDaglig() {
@@ -176,7 +173,7 @@ namespace KonvUiToolbox {
             // interleaved for the two-column layout.
             var selectedDays = GentagUgentligDageCheckList.CheckedItems
                     .OfType<CheckedListBoxItem>()
-                    .OrderBy(x => int.Parse((((CheckedListBoxItem)x).Tag).ToString()));
+                    .OrderBy(x => int.Parse(x.Tag.ToString()));
             foreach (CheckedListBoxItem item in selectedDays) {
                 if (string.IsNullOrEmpty(weekDays))
                     weekDays = item.Value.ToString();
@@ -201,7 +198,7 @@ namespace KonvUiToolbox {
             // Sorting by Tag puts the "L" (Ultimo, Tag 32) entry after day 31.
             var selectedDays = GentagMdlDageCheckList.CheckedItems
                 .OfType<CheckedListBoxItem>()
-                .OrderBy(x => int.Parse((((CheckedListBoxItem)x).Tag).ToString()));
+                .OrderBy(x => int.Parse(x.Tag.ToString()));
             foreach (CheckedListBoxItem item in selectedDays) {
                 if (string.IsNullOrEmpty(mdlDage))
                     mdlDage = item.Value.ToString();
@@ -239,8 +236,7 @@ namespace KonvUiToolbox {
         /// Reports true only after the save button closed the form.
         /// </summary>
         public bool getCronStatus() {
-            bool isSaved = isCronSaved;
-            return isSaved;
+            return isCronSaved;
         }
     }
 }
