@@ -229,7 +229,7 @@ namespace RennoBex
 
       var i = lview.SelectedItems.Count;
       if (i <= 0) return "";
-      var iter = (System.Collections.IEnumerator)lview.SelectedItems.GetEnumerator();
+      var iter = lview.SelectedItems.GetEnumerator();
       iter.MoveNext();
       var firstitem = (ListViewItem)iter.Current;
       var text = "";
