@@ -424,8 +424,8 @@ namespace Opkraevningstjek
             string opkrtype = Convert.ToString(dt.GetValue(0, "opkrtype"));
             if (CommentClass.CheckIfOpkrCommentExists(_unikdb,null,null,null,null,opkrtype, _valgtaar, _valgtmaaned))
             {
-                DialogResult yes = MessageBox.Show("Ønsker du at oprette den samme kommentar flere gange?", "Bekræft", MessageBoxButtons.OKCancel);
-                if (yes == DialogResult.OK)
+                DialogResult svar = MessageBox.Show("Ønsker du at oprette den samme kommentar flere gange?", "Bekræft", MessageBoxButtons.OKCancel);
+                if (svar == DialogResult.OK)
                 {
                     KommentOpkraevningstype();
                 }

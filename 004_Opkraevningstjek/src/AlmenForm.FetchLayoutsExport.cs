@@ -633,12 +633,12 @@ namespace Opkraevningstjek
                     aGrid.ExportToXlsx(filename, lsXlsxOptions);
                     break;
                 case ExportToPivotType.EttPdf:
-                    var oPodf = new PdfExportOptions();
+                    var pdfOptions = new PdfExportOptions();
 
                     // This changes the grid's own print options, so later prints and exports from
                     // the same grid stay landscape.
                     aGrid.OptionsPrint.PageSettings.Landscape = true;
-                    aGrid.ExportToPdf(filename, oPodf);
+                    aGrid.ExportToPdf(filename, pdfOptions);
                     break;
                 case ExportToPivotType.EttRtf:
                     aGrid.ExportToRtf(filename);

@@ -503,9 +503,9 @@ namespace Opkraevningstjek
                         afbruger = Program.Brugernavn;
 
                     var dato = odata.GetValue(0, "godkendt");
-                    var aftforsteproc = DateTime.Today;
+                    var godkendtDato = DateTime.Today;
                     if (dato != null)
-                        aftforsteproc = Convert.ToDateTime(dato);
+                        godkendtDato = Convert.ToDateTime(dato);
 
                     var tekst = odata.GetValue(0, "godkendttekst");
                     if (!string.IsNullOrEmpty(tekst?.ToString()))
@@ -513,7 +513,7 @@ namespace Opkraevningstjek
                     else
                         tekst = string.Empty;
 
-                    var frm = new GodkendDlg(afbruger.ToString(), aftforsteproc, tekst.ToString());
+                    var frm = new GodkendDlg(afbruger.ToString(), godkendtDato, tekst.ToString());
                     frm.Text = $@"Godkend selskab {selskab}, ejendom {ejendom}";
                     if (frm.ShowDialog() == DialogResult.OK)
                     {
@@ -525,11 +525,11 @@ namespace Opkraevningstjek
                             var frmElems = _ejendomDisplayData.Where(ejd => ejd.selskab == selskab && ejd.ejendom == ejendom);
                             foreach (var ejd in frmElems)
                             {
-                                ejd.godkendt = aftforsteproc;
+                                ejd.godkendt = godkendtDato;
                                 ejd.godkendtaf = afbruger.ToString();
                                 ejd.godkendttekst = frm.Kommentar;
                             }
-                            AcceptClass.SaveAcceptance(_unikdb, selskab, ejendom, afbruger.ToString(), aftforsteproc, frm.Kommentar,
+                            AcceptClass.SaveAcceptance(_unikdb, selskab, ejendom, afbruger.ToString(), godkendtDato, frm.Kommentar,
                                 _valgtaar, _valgtmaaned, boligpostid);
                             pivotgrid.RefreshData();
                             SetStatus("Godkendelse oprettet", true);
@@ -541,11 +541,11 @@ namespace Opkraevningstjek
                             var frmElems = _ejendomDisplayData.Where(ejd => ejd.selskab == selskab && ejd.ejendom == ejendom);
                             foreach (var ejd in frmElems)
                             {
-                                ejd.godkendt = aftforsteproc;
+                                ejd.godkendt = godkendtDato;
                                 ejd.godkendtaf = afbruger.ToString();
                                 ejd.godkendttekst = frm.Kommentar;
                             }
-                            AcceptClass.SaveAcceptance(_unikdb, selskab, ejendom, afbruger.ToString(), aftforsteproc, frm.Kommentar,
+                            AcceptClass.SaveAcceptance(_unikdb, selskab, ejendom, afbruger.ToString(), godkendtDato, frm.Kommentar,
                                 _valgtaar, _valgtmaaned, boligpostid);
                             pivotgrid.RefreshData();
                             SetStatus("Godkendelse oprettet", true);

@@ -734,11 +734,11 @@ namespace Opkraevningstjek
                     aGrid.ExportToXlsx(fileName, xlsxOptionsEx);
                     break;
                 case EnumTypes.ExportToPivotType.EttPdf:
-                    var xportOptions = new DevExpress.XtraPrinting.PdfExportOptions();
+                    var pdfOptions = new DevExpress.XtraPrinting.PdfExportOptions();
                     // This sets landscape on the grid's own print options, so it stays in effect
                     // for later exports and prints of that grid.
                     aGrid.OptionsPrint.PageSettings.Landscape = true;
-                    aGrid.ExportToPdf(fileName, xportOptions);
+                    aGrid.ExportToPdf(fileName, pdfOptions);
                     break;
                 case EnumTypes.ExportToPivotType.EttRtf:
                     aGrid.ExportToRtf(fileName);
