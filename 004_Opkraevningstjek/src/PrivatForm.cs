@@ -174,7 +174,7 @@ namespace Opkraevningstjek
 				// The "Alle" item has the value null, which means no administrator filter.
 				var alleitem = new ImageComboBoxItem("Alle") { Value = null };
 				var item = alleitem;
-				var opslagskode = string.Empty;
+				var foundAdm = string.Empty;
 				repositoryItemImageComboBox2.Items.Add(item);
 
 				foreach (var keyValuePair in brugere)
@@ -183,14 +183,14 @@ namespace Opkraevningstjek
 					// The logged-in user is matched case-insensitively and preselected, but only
 					// at property level.
 					if(Program.Brugernavn.ToLower().Equals(keyValuePair.Key.ToLower()))
-						opslagskode = keyValuePair.Key;
+						foundAdm = keyValuePair.Key;
 					repositoryItemImageComboBox2.Items.Add(item);
 				}
 
 				if (_selectedLevel == AfstemningsLevel.Ejendom)
 				{
-					if(!string.IsNullOrEmpty(opslagskode))
-						administratoredt.EditValue = opslagskode;
+					if(!string.IsNullOrEmpty(foundAdm))
+						administratoredt.EditValue = foundAdm;
 				}
 			}
 		}

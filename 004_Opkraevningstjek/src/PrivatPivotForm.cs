@@ -279,34 +279,34 @@ namespace Opkraevningstjek
                 
                 // The first entry, "Alle", carries a null value, unlike the user entries, which
                 // carry a user name.
-                var initor = new ImageComboBoxItem("Alle")
+                var item = new ImageComboBoxItem("Alle")
                 {
                     Value = null
                 };
-                var defaultsaagnr = string.Empty;
+                var foundAdm = string.Empty;
 
-                repositoryItemImageComboBox2.Items.Add(initor);
+                repositoryItemImageComboBox2.Items.Add(item);
 
                 foreach (var bruger in brugere)
                 {
                     
-                    initor = new ImageComboBoxItem(bruger.Value)
+                    item = new ImageComboBoxItem(bruger.Value)
                     {
                         Value = bruger.Key
                     };
                     // The match ignores case by lower-casing both sides. If several users match,
                     // the last one wins.
                     if (Program.Brugernavn.ToLower().Equals(bruger.Key.ToLower()))
-                        defaultsaagnr = bruger.Key;
-                    repositoryItemImageComboBox2.Items.Add(initor);
+                        foundAdm = bruger.Key;
+                    repositoryItemImageComboBox2.Items.Add(item);
                 }
                 
                 // A matching user is preselected only at Ejendom level. At the other level, the
                 // administrator is left unset.
                 if (_selectedLevel == AfstemningsLevel.Ejendom)
                 {
-                    if (!string.IsNullOrEmpty(defaultsaagnr))
-                        administratoredt.EditValue = defaultsaagnr;
+                    if (!string.IsNullOrEmpty(foundAdm))
+                        administratoredt.EditValue = foundAdm;
                 }
 
                 
@@ -387,7 +387,7 @@ namespace Opkraevningstjek
         /// </summary>
         private static void UpdateKodetabel(List<Kode> koder, DataTable table, string name)
         {
-            var opkrgrupperKomp = koder.ToDictionary(k => k.KodeId, k => k.KodeTekst);
+            var kodetekster = koder.ToDictionary(k => k.KodeId, k => k.KodeTekst);
 
             table.Columns[name].ReadOnly = false;
             // Allows code text up to 200 characters in the column. Longer text is rejected when it
@@ -400,7 +400,7 @@ namespace Opkraevningstjek
                 // Values that are not integers, or that match no code, are left as they are.
                 if (int.TryParse(row[name]?.ToString() ?? string.Empty, out var kode))
                 {
-                    if(opkrgrupperKomp.TryGetValue(kode, out var kodetekst))
+                    if(kodetekster.TryGetValue(kode, out var kodetekst))
                     {
                         // Skips rows whose stored value already equals the code text.
                         if (row[name].Equals(kodetekst)) continue;
