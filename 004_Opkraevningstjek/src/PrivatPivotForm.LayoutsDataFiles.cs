@@ -83,12 +83,12 @@ namespace Opkraevningstjek
             // Opens a tenant-level form for the selected company and property. It is shown first
             // and then filled with this form's year, month, housing types, look-back periods and
             // due-date option.
-            var daform = new PrivatPivotForm(EnumTypes.AfstemningsLevel.Lejer);
+            var lejerform = new PrivatPivotForm(EnumTypes.AfstemningsLevel.Lejer);
 
-            daform.MdiParent = MdiParent;
-            daform.Show();
+            lejerform.MdiParent = MdiParent;
+            lejerform.Show();
 
-            daform.ShowInfo(selskabnr, ejendomnr, _valgtaar, _valgtmaaned, boligtype.EditValue, GetBagud, hentmedforfaldchk.Checked);
+            lejerform.ShowInfo(selskabnr, ejendomnr, _valgtaar, _valgtmaaned, boligtype.EditValue, GetBagud, hentmedforfaldchk.Checked);
         }
 
         private void Gokendaction(object sender, EventArgs e)
@@ -424,11 +424,11 @@ namespace Opkraevningstjek
                 savedata.ValgtAar = _valgtaar;
                 savedata.ValgtMaaned = _valgtmaaned;
 
-                var s1 = CreateDefaultXmlSerializer(typeof(SaveDataTable));
+                var serializer = CreateDefaultXmlSerializer(typeof(SaveDataTable));
                 
                 using (var sw = XmlWriter.Create(saveDataDialog.FileName))
                 {
-                    s1.Serialize(sw, savedata);
+                    serializer.Serialize(sw, savedata);
                 }
             }
         }
@@ -440,17 +440,17 @@ namespace Opkraevningstjek
         /// </summary>
         public static XmlSerializer CreateDefaultXmlSerializer(Type type)
         {
-            if (XmlSerializerCache.TryGetValue(type, out var ok))
+            if (XmlSerializerCache.TryGetValue(type, out var serializer))
             {
-                return ok;
+                return serializer;
             }
 
             var importer = new XmlReflectionImporter();
 
             var mapping = importer.ImportTypeMapping(type, null, null);
-            ok = new XmlSerializer(mapping);
+            serializer = new XmlSerializer(mapping);
 
-            return XmlSerializerCache[type] = ok;
+            return XmlSerializerCache[type] = serializer;
         }
 
         private void barButtonItem19_ItemClick(object sender, ItemClickEventArgs e)
@@ -464,28 +464,28 @@ namespace Opkraevningstjek
 
                 try
                 {
-                    var s1 = CreateDefaultXmlSerializer(typeof(SaveDataTable));
+                    var serializer = CreateDefaultXmlSerializer(typeof(SaveDataTable));
                     //read xml
-                    SaveDataTable so;
+                    SaveDataTable data;
                     using (var sr = XmlReader.Create(openDataDialog.FileName))
                     {
-                        so = (SaveDataTable) s1.Deserialize(sr);
+                        data = (SaveDataTable) serializer.Deserialize(sr);
                     }
 
-                    if (so != null)
+                    if (data != null)
                     {
                         // The company is set and VisEjendomme called before the property number is
                         // assigned. Keep that order when changing this block.
-                        selskabCb.EditValue = so.SelskabNr;
+                        selskabCb.EditValue = data.SelskabNr;
                         VisEjendomme();
 
-                        ejendomNrcb.EditValue = so.EjendomNr;
-                        aaredt.EditValue = so.ValgtAar;
+                        ejendomNrcb.EditValue = data.EjendomNr;
+                        aaredt.EditValue = data.ValgtAar;
                         // Missing year or month becomes 0 in the fields, while the editors get
                         // null.
-                        _valgtaar = so.ValgtAar.GetValueOrDefault();
-                        maanededt.EditValue = so.ValgtMaaned;
-                        _valgtmaaned = so.ValgtMaaned.GetValueOrDefault();
+                        _valgtaar = data.ValgtAar.GetValueOrDefault();
+                        maanededt.EditValue = data.ValgtMaaned;
+                        _valgtmaaned = data.ValgtMaaned.GetValueOrDefault();
 
 
                         // Columns are rebuilt before the data is refreshed, so the fields exist
@@ -583,8 +583,8 @@ namespace Opkraevningstjek
                 decimal sum = row.SafeGet<decimal>($"sum{col}");
                 decimal chg = row.SafeGet<decimal>($"changes{col}");
                 decimal fik = row.SafeGet<decimal>($"fiktiv{col}");
-                decimal sfik = row.SafeGet<decimal>($"engangfiktiv{col}");
-                if (sum + chg + fik + sfik != 0)
+                decimal engang = row.SafeGet<decimal>($"engangfiktiv{col}");
+                if (sum + chg + fik + engang != 0)
                 {
                     return col;
                 }
@@ -768,13 +768,13 @@ namespace Opkraevningstjek
                 if (string.IsNullOrEmpty(user)) user = Program.Brugernavn;
 
                 var dt = selected.Accept;
-                DateTime dttot = DateTime.Today;
-                if (dt != null) dttot = Convert.ToDateTime(dt);
+                DateTime acceptDato = DateTime.Today;
+                if (dt != null) acceptDato = Convert.ToDateTime(dt);
 
                 string txt = selected.AcceptTekst;
                 if (string.IsNullOrEmpty(txt)) txt = string.Empty;
 
-                var dlg = new GodkendDlg(user, dttot, txt) {Text = $"Godkend til boligberegning selskab {selected.SelskabNr}, ejendom {selected.EjendomNr}"};
+                var dlg = new GodkendDlg(user, acceptDato, txt) {Text = $"Godkend til boligberegning selskab {selected.SelskabNr}, ejendom {selected.EjendomNr}"};
 
                 if (dlg.ShowDialog() == DialogResult.OK)
                 {
@@ -790,14 +790,14 @@ namespace Opkraevningstjek
 
                         if (selsk == selected.SelskabNr && ejn == selected.EjendomNr)
                         {
-                            drow["AcceptDato"] = dttot;
+                            drow["AcceptDato"] = acceptDato;
                             drow["AcceptAf"] = user;
                             drow["AcceptTekst"] = dlg.Kommentar;
                         }
                     }
 
                     // The acceptance is saved once per property, not once per row.
-                    AcceptClass.SaveAcceptanceBefore(_unikdb, selected.SelskabNr, selected.EjendomNr, user, dttot, dlg.Kommentar, _valgtaar, _valgtmaaned);
+                    AcceptClass.SaveAcceptanceBefore(_unikdb, selected.SelskabNr, selected.EjendomNr, user, acceptDato, dlg.Kommentar, _valgtaar, _valgtmaaned);
                     pivotgrid.RefreshData();
                     SetStatus("Accept oprettet", true);
                     HandleButtons();
@@ -809,10 +809,10 @@ namespace Opkraevningstjek
         private void GodkendAlleBefore()
         {
             string user = Program.Brugernavn;
-            DateTime dttot = DateTime.Today;
+            DateTime acceptDato = DateTime.Today;
             string txt = string.Empty;
 
-            var dlg = new GodkendDlg(user, dttot, txt) { Text = "Godkend alle til boligberegning" };
+            var dlg = new GodkendDlg(user, acceptDato, txt) { Text = "Godkend alle til boligberegning" };
 
             if (dlg.ShowDialog() == DialogResult.OK)
             {
@@ -830,10 +830,10 @@ namespace Opkraevningstjek
                     }
 
                     drow["AcceptAf"] = user;
-                    drow["AcceptDato"] = dttot;
+                    drow["AcceptDato"] = acceptDato;
                     drow["AcceptTekst"] = dlg.Kommentar;
 
-                    AcceptClass.SaveAcceptanceBefore(_unikdb, selected.SelskabNr, selected.EjendomNr, user, dttot, dlg.Kommentar, _valgtaar, _valgtmaaned);
+                    AcceptClass.SaveAcceptanceBefore(_unikdb, selected.SelskabNr, selected.EjendomNr, user, acceptDato, dlg.Kommentar, _valgtaar, _valgtmaaned);
                 }
 
                 pivotgrid.RefreshData();
