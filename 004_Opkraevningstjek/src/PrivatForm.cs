@@ -407,18 +407,18 @@ namespace Opkraevningstjek
 		private void AddColumn(DataColumn column, GridDisplayArea displayArea, int bandno = -2)
 		{
 			var field = new GridDisplayField { DbFieldName = column.ColumnName, DisplayName = column.ColumnName, DataArea = displayArea, BandNo = bandno };
-			var value = column.DataType;
-			if (value == typeof(decimal))
+			var type = column.DataType;
+			if (type == typeof(decimal))
 			{
 				field.Formattype = FormatType.Numeric;
 				field.FormatString = "n2";
 			}
-			if (value == typeof(Int32))
+			if (type == typeof(Int32))
 			{
 				field.Formattype = FormatType.Numeric;
 				field.FormatString = "n0";
 			}
-			if (value == typeof(DateTime))
+			if (type == typeof(DateTime))
 			{
 				field.Formattype = FormatType.None;
 				field.FormatString = "";
@@ -1380,7 +1380,7 @@ namespace Opkraevningstjek
 
 		private void AfKommentOpkrtype()
 		{
-			Dictionary<int, string> svar = new Dictionary<int, string>();
+			Dictionary<int, string> kommentarer = new Dictionary<int, string>();
 			var selected = GetSelected();
 			if (selected == null) return;
 			if (selected.SelskabNr > 0 && selected.EjendomNr > 0 && selected.LejemaalNr > 0 && selected.LejerNr > 0 && selected.OpkrtypeNr != "")
@@ -1395,7 +1395,7 @@ namespace Opkraevningstjek
 				if (String.IsNullOrEmpty(kommentar))
 					kommentar = string.Empty;
 
-				var dlg = new FjernKommentarUdvidet(svar);
+				var dlg = new FjernKommentarUdvidet(kommentarer);
 				foreach (DataRow row in _displayData.Rows)
 				{
 					var rowselected = GetSelected(row);
@@ -1962,9 +1962,9 @@ namespace Opkraevningstjek
 		{
 			layoutcb.Items.Clear();
 
-			var svar = GetLayoutList();
+			var layouts = GetLayoutList();
 
-			foreach (var s in svar)
+			foreach (var s in layouts)
 			{
 				layoutcb.Items.Add(s, s, 0);
 			}
