@@ -193,10 +193,10 @@ namespace Opkraevningstjek
                 // Rows are grouped per company, property, year, month and status; the linear
                 // search makes this quadratic in the number of rows, so large result sets slow the
                 // rebuild noticeably.
-                GenerelGodkendelsesData retVal = _godkendelsesDisplayData.FirstOrDefault(se => se.selskab == sel && se.ejendom == ejd && se.aar == aar && se.maaned == maaned && se.godkendelsesstatus == status);
-                if (retVal == null)
+                GenerelGodkendelsesData ejendomData = _godkendelsesDisplayData.FirstOrDefault(se => se.selskab == sel && se.ejendom == ejd && se.aar == aar && se.maaned == maaned && se.godkendelsesstatus == status);
+                if (ejendomData == null)
                 {
-                    retVal = new GenerelGodkendelsesData
+                    ejendomData = new GenerelGodkendelsesData
                     {
                         aar = li.aar,
                         maaned = li.maaned,
@@ -213,7 +213,7 @@ namespace Opkraevningstjek
                         boligposid = li.boligposid,
                         godkendelsesstatus = li.godkendelsesstatus
                     };
-                    _godkendelsesDisplayData.Add(retVal);
+                    _godkendelsesDisplayData.Add(ejendomData);
                 }
 
                 // A row with a tenancy adds a child under its group; a row without one contributes
@@ -224,7 +224,7 @@ namespace Opkraevningstjek
                     // A tenancy is matched only on company, property and tenancy number, and the
                     // search is limited to this group's children, so the same tenancy can still
                     // appear under a different month, year or status.
-                    var lmlRow = retVal.Lejemaal.FirstOrDefault(se => se.selskab == sel && se.ejendom == ejd && se.lejemaal == lml);
+                    var lmlRow = ejendomData.Lejemaal.FirstOrDefault(se => se.selskab == sel && se.ejendom == ejd && se.lejemaal == lml);
                     if (lmlRow == null)
                     {
                         lmlRow = new LejemaalGodkendelseData
@@ -239,7 +239,7 @@ namespace Opkraevningstjek
                             ejendom = li.ejendom,
                             selskab = li.selskab
                         };
-                        retVal.Lejemaal.Add(lmlRow);
+                        ejendomData.Lejemaal.Add(lmlRow);
                     }
 
                     // Tenant rows are added only below a tenancy, so a tenant value on a row
@@ -667,11 +667,11 @@ namespace Opkraevningstjek
             // empty with no "Alle" entry.
             if (Program.ProgramIndstillinger.Data.AdminAdrFunk != 0)
             {
-                Koder k = new Koder(_unikdb.Connectionstring);
-                var koder = k.GetKoderByKodeId(Program.ProgramIndstillinger.Data.AdminAdrFunk);
+                var koder = new Koder(_unikdb.Connectionstring);
+                var kode = koder.GetKoderByKodeId(Program.ProgramIndstillinger.Data.AdminAdrFunk);
 
-                if (koder != null)
-                    administratoredt.Caption = koder.KodeTekst.SafeSubstring(0, 30);
+                if (kode != null)
+                    administratoredt.Caption = kode.KodeTekst.SafeSubstring(0, 30);
 
                 var data = BririZaDatabase.GetData(_unikdb.DbConnection, DbClass.GetBrugerSql(Program.ProgramIndstillinger.Data.AdminAdrFunk), LaesBrugere);
 
