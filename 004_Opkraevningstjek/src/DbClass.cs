@@ -301,9 +301,9 @@ namespace Opkraevningstjek
                 adminnummer = SqlHelper.ConvertToSqlString(admin.ToString());
             }
 
-            int withlan = medtagglposter ? 1 : 0;
-            int year = kunmaaned ? 1 : 0;
-            sql.AppendLine(@"EXEC dbo.Spunikkonvprg_GetLejeAfstemningPrLejer @beregndato, @afstemdato, " + ssknr + ", " + ejdnr + ", " + withlan + ", " + adminnummer +", " + year);
+            int medtagglposterBit = medtagglposter ? 1 : 0;
+            int kunmaanedBit = kunmaaned ? 1 : 0;
+            sql.AppendLine(@"EXEC dbo.Spunikkonvprg_GetLejeAfstemningPrLejer @beregndato, @afstemdato, " + ssknr + ", " + ejdnr + ", " + medtagglposterBit + ", " + adminnummer +", " + kunmaanedBit);
 
             return sql.ToString();
         }
@@ -327,10 +327,10 @@ namespace Opkraevningstjek
                 adminnummer = SqlHelper.ConvertToSqlString(admin.ToString());
             }
 
-            int withlan = medtagglposter ? 1 : 0;
-            int year = kunmaaned ? 1 : 0;
+            int medtagglposterBit = medtagglposter ? 1 : 0;
+            int kunmaanedBit = kunmaaned ? 1 : 0;
 
-            sql.AppendLine(@"EXEC dbo.Spunikkonvprg_GetLejeAfstemningPrejendom @beregndato, @afstemdato, " + ssknr + ", " + withlan + ", " + adminnummer + ", " + year);
+            sql.AppendLine(@"EXEC dbo.Spunikkonvprg_GetLejeAfstemningPrejendom @beregndato, @afstemdato, " + ssknr + ", " + medtagglposterBit + ", " + adminnummer + ", " + kunmaanedBit);
 
             return sql.ToString();
         }
@@ -595,7 +595,7 @@ namespace Opkraevningstjek
             for (int i = antalmaaneder; i >= 0; i--)
             {
                 var month = new DateTime(aar, maaned, 1).AddMonths(-i);
-                var monthNext = month.AddMonths(1).AddDays(-1);
+                var monthEnd = month.AddMonths(1).AddDays(-1);
                 sql.AppendLine("SUM(");
                 sql.AppendLine("\t\t CASE");
                 sql.AppendLine(@"                                            WHEN bp.boligposid <= COALESCE(G.boligposid, 2147483647)");
@@ -603,20 +603,20 @@ namespace Opkraevningstjek
                     if (medtagBoligposterUdenfor)
                     {
                     sql.AppendLine("                                                 AND (bp.BogforingsDato >= " + SqlHelper.ConvertToSqlString(month));
-                    sql.AppendLine("                                                 AND bp.BogforingsDato <=  " + SqlHelper.ConvertToSqlString(monthNext));
-                    sql.AppendLine("                                                 or ( bp.PeriodeFraDato <= " + SqlHelper.ConvertToSqlString(monthNext) + " AND bp.PeriodeTilDato >= " + SqlHelper.ConvertToSqlString(month) + " ))");
+                    sql.AppendLine("                                                 AND bp.BogforingsDato <=  " + SqlHelper.ConvertToSqlString(monthEnd));
+                    sql.AppendLine("                                                 or ( bp.PeriodeFraDato <= " + SqlHelper.ConvertToSqlString(monthEnd) + " AND bp.PeriodeTilDato >= " + SqlHelper.ConvertToSqlString(month) + " ))");
                     }
                     else
                     {
                         if (medforfald)
                         {
                         sql.AppendLine("                                                 AND bp.forfaldsdato >= " + SqlHelper.ConvertToSqlString(month));
-                        sql.AppendLine("                                                 AND bp.forfaldsdato <=  " + SqlHelper.ConvertToSqlString(monthNext));
+                        sql.AppendLine("                                                 AND bp.forfaldsdato <=  " + SqlHelper.ConvertToSqlString(monthEnd));
                         }
                         else
                         {
                         sql.AppendLine("                                                 AND bp.BogforingsDato >= " + SqlHelper.ConvertToSqlString(month));
-                        sql.AppendLine("                                                 AND bp.BogforingsDato <=  " + SqlHelper.ConvertToSqlString(monthNext));
+                        sql.AppendLine("                                                 AND bp.BogforingsDato <=  " + SqlHelper.ConvertToSqlString(monthEnd));
                         }
                     }
                 sql.AppendLine("                                                 AND coalesce(bp.OpkrTypeNr,'') = T.Opkrtypenr");
@@ -637,20 +637,20 @@ namespace Opkraevningstjek
                     if (medtagBoligposterUdenfor)
                     {
                     sql.AppendLine("                                                 AND (bp.BogforingsDato >= " + SqlHelper.ConvertToSqlString(month));
-                    sql.AppendLine("                                                 AND bp.BogforingsDato <=  " + SqlHelper.ConvertToSqlString(monthNext));
-                    sql.AppendLine("                                                 or ( bp.PeriodeFraDato <= " + SqlHelper.ConvertToSqlString(monthNext) + " AND bp.PeriodeTilDato >= " + SqlHelper.ConvertToSqlString(month) + " ))");
+                    sql.AppendLine("                                                 AND bp.BogforingsDato <=  " + SqlHelper.ConvertToSqlString(monthEnd));
+                    sql.AppendLine("                                                 or ( bp.PeriodeFraDato <= " + SqlHelper.ConvertToSqlString(monthEnd) + " AND bp.PeriodeTilDato >= " + SqlHelper.ConvertToSqlString(month) + " ))");
                     }
                     else
                     {
                         if (medforfald)
                         {
                         sql.AppendLine("                                                 AND bp.forfaldsdato >= " + SqlHelper.ConvertToSqlString(month));
-                        sql.AppendLine("                                                 AND bp.forfaldsdato <=  " + SqlHelper.ConvertToSqlString(monthNext));
+                        sql.AppendLine("                                                 AND bp.forfaldsdato <=  " + SqlHelper.ConvertToSqlString(monthEnd));
                         }
                         else
                         {
                         sql.AppendLine("                                                 AND bp.BogforingsDato >= " + SqlHelper.ConvertToSqlString(month));
-                        sql.AppendLine("                                                 AND bp.BogforingsDato <=  " + SqlHelper.ConvertToSqlString(monthNext));
+                        sql.AppendLine("                                                 AND bp.BogforingsDato <=  " + SqlHelper.ConvertToSqlString(monthEnd));
                         }
                     }
                 sql.AppendLine("                                                 AND coalesce(bp.OpkrTypeNr,'') = T.Opkrtypenr");
@@ -1079,7 +1079,7 @@ namespace Opkraevningstjek
                 for (int i = antalmaaneder; i >= 0; i--)
                 {
                     var month = new DateTime(aar, maaned, 1).AddMonths(-i);
-                    var monthNext = month.AddMonths(1).AddDays(-1);
+                    var monthEnd = month.AddMonths(1).AddDays(-1);
                     sql.AppendLine("SUM(");
                     sql.AppendLine("\t\t CASE");
                     sql.AppendLine(@"                                            WHEN bp.boligposid <= COALESCE(G.boligposid, 2147483647)");
@@ -1087,20 +1087,20 @@ namespace Opkraevningstjek
                         if (medtagBoligposterUdenfor)
                         {
                         sql.AppendLine("                                                 AND (bp.BogforingsDato >= " + SqlHelper.ConvertToSqlString(month));
-                        sql.AppendLine("                                                 AND bp.BogforingsDato <=  " + SqlHelper.ConvertToSqlString(monthNext));
-                        sql.AppendLine("                                                 or ( bp.PeriodeFraDato <= " + SqlHelper.ConvertToSqlString(monthNext) + " AND bp.PeriodeTilDato >= " + SqlHelper.ConvertToSqlString(month) + " ))");
+                        sql.AppendLine("                                                 AND bp.BogforingsDato <=  " + SqlHelper.ConvertToSqlString(monthEnd));
+                        sql.AppendLine("                                                 or ( bp.PeriodeFraDato <= " + SqlHelper.ConvertToSqlString(monthEnd) + " AND bp.PeriodeTilDato >= " + SqlHelper.ConvertToSqlString(month) + " ))");
                         }
                         else
                         {
                             if (medforfald)
                             {
                             sql.AppendLine("                                                 AND bp.forfaldsdato >= " + SqlHelper.ConvertToSqlString(month));
-                            sql.AppendLine("                                                 AND bp.forfaldsdato <=  " + SqlHelper.ConvertToSqlString(monthNext));
+                            sql.AppendLine("                                                 AND bp.forfaldsdato <=  " + SqlHelper.ConvertToSqlString(monthEnd));
                             }
                             else
                             {
                             sql.AppendLine("                                                 AND bp.BogforingsDato >= " + SqlHelper.ConvertToSqlString(month));
-                            sql.AppendLine("                                                 AND bp.BogforingsDato <=  " + SqlHelper.ConvertToSqlString(monthNext));
+                            sql.AppendLine("                                                 AND bp.BogforingsDato <=  " + SqlHelper.ConvertToSqlString(monthEnd));
                             }
                         }
                     sql.AppendLine("                                                 AND coalesce(bp.OpkrTypeNr,'') = T.Opkrtypenr");
@@ -1121,20 +1121,20 @@ namespace Opkraevningstjek
                         if (medtagBoligposterUdenfor)
                         {
                         sql.AppendLine("                                                 AND (bp.BogforingsDato >= " + SqlHelper.ConvertToSqlString(month));
-                        sql.AppendLine("                                                 AND bp.BogforingsDato <=  " + SqlHelper.ConvertToSqlString(monthNext));
-                        sql.AppendLine("                                                 or ( bp.PeriodeFraDato <= " + SqlHelper.ConvertToSqlString(monthNext) + " AND bp.PeriodeTilDato >= " + SqlHelper.ConvertToSqlString(month) + " ))");
+                        sql.AppendLine("                                                 AND bp.BogforingsDato <=  " + SqlHelper.ConvertToSqlString(monthEnd));
+                        sql.AppendLine("                                                 or ( bp.PeriodeFraDato <= " + SqlHelper.ConvertToSqlString(monthEnd) + " AND bp.PeriodeTilDato >= " + SqlHelper.ConvertToSqlString(month) + " ))");
                         }
                         else
                         {
                             if (medforfald)
                             {
                             sql.AppendLine("                                                 AND bp.forfaldsdato >= " + SqlHelper.ConvertToSqlString(month));
-                            sql.AppendLine("                                                 AND bp.forfaldsdato <=  " + SqlHelper.ConvertToSqlString(monthNext));
+                            sql.AppendLine("                                                 AND bp.forfaldsdato <=  " + SqlHelper.ConvertToSqlString(monthEnd));
                             }
                             else
                             {
                             sql.AppendLine("                                                 AND bp.BogforingsDato >= " + SqlHelper.ConvertToSqlString(month));
-                            sql.AppendLine("                                                 AND bp.BogforingsDato <=  " + SqlHelper.ConvertToSqlString(monthNext));
+                            sql.AppendLine("                                                 AND bp.BogforingsDato <=  " + SqlHelper.ConvertToSqlString(monthEnd));
                             }
                         }
                     sql.AppendLine("                                                 AND coalesce(bp.OpkrTypeNr,'') = T.Opkrtypenr");
@@ -1383,11 +1383,11 @@ namespace Opkraevningstjek
 
         public static string GetSaveLayout(string programNavn, string classname, string gridnavn, string name, bool ispublic)
         {
-            string defaultSql = ispublic ? "NULL" : $"'{Program.Brugernavn}'";
+            string brugerSql = ispublic ? "NULL" : $"'{Program.Brugernavn}'";
             var sql = new StringBuilder();
             sql.AppendLine("insert into DsVinduesOpsaetning");
             sql.AppendLine("( Program, Navn, FormNavn, GridNavn, Bruger)");
-            sql.AppendLine("values('" + SqlTekst(programNavn) + "','" + SqlTekst(name) + "', '" + SqlTekst(classname) + "','" + SqlTekst(gridnavn) + "'," + defaultSql + ")");
+            sql.AppendLine("values('" + SqlTekst(programNavn) + "','" + SqlTekst(name) + "', '" + SqlTekst(classname) + "','" + SqlTekst(gridnavn) + "'," + brugerSql + ")");
             return sql.ToString();
         }
 
