@@ -81,7 +81,7 @@ namespace Opkraevningstjek.Classes
             string ejendomStr = "";
             string lejemaalStr = "";
             string lejernrStr = "";
-            string statusdesc = "";
+            string opkrtypenrStr = "";
             if (selskab is null)
             {
                 selskabStr = "AND selskabnr is null";
@@ -117,11 +117,11 @@ namespace Opkraevningstjek.Classes
             // opkrtypenr null limits the check to comments that are not tied to a charge type.
             if (opkrtypenr is null)
             {
-                statusdesc = "AND opkrtypenr is null";
+                opkrtypenrStr = "AND opkrtypenr is null";
             }
             else
             {
-                statusdesc = "AND opkrtypenr = @opkrtypenr";
+                opkrtypenrStr = "AND opkrtypenr = @opkrtypenr";
             }
             // MAX(1) over no rows is null, and COALESCE turns that into 0. Over any number of rows
             // it is 1. The query therefore always returns exactly one row holding 0 or 1.
@@ -130,7 +130,7 @@ namespace Opkraevningstjek.Classes
             sql.AppendLine(ejendomStr ?? "");
             sql.AppendLine(lejemaalStr ?? "");
             sql.AppendLine(lejernrStr ?? "");
-            sql.AppendLine(statusdesc ?? "");
+            sql.AppendLine(opkrtypenrStr ?? "");
             sql.AppendLine(" and Aar = @paraar and maaned = @parmaaned");
             db.DbConnection.Open();
             try
