@@ -8,7 +8,7 @@ namespace Opkraevningstjek
     public partial class Indstillinger
     {
         /// <summary>
-        /// Brings every routine up to its expected version. Each SettingsExists call returns
+        /// Brings every routine up to its expected version. Each GetProcedureHandling call returns
         /// DoNothing, Create or Recreate for one routine. The connection is opened only when at
         /// least one routine needs work. The statements run one by one with no transaction around
         /// them, so if one fails, the routines already created stay in place.
@@ -19,23 +19,23 @@ namespace Opkraevningstjek
             // SQL writes the same marker as its first line, for example "--Version001" in
             // GetAutoreguleringFunkSql. Change the marker here and in the generator together, or
             // the routine will keep being rebuilt or never be refreshed.
-            var ejendomProcedureHandling =   SettingsExists(Ejendomstoredprocedurename, "P", "--Version012");
-            var lejerProcedureHandling = SettingsExists(Lejerstoredprocedurename, "P", LejerstoredprocedurenameVersion);
-            var valdafenBeforeProcedureHandling = SettingsExists(LejerSaldoBefore, "FN", "--Version003");
-            var varsletFunkProcedureHandling = SettingsExists(VarsletFunk, "FN", "--Version012");
-            var engangVarsletFunkProcedureHandling = SettingsExists(VarsletEngangFunk, "FN", "--Version008");
-            var varsletLejerFunkProcedureHandling = SettingsExists(VarsletLejerFunk, "FN", "--Version002");
-            var varsletLejerEngangFunkProcedureHandling = SettingsExists(VarsletLejerEngangFunk, "FN", "--Version001");
-            var engangFunkProcedureHandling = SettingsExists(EngangFunk, "FN", "--Version009");
-            var engangLejerFunkProcedureHandling = SettingsExists(LejerEngangFunk, "FN", "--Version002");
-            var ordinaerFunkProcedureHandling = SettingsExists(OrdinaerFunk, "FN", "--Version011");
-            var lejerOrdinaerFunkProcedureHandling = SettingsExists(LejerOrdinaerFunk, "FN", "--Version002");
-            var autoreguleringFunkProcedureHandling = SettingsExists(AutoreguleringFunk, "FN", "--Version001");
+            var ejendomProcedureHandling =   GetProcedureHandling(Ejendomstoredprocedurename, "P", "--Version012");
+            var lejerProcedureHandling = GetProcedureHandling(Lejerstoredprocedurename, "P", LejerstoredprocedurenameVersion);
+            var valdafenBeforeProcedureHandling = GetProcedureHandling(LejerSaldoBefore, "FN", "--Version003");
+            var varsletFunkProcedureHandling = GetProcedureHandling(VarsletFunk, "FN", "--Version012");
+            var engangVarsletFunkProcedureHandling = GetProcedureHandling(VarsletEngangFunk, "FN", "--Version008");
+            var varsletLejerFunkProcedureHandling = GetProcedureHandling(VarsletLejerFunk, "FN", "--Version002");
+            var varsletLejerEngangFunkProcedureHandling = GetProcedureHandling(VarsletLejerEngangFunk, "FN", "--Version001");
+            var engangFunkProcedureHandling = GetProcedureHandling(EngangFunk, "FN", "--Version009");
+            var engangLejerFunkProcedureHandling = GetProcedureHandling(LejerEngangFunk, "FN", "--Version002");
+            var ordinaerFunkProcedureHandling = GetProcedureHandling(OrdinaerFunk, "FN", "--Version011");
+            var lejerOrdinaerFunkProcedureHandling = GetProcedureHandling(LejerOrdinaerFunk, "FN", "--Version002");
+            var autoreguleringFunkProcedureHandling = GetProcedureHandling(AutoreguleringFunk, "FN", "--Version001");
             // This version comes from a shared value that GetGodkendJaNejSql also writes into the
             // function text, so the check and the generated text cannot drift apart.
-            var godkendJaNejFunkProcedureHandling = SettingsExists(GodkendJaNejFunk, "FN", GodkendJaNejFunkVersion);
-            var laanYdelseProcedureHandling = SettingsExists(GetYdelseFromLaanFunk, "FN", "--Version001");
-            var senesteAutoRegProcedureHandling = SettingsExists(GetSenesteAutoRegFunk, "FN", "--Version002");
+            var godkendJaNejFunkProcedureHandling = GetProcedureHandling(GodkendJaNejFunk, "FN", GodkendJaNejFunkVersion);
+            var laanYdelseProcedureHandling = GetProcedureHandling(GetYdelseFromLaanFunk, "FN", "--Version001");
+            var senesteAutoRegProcedureHandling = GetProcedureHandling(GetSenesteAutoRegFunk, "FN", "--Version002");
 
             if ((ejendomProcedureHandling       != ProcedureHandlingType.DoNothing) ||
                 (lejerProcedureHandling         != ProcedureHandlingType.DoNothing) ||

@@ -328,7 +328,7 @@ namespace Opkraevningstjek
         /// Reads the first text chunk (colid 1) of the object's stored definition. Version markers
         /// such as "--Version012" are matched against the start of that text.
         /// </summary>
-        private ProcedureHandlingType SettingsExists(string name, string type, string version)
+        private ProcedureHandlingType GetProcedureHandling(string name, string type, string version)
         {
             // Recreate is returned when a definition exists but does not start with the version
             // string.
