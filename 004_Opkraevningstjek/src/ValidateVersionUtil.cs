@@ -20,9 +20,9 @@ namespace Opkraevningstjek
         /// </summary>
         public static bool ShouldUpdateDb(BririZaDatabase bririZaDatabase)
         {
-            var val = new ValidateVersionUtil(bririZaDatabase);
+            var util = new ValidateVersionUtil(bririZaDatabase);
             var result = new VersionValidateData { MyVersion = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version };
-            var dbdata = val.GetVersionDataFromDb();
+            var dbdata = util.GetVersionDataFromDb();
 
             // An empty stored value is treated as equal to the running version, so the comparison
             // below cannot report it as older.
@@ -49,9 +49,9 @@ namespace Opkraevningstjek
         public static VersionValidateData ValidateVersion(BririZaDatabase bririZaDatabase,
             bool allowUpdate = true)
         {
-            var val = new ValidateVersionUtil(bririZaDatabase);
+            var util = new ValidateVersionUtil(bririZaDatabase);
             var result = new VersionValidateData { MyVersion = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version };
-            var dbdata = val.GetVersionDataFromDb();
+            var dbdata = util.GetVersionDataFromDb();
 
             if (string.IsNullOrWhiteSpace(dbdata.ProgramVersion?.Value))
                 result.DbVersion = result.MyVersion;
@@ -60,7 +60,7 @@ namespace Opkraevningstjek
 
             if (allowUpdate)
             {
-                WithAllowUpdate(result, dbdata, val);
+                WithAllowUpdate(result, dbdata, util);
             }
             else
             {
@@ -84,14 +84,14 @@ namespace Opkraevningstjek
         /// result.
         /// </summary>
         private static void WithAllowUpdate(VersionValidateData result, VersionsData dbdata,
-            ValidateVersionUtil cls)
+            ValidateVersionUtil util)
         {
             if (result.MyVersion > result.DbVersion ||
                 string.IsNullOrWhiteSpace(dbdata.ProgramVersion?.Value))
             {
                 // With no running version the existing data is saved unchanged.
                 if (result.MyVersion != null) dbdata.ProgramVersion = new CData(result.MyVersion.ToString());
-                cls.SaveVersionsDataToDb(dbdata);
+                util.SaveVersionsDataToDb(dbdata);
                 result.DbVersion = result.MyVersion;
             }
 
