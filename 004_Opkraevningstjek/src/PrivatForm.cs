@@ -613,12 +613,12 @@ namespace Opkraevningstjek
 			VisEjendomme();
 		}
 
-		private void MakeTitle(string title, int aar, int maaned, bool gl)
+		private void MakeTitle(string title, int aar, int maaned, bool medforfald)
 		{
 			var dt = new DateTime(aar, maaned, 1);
-			var maand = dt.ToString("MMMM", new CultureInfo("da-DK"));
-			var additionalinformation = gl ? hentmedforfaldchk.Caption.ToLower() : string.Empty;
-			this.Text = string.Format("{0} {1} {2}{3}", title, aar, maand, additionalinformation);
+			var maanedsnavn = dt.ToString("MMMM", new CultureInfo("da-DK"));
+			var medforfaldtekst = medforfald ? hentmedforfaldchk.Caption.ToLower() : string.Empty;
+			this.Text = string.Format("{0} {1} {2}{3}", title, aar, maanedsnavn, medforfaldtekst);
 		}
 
         /// <summary>

@@ -204,15 +204,15 @@ namespace Opkraevningstjek
             VisEjendomme();
         }
 
-        private void MakeTitle(string title, int aar, int maaned, bool gl)
+        private void MakeTitle(string title, int aar, int maaned, bool medforfald)
         {
             // The month name is always Danish, whatever the machine culture is. For example,
             // maaned 3 gives "marts". A maaned outside 1 to 12 makes the DateTime constructor
             // throw.
-            string manedd = (new DateTime(aar, maaned, 1)).ToString("MMMM", new CultureInfo("da-DK"));
+            string maanedsnavn = (new DateTime(aar, maaned, 1)).ToString("MMMM", new CultureInfo("da-DK"));
             // The caption is appended in lower case directly after the month, without a space.
-            var srch = gl ? hentmedforfaldchk.Caption.ToLower() : string.Empty;
-            Text = $"{title} {aar} {manedd}{srch}";
+            var medforfaldtekst = medforfald ? hentmedforfaldchk.Caption.ToLower() : string.Empty;
+            Text = $"{title} {aar} {maanedsnavn}{medforfaldtekst}";
         }
 
         private async Task HentData(bool medforfald, bool prboligtype, bool prterminer)
