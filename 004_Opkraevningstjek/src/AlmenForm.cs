@@ -247,12 +247,12 @@ namespace Opkraevningstjek
                     var p = new LejerDisplayData(r);
                     if (p.Opkrvaegter != null)
                         p.Opkravetlast = p.Opkravetlast + p.Opkrvaegter.Sum(w => w.Sum);
-                    var q1 = (decimal)p.Calculatednowdata.Sum(o => o.Value);
+                    var sum = p.Calculatednowdata.Sum(o => o.Value);
                     // Type 103 is the only charge type whose current amount is sign-flipped. The
-                    // sum is cast to decimal and then rounded to 2 places with decimal.Round's
+                    // sum is rounded to 2 places with decimal.Round's
                     // default banker's rounding. For example, values 100.125 and 50 give 150.125,
                     // which becomes 150.12, or -150.12 for type 103.
-                    p.Opkravetnow = p.Opkrtype == 103 ? decimal.Round(-1 * q1, 2) : decimal.Round(q1, 2);
+                    p.Opkravetnow = p.Opkrtype == 103 ? decimal.Round(-1 * sum, 2) : decimal.Round(sum, 2);
                     data.Add(p);
                     return true;
                 });

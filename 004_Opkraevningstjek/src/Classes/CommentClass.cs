@@ -304,8 +304,8 @@ namespace Opkraevningstjek.Classes
                 // Null lease or tenant is sent as DBNull. In the "=" comparisons above, a null
                 // never compares equal, so for those arguments the exists test is false and a new
                 // row is inserted on every call.
-                cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter { ParameterName = "@parlejemaal", DbType = System.Data.DbType.Int32, Value = (int?)lejemaal ?? (object)DBNull.Value });
-                cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter { ParameterName = "@parlejer", DbType = System.Data.DbType.Int32, Value = (int?)lejer ?? (object)DBNull.Value });
+                cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter { ParameterName = "@parlejemaal", DbType = System.Data.DbType.Int32, Value = lejemaal ?? (object)DBNull.Value });
+                cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter { ParameterName = "@parlejer", DbType = System.Data.DbType.Int32, Value = lejer ?? (object)DBNull.Value });
                 cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter { ParameterName = "@paraar", DbType = System.Data.DbType.Int32, Value = aar });
                 cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter { ParameterName = "@parmaaned", DbType = System.Data.DbType.Int32, Value = maaned });
                 cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter { ParameterName = "@pargodkendtaf", DbType = System.Data.DbType.String, Value = kommentaraf });
