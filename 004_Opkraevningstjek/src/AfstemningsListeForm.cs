@@ -266,19 +266,17 @@ namespace Opkraevningstjek
             var adminList = KonvBririZaToolbox.Db.BririZaDatabase.GetData(_unikdb.DbConnection, DbClass.GetBrugerSql(Program.ProgramIndstillinger.Data.AdminAdrFunk), LaesBrugere, true);
             var item = new DevExpress.XtraEditors.Controls.ImageComboBoxItem("Alle");
             item.Value = null;
-            var itemset = item;
             var showuser = string.Empty;
-            repositoryItemImageComboBox2.Items.Add(itemset);
+            repositoryItemImageComboBox2.Items.Add(item);
             foreach (var i in adminList)
             {
 
                 item = new DevExpress.XtraEditors.Controls.ImageComboBoxItem(i.Value);
                 item.Value = i.Key;
-                itemset = item;
                 // Preselects the logged-in user by comparing the login name with the initials,
                 // ignoring case. If nothing matches, no value is set.
                 if (Program.Brugernavn.ToLower().Equals(i.Key.ToLower())) showuser = i.Key;
-                repositoryItemImageComboBox2.Items.Add(itemset);
+                repositoryItemImageComboBox2.Items.Add(item);
             }
             if (!string.IsNullOrEmpty(showuser))
                 administratoredt.EditValue = showuser;

@@ -153,12 +153,10 @@ namespace Opkraevningstjek
         {
             _opkrtype = BririZaDatabase.GetData(_unikdb.DbConnection, DbClass.GetOpkrTypeSql(), LaesOpkrtypeData, true);
 
-            List<OpkrtypeData> filteredList = _opkrtype;
-
             opkrtypecb.Items.Clear();
             ImageComboBoxItem item = new ImageComboBoxItem("Alle") { Value = null };
             opkrtypecb.Items.Add(item);
-            foreach (OpkrtypeData okd in filteredList)
+            foreach (OpkrtypeData okd in _opkrtype)
             {
                 // OpkrtypeNr is stored as a string but the combo value is an int. A non-numeric
                 // number makes Convert.ToInt32 throw FormatException, and the form fails while
@@ -366,7 +364,7 @@ namespace Opkraevningstjek
                     // therefore give two nodes.
                     if ((d.OpkrtypeNr != null) && (d.lejemaal != null) && d.lejer == null)
                     {
-                        OpkrTypeLejemaalGodkendelseData tmp = new OpkrTypeLejemaalGodkendelseData
+                        lml2 = new OpkrTypeLejemaalGodkendelseData
                         {
                             aar = d.aar,
                             Kommentaraf = d.godkendtaf,
@@ -379,7 +377,6 @@ namespace Opkraevningstjek
                             lejemål = d.lejemaal??0,
                             opkrtypenr = d.OpkrtypeNr
                         };
-                        lml2 = tmp;
                         data.opkrtypelejemaal.Add(lml2);
                     }
                     else
@@ -391,7 +388,7 @@ namespace Opkraevningstjek
                             // This result is overwritten just below, so the new tenant node is
                             // always added, even when an equal one exists.
                             var ljr2 = lml2.Lejere.FirstOrDefault(se => (se.selskab == sel && se.ejendom == ejd && se.lejemål == lml && se.lejer == ljr));
-                            OpkrTypeLejerGodkendelseData tmp = new OpkrTypeLejerGodkendelseData
+                            ljr2 = new OpkrTypeLejerGodkendelseData
                             {
                                 aar = d.aar,
                                 Kommentaraf = d.godkendtaf,
@@ -405,7 +402,6 @@ namespace Opkraevningstjek
                                 lejer = d.lejer ?? 0,
                                 opkrtypenr = d.OpkrtypeNr
                             };
-                            ljr2 = tmp;
                             lml2.Lejere.Add(ljr2);
                         }
                     }

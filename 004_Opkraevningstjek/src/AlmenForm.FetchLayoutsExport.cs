@@ -291,8 +291,7 @@ namespace Opkraevningstjek
                 LavKolonner();
                 var sql = DbClass.GetLejerBelobSql(selskabCb.EditValue, ejendomNrcb.EditValue, _valgtaar, _valgtmaaned, Convert.ToBoolean(medtagglchk.EditValue), administratoredt.EditValue ,Convert.ToBoolean(maanedchk.EditValue));
 
-                var res = await GetLejeMaal(_unikdb.Connectionstring, sql);
-                _lejerDisplaydata = res;
+                _lejerDisplaydata = await GetLejeMaal(_unikdb.Connectionstring, sql);
 
                 RefreshLejerDisplayData();
                 kommentarrpg.Visible = true;

@@ -1415,7 +1415,6 @@ namespace Opkraevningstjek
 
 		private void AfKommentEjendom()
 		{
-			Dictionary<string, string> svar = new Dictionary<string, string>();
 			var selected = GetSelected();
 			if (selected == null) return;
 			if (selected.SelskabNr > 0 && selected.EjendomNr > 0)

@@ -434,11 +434,10 @@ namespace Opkraevningstjek
                                     da = DevExpress.XtraPivotGrid.PivotArea.RowArea;
                                     break;
                             }
-                            var dc = new DevExpress.XtraPivotGrid.PivotGridField(dsField.DbFieldName, da)
+                            var newField = new DevExpress.XtraPivotGrid.PivotGridField(dsField.DbFieldName, da)
                             {
                                 SummaryType = dsField.SummmaryType
                             };
-                            var newField = dc;
 
                             // A field with no database name is unbound. Its Name is "fieldname"
                             // plus the caption, so two unbound fields with the same caption would
