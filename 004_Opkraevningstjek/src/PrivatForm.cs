@@ -172,14 +172,13 @@ namespace Opkraevningstjek
 					DbClass.GetBrugerSql(Program.ProgramIndstillinger.Data.AdminAdrFunk), LaesBrugere, true);
 
 				// The "Alle" item has the value null, which means no administrator filter.
-				var alleitem = new ImageComboBoxItem("Alle") { Value = null };
-				var item = alleitem;
+				var item = new ImageComboBoxItem("Alle") { Value = null };
 				var foundAdm = string.Empty;
 				repositoryItemImageComboBox2.Items.Add(item);
 
 				foreach (var keyValuePair in brugere)
 				{
-					item = alleitem = new ImageComboBoxItem(keyValuePair.Value) { Value = keyValuePair.Key };
+					item = new ImageComboBoxItem(keyValuePair.Value) { Value = keyValuePair.Key };
 					// The logged-in user is matched case-insensitively and preselected, but only
 					// at property level.
 					if(Program.Brugernavn.ToLower().Equals(keyValuePair.Key.ToLower()))
@@ -570,13 +569,12 @@ namespace Opkraevningstjek
             var ejendomme = _ejendomme.Where(e => e.SelskabNr == selskabNr);
 
 			// A null value on "Alle" means no property filter.
-			var alleitem = new ImageComboBoxItem("Alle") { Value = null };
-			var item = alleitem;
+			var item = new ImageComboBoxItem("Alle") { Value = null };
 			ejendomcb.Items.Add(item);
 
 			foreach (var ejendomData in ejendomme)
 			{
-				item = alleitem = new ImageComboBoxItem(string.Format("{0} {1}", ejendomData.EjendomNr, ejendomData.EjendomNavn)) { Value = ejendomData.EjendomNr };
+				item = new ImageComboBoxItem(string.Format("{0} {1}", ejendomData.EjendomNr, ejendomData.EjendomNavn)) { Value = ejendomData.EjendomNr };
 				ejendomcb.Items.Add(item);
 			}
 		}
@@ -585,13 +583,12 @@ namespace Opkraevningstjek
 		{
 			_selskaber = BririZaDatabase.GetData(_unikdb.DbConnection, DbClass.GetSelskabSql(), LaesSelskabData, true);
 
-			var alleitem = new ImageComboBoxItem("Alle") { Value = null };
-			var item = alleitem;
+			var item = new ImageComboBoxItem("Alle") { Value = null };
 			selskabercb.Items.Add(item);
 
 			foreach (var selskab in _selskaber)
 			{
-				item = alleitem = new ImageComboBoxItem(string.Format("{0} {1}", selskab.SelskabNr, selskab.SelskabNavn)) { Value = selskab.SelskabNr };
+				item = new ImageComboBoxItem(string.Format("{0} {1}", selskab.SelskabNr, selskab.SelskabNavn)) { Value = selskab.SelskabNr };
 				selskabercb.Items.Add(item);
 			}
 		}
