@@ -97,7 +97,7 @@ namespace Opkraevningstjek
             // The level picks the stored layout set: level 0 uses DsOaEjendom, and any other level
             // uses DsOaLejer. CreateLayout and SaveLayout use the same mapping and must stay in
             // step with it.
-            var sql = DbClass.GetLayout("Opkraevningstjek", "MainForm", _selectedLevel == 0 ? "DsOaEjendom" : "DsOaLejer", filename);
+            var sql = DbClass.GetLayout("Opkraevningstjek", "MainForm", _selectedLevel == AfstemningsLevel.Ejendom ? "DsOaEjendom" : "DsOaLejer", filename);
             // The connection is opened before the try, so Close only runs for a connection this
             // method opened. The shared connection must be closed on entry, because
             // SqlConnection.Open throws on a connection that is already open.
@@ -469,7 +469,7 @@ namespace Opkraevningstjek
         }
         private void CreateLayout(string name, bool faelles)
         {
-            var sql = DbClass.GetSaveLayout("Opkraevningstjek", "MainForm", _selectedLevel == 0 ? "DsOaEjendom" : "DsOaLejer", name, faelles);
+            var sql = DbClass.GetSaveLayout("Opkraevningstjek", "MainForm", _selectedLevel == AfstemningsLevel.Ejendom ? "DsOaEjendom" : "DsOaLejer", name, faelles);
 
             _unikdb.DbConnection.Open();
             try
@@ -497,7 +497,7 @@ namespace Opkraevningstjek
                     // ExecuteNonQuery returns, which the enclosing using ensures.
                     layoutStream.Position = 0;
                     using (var sqlCommand = new SqlCommand(
-                        DbClass.GetUpdateLayout("Opkraevningstjek", "MainForm", _selectedLevel == 0 ? "DsOaEjendom" : "DsOaLejer", name), _unikdb.DbConnection))
+                        DbClass.GetUpdateLayout("Opkraevningstjek", "MainForm", _selectedLevel == AfstemningsLevel.Ejendom ? "DsOaEjendom" : "DsOaLejer", name), _unikdb.DbConnection))
                     {
                         sqlCommand.Parameters.AddWithValue("@layoutsettings", layoutStream);
                         sqlCommand.ExecuteNonQuery();
