@@ -23,19 +23,19 @@ namespace Opkraevningstjek
             var lejerProcedureHandling = GetProcedureHandling(Lejerstoredprocedurename, "P", LejerstoredprocedurenameVersion);
             var valdafenBeforeProcedureHandling = GetProcedureHandling(LejerSaldoBefore, "FN", "--Version003");
             var varsletFunkProcedureHandling = GetProcedureHandling(VarsletFunk, "FN", "--Version012");
-            var engangVarsletFunkProcedureHandling = GetProcedureHandling(VarsletEngangFunk, "FN", "--Version008");
+            var engangVarsletFunkProcedureHandling = GetProcedureHandling(VarsletEngangFunk, "FN", VarsletEngangFunkVersion);
             var varsletLejerFunkProcedureHandling = GetProcedureHandling(VarsletLejerFunk, "FN", "--Version002");
-            var varsletLejerEngangFunkProcedureHandling = GetProcedureHandling(VarsletLejerEngangFunk, "FN", "--Version001");
+            var varsletLejerEngangFunkProcedureHandling = GetProcedureHandling(VarsletLejerEngangFunk, "FN", VarsletLejerEngangFunkVersion);
             var engangFunkProcedureHandling = GetProcedureHandling(EngangFunk, "FN", "--Version009");
             var engangLejerFunkProcedureHandling = GetProcedureHandling(LejerEngangFunk, "FN", "--Version002");
             var ordinaerFunkProcedureHandling = GetProcedureHandling(OrdinaerFunk, "FN", "--Version011");
             var lejerOrdinaerFunkProcedureHandling = GetProcedureHandling(LejerOrdinaerFunk, "FN", "--Version002");
-            var autoreguleringFunkProcedureHandling = GetProcedureHandling(AutoreguleringFunk, "FN", "--Version001");
+            var autoreguleringFunkProcedureHandling = GetProcedureHandling(AutoreguleringFunk, "FN", AutoreguleringFunkVersion);
             // This version comes from a shared value that GetGodkendJaNejSql also writes into the
             // function text, so the check and the generated text cannot drift apart.
             var godkendJaNejFunkProcedureHandling = GetProcedureHandling(GodkendJaNejFunk, "FN", GodkendJaNejFunkVersion);
-            var laanYdelseProcedureHandling = GetProcedureHandling(GetYdelseFromLaanFunk, "FN", "--Version001");
-            var senesteAutoRegProcedureHandling = GetProcedureHandling(GetSenesteAutoRegFunk, "FN", "--Version002");
+            var laanYdelseProcedureHandling = GetProcedureHandling(GetYdelseFromLaanFunk, "FN", GetYdelseFromLaanVersion);
+            var senesteAutoRegProcedureHandling = GetProcedureHandling(GetSenesteAutoRegFunk, "FN", GetSenesteAutoRegVersion);
 
             if ((ejendomProcedureHandling       != ProcedureHandlingType.DoNothing) ||
                 (lejerProcedureHandling         != ProcedureHandlingType.DoNothing) ||
