@@ -664,42 +664,14 @@ namespace KonvBririZaToolbox.BrReader
         }
 
         /// <summary>
-        /// Writes the signature and each entry's type, id, caption, payload length and payload,
-        /// and returns the stream positioned at its start.
+        /// Writes the entries in the archive layout of BrData.ToBytes and returns the stream
+        /// positioned at its start.
         /// </summary>
         public Stream Save()
         {
-            Stream arkivStream = new MemoryStream();
-            arkivStream.SetLength(0);
-            ValdafenDelphiSysStream.StreamWriteInteger(arkivStream, ValdafenDelphiSysArkiv.ArkivSignature1);
-
-
-            foreach (System.Collections.Generic.KeyValuePair<string, TuObjektMappe> item in this)
-            {
-
-
-
-
-                ValdafenDelphiSysStream.StreamWriteInteger(arkivStream, Convert.ToInt32(item.Value.ObjektType));
-
-                ValdafenDelphiSysStream.StreamWriteStr(arkivStream, item.Value.Id);
-                ValdafenDelphiSysStream.StreamWriteStr(arkivStream, item.Value.Caption);
-
-                ValdafenDelphiSysStream.StreamWriteInteger(arkivStream, Convert.ToInt32(item.Value.ObjektStream.Length));
-
-                if (item.Value.ObjektStream.Length > 0)
-                {
-                    item.Value.ObjektStream.Position = 0;
-                    item.Value.ObjektStream.CopyTo(arkivStream);
-                }
-
-
-      }
-
-
-
-            arkivStream.Position = 0;
-            return arkivStream;
+            var data = new BrData();
+            data.AddRange(this.Select(item => item.Value));
+            return new MemoryStream(data.ToBytes());
         }
 
         public void ChangeValue(string gruppe ,string property, string newvalue)
