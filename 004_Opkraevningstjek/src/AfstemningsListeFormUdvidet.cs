@@ -871,8 +871,8 @@ namespace Opkraevningstjek
         /// <summary>
         /// Keys are read from whichever view has focus, master or detail. Columns missing in that
         /// view leave the key at 0, and without a lease number greater than 0 nothing happens. A
-        /// tenant number greater than 0 edits the tenant comment; otherwise the lease comment is
-        /// edited.
+        /// tenant number greater than 0 edits the tenant's comment on the focused charge type; otherwise
+        /// the lease's comment on it is edited.
         /// </summary>
         private void EditComment()
         {
@@ -929,7 +929,7 @@ namespace Opkraevningstjek
                                     l2.Kommentardato = DateTime.Today;
                                     l2.Kommentaraf = Program.Brugernavn;
                                     l2.Kommentar = godkdlg.Kommentar;
-                                    Classes.CommentClass.SaveComment(_unikdb, selskab, ejendom, lejemaal, lejer, l2.Kommentaraf, DateTime.Today, l2.Kommentar, aar, maaned);
+                                    Classes.CommentClass.SaveOpkrtypeComment(_unikdb, selskab, ejendom, lejemaal, lejer, row.opkrtypenr, l2.Kommentaraf, DateTime.Today, l2.Kommentar, aar, maaned, 3);
                                     SetStatus("Kommentar opdateret",true);
                                 }
                             }
@@ -942,7 +942,7 @@ namespace Opkraevningstjek
                                 l.Kommentardato = DateTime.Today;
                                 l.Kommentaraf = Program.Brugernavn;
                                 l.Kommentar = godkdlg.Kommentar;
-                                Classes.CommentClass.SaveLejemaalComment(_unikdb, selskab, ejendom, lejemaal, l.Kommentaraf, DateTime.Today, l.Kommentar, aar, maaned);
+                                Classes.CommentClass.SaveOpkrtypeComment(_unikdb, selskab, ejendom, lejemaal, 0, row.opkrtypenr, l.Kommentaraf, DateTime.Today, l.Kommentar, aar, maaned, 2);
                                 SetStatus("Kommentar opdateret", true);
                             }
                         }

@@ -58,13 +58,9 @@ namespace Opkraevningstjek
                 kommentarer.Add(4, kommentarEjendom == null ? null : kommentarEjendom.ToString());
                 if (selskab > 0 && ejendom > 0 && lejemaal>0 && lejer>0 && opkrtype != "")
                 {
-                    // The author and date are pre-filled from the property comment's fields. They
-                    // fall back to the current user and today.
-                    string kommentarAf = Convert.ToString(dt.GetValue(0, "EjendomKommentarAf"));
-                    if (string.IsNullOrEmpty(kommentarAf)) kommentarAf = Program.Brugernavn;
-                    object kmDato = dt.GetValue(0, "EjendomKommentarDato");
+                    // The comment is written by the current user today.
+                    string kommentarAf = Program.Brugernavn;
                     DateTime kommentarDato = DateTime.Today;
-                    if (kmDato != null) kommentarDato = Convert.ToDateTime(kmDato);
                     GodkendDlg dlg = new GodkendDlg(kommentarAf, kommentarDato,kommentarer);
                     dlg.Text = $"Kommentar selskab {selskab},  ejendom {ejendom}, lejemaal {lejemaal}, lejer {lejer}, Opkrtypenr {opkrtype}";
                     if (dlg.ShowDialog() == DialogResult.OK)
@@ -421,6 +417,8 @@ namespace Opkraevningstjek
         {
             PivotCellEventArgs focus = pivotgrid.Cells.GetFocusedCellInfo();
             PivotDrillDownDataSource dt = pivotgrid.CreateDrillDownDataSource(focus.ColumnIndex, focus.RowIndex);
+            // A cell with no underlying records has no charge type to comment on.
+            if (dt.RowCount == 0) return;
             string opkrtype = Convert.ToString(dt.GetValue(0, "opkrtype"));
             if (CommentClass.CheckIfOpkrCommentExists(_unikdb,null,null,null,null,opkrtype, _valgtaar, _valgtmaaned))
             {

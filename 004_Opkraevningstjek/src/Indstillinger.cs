@@ -22,7 +22,7 @@ namespace Opkraevningstjek
         /// Version markers are compared as literal prefixes of the object's definition text, so
         /// each must be the first characters of the matching script.
         /// </summary>
-        private const string LejerstoredprocedurenameVersion = "--Version014";
+        private const string LejerstoredprocedurenameVersion = "--Version015";
         public const string Ejendomstoredprocedurename = "Spunikkonvprg_GetLejeAfstemningPrejendom";
         private const string EjendomstoredprocedurenameVersion = "--Version010";
         

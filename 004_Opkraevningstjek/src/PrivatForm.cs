@@ -1304,12 +1304,9 @@ namespace Opkraevningstjek
 			if (selected == null) return;
 			if (selected.SelskabNr > 0 && selected.EjendomNr > 0 && selected.LejemaalNr > 0 && selected.LejerNr > 0 && selected.OpkrtypeNr != "")
 			{
-				var usr = selected.Godkendtaf1;
-				if (String.IsNullOrEmpty(usr))
-					usr = Program.Brugernavn;
-				var dt = selected.Godkendt1;
+				// The comment is written by the current user today.
+				var usr = Program.Brugernavn;
 				var date = DateTime.Today;
-				if (dt != null) date = Convert.ToDateTime(dt);
 				var kommentar = selected.Godkendtkommentar1;
 				if (String.IsNullOrEmpty(kommentar))
 					kommentar = string.Empty;

@@ -182,11 +182,9 @@ namespace Opkraevningstjek
             if (selected.SelskabNr <= 0 || selected.EjendomNr <= 0 || selected.LejemaalNr <= 0 ||
                 selected.LejerNr <= 0 || selected.OpkrtypeNr == "")
                 return;
-            var kommentarAf = selected.Godkendtaf1;
-            if (string.IsNullOrEmpty(kommentarAf)) kommentarAf = Program.Brugernavn;
-            var dato = selected.Godkendt1;
+            // The comment is written by the current user today.
+            var kommentarAf = Program.Brugernavn;
             var kommentarDato = System.DateTime.Today;
-            if (dato != null) kommentarDato = Convert.ToDateTime(dato);
             // Keys 1 to 4 match the kommentarniveau values handled in the switch below. Each is
             // prefilled with that level's current text from the focused row.
             opkrComments.Add(1,selected.OpkrtypeKommentar);

@@ -56,11 +56,14 @@ namespace App.Tests
                     Klik(form, "barButtonItem27", Svar());
                     Assert.Empty(_app.Rows(Kommentarer));
 
-                    // The comment on the focused tenant's charge type, and its removal.
-                    Klik(form, "barButtonItem24", Svar("Varme-note"));
-                    Assert.Equal(new[] { "1|2|2|JENS|Varme-note" }, _app.Rows(Kommentarer));
+                    // The comment on the focused tenant's charge type is the user's, beside another user's tenant comment; and its removal.
+                    _app.Run("insert into DsLejeafstemKommentar (SelskabNr, EjendomNr, LejemaalNr, LejerNr, Aar, Maaned, KommentarAf, KommentarTekst) values (1, 10, 1, 2, 2024, 3, 'ANNE', 'Anne-note')");
+                    Hent(form, 2024, 3, 1, 10);
+                    Klik(Tabeller(form)[0], 0);
+                    Klik(form, "barButtonItem24", Svar("Husleje-note"));
+                    Assert.Equal(new[] { "1|2||ANNE|Anne-note", "1|2|1|JENS|Husleje-note" }, _app.Rows(Kommentarer));
                     Klik(form, "barButtonItem25", Svar());
-                    Assert.Empty(_app.Rows(Kommentarer));
+                    Assert.Equal(new[] { "1|2||ANNE|Anne-note" }, _app.Rows(Kommentarer));
                 }
             });
         }
@@ -112,6 +115,12 @@ namespace App.Tests
                     Assert.Equal(new[] { "|||1|Husleje generelt", "1||||Ejendom-note", "1|||1|Husleje for ejendommen" }, _app.Rows(kommentarer));
                     Klik(form, "barButtonItem27", Svar());
                     Assert.Equal(new[] { "|||1|Husleje generelt" }, _app.Rows(kommentarer));
+                    // Beside another user's tenant comment, the charge-type comment is the user's.
+                    _app.Run("insert into DsLejeafstemKommentar (SelskabNr, EjendomNr, LejemaalNr, LejerNr, Aar, Maaned, KommentarAf, KommentarTekst) values (1, 10, 1, 2, 2024, 3, 'ANNE', 'Anne-note')");
+                    Hent(form, 2024, 3, 1, 10);
+                    Klik(Tabeller(Field<PivotGridControl>(form, "pivotgrid"))[0], 0);
+                    Klik(form, "barButtonItem24", Svar("Husleje for lejeren", 3));
+                    Assert.Equal(new[] { "ANNE", "JENS" }, _app.Rows("select KommentarAf from DsLejeafstemKommentar where LejerNr = 2 order by OpkrTypeNr"));
                 }
             });
         }
@@ -140,26 +149,36 @@ namespace App.Tests
                     Show(form);
                     Hent(form, 2024, 3, 1, 10);
                     var tabel = Tabeller(Field<PivotGridControl>(form, "pivotgrid"))[0];
+                    var tal = Raekker(tabel, Enumerable.Range(0, tabel.ColumnCount).ToArray());
                     Action fokus = () => { Klik(tabel, 2); Klik(tabel, 0); };
                     fokus();
                     Klik(form, "barButtonItem26", Svar("Ejendom-note"));
                     fokus();
                     // The property's comment leaves the tenant and the lease without one.
                     Assert.Equal("barButtonItem12|-|barButtonItem14|-|-|barButtonItem27", Knapper(form, knapper));
+                    // The charge-type comments come first: the tenant's and the lease's own comments are saved beside them.
+                    Klik(form, "barButtonItem24", Svar("Husleje for lejeren", 3));
+                    Klik(form, "barButtonItem24", Svar("Husleje for lejemålet", 2));
+                    Klik(form, "barButtonItem24", Svar("Husleje for ejendommen", 4));
                     Klik(form, "barButtonItem12", Svar("Lejer-note"));
                     Klik(form, "barButtonItem14", Svar("Lejemål-note"));
-                    Klik(form, "barButtonItem24", Svar("Husleje for lejeren", 3));
-                    Klik(form, "barButtonItem24", Svar("Husleje for ejendommen", 4));
-                    Assert.Equal(new[] { "|||Ejendom-note", "||1|Husleje for ejendommen", "1|||Lejemål-note", "1|2||Lejer-note", "1|2|1|Husleje for lejeren" }, _app.Rows(kommentarer));
-                    // Fetched again, the commented tenant is still shown.
-                    var raekker = tabel.Rows.Count;
+                    Assert.Equal(new[] { "|||Ejendom-note", "||1|Husleje for ejendommen", "1|||Lejemål-note", "1||1|Husleje for lejemålet", "1|2||Lejer-note", "1|2|1|Husleje for lejeren" }, _app.Rows(kommentarer));
+                    // Fetched again, with a comment on the same lease number in another property, the figures are unchanged.
+                    _app.Run("insert into DsLejeafstemKommentar (SelskabNr, EjendomNr, LejemaalNr, OpkrTypeNr, Aar, Maaned, KommentarAf, KommentarTekst) values (1, 20, 1, '1', 2024, 3, 'JENS', 'Birkely')");
+                    _app.Run("update DsLejeafstemKommentar set KommentarAf = 'ANNE' where LejemaalNr is null and OpkrTypeNr is null");
                     Hent(form, 2024, 3, 1, 10);
                     tabel = Tabeller(Field<PivotGridControl>(form, "pivotgrid"))[0];
-                    Assert.Equal(raekker, tabel.Rows.Count);
+                    Assert.Equal(tal, Raekker(tabel, Enumerable.Range(0, tabel.ColumnCount).ToArray()));
+                    _app.Run("delete from DsLejeafstemKommentar where EjendomNr = 20");
                     fokus();
                     Assert.Equal("-|barButtonItem13|-|barButtonItem20|-|barButtonItem27", Knapper(form, knapper));
+                    // A charge-type comment is written by the user, not by the author of the property's comment.
+                    Klik(form, "barButtonItem24", Svar("Husleje generelt", 1));
+                    Assert.Equal(new[] { "JENS|Husleje generelt" }, _app.Rows("select KommentarAf, KommentarTekst from DsLejeafstemKommentar where SelskabNr is null"));
 
+                    Klik(form, "barButtonItem25", Svar(niveau: 1));
                     Klik(form, "barButtonItem25", Svar(niveau: 3));
+                    Klik(form, "barButtonItem25", Svar(niveau: 2));
                     Klik(form, "barButtonItem25", Svar(niveau: 4));
                     Assert.Equal(new[] { "|||Ejendom-note", "1|||Lejemål-note", "1|2||Lejer-note" }, _app.Rows(kommentarer));
                     Klik(form, "barButtonItem13", Svar());
@@ -168,6 +187,13 @@ namespace App.Tests
                     fokus();
                     Assert.Equal("barButtonItem12|-|barButtonItem14|-|-|barButtonItem27", Knapper(form, knapper));
                     Klik(form, "barButtonItem27", Svar());
+                    Assert.Empty(_app.Rows(kommentarer));
+
+                    // A month with no rows leaves no charge type to comment on.
+                    Field<BarEditItem>(form, "aaredt").EditValue = 2019;
+                    Field<BarItem>(form, "barButtonItem1").PerformClick();
+                    Vent(() => Tabeller(Field<PivotGridControl>(form, "pivotgrid"))[0].Rows.Count <= 1);
+                    Klik(form, "barButtonItem24", Svar("Ingen"));
                     Assert.Empty(_app.Rows(kommentarer));
                 }
             });

@@ -193,6 +193,8 @@ namespace App.Tests
                     Klik(tabeller[1], 0);
                     Klik(form, "barButtonItem12", Svar("Ny husleje for lejemålet"));
                     Klik(tabeller[2], 0);
+                    Klik(form, "barButtonItem12", Svar("Ny husleje for lejeren"));
+                    Assert.Equal("1|1|2|JENS|Ny husleje for lejeren", _app.Rows(kommentarer)[2]);
                     Klik(form, "barButtonItem13", Svar());
                     Assert.Equal(new[] { "1|||ANNE|Husleje for ejendommen", "1|1||JENS|Ny husleje for lejemålet", "2|||ANNE|Varme for ejendommen" }, _app.Rows(kommentarer));
                 }

@@ -280,10 +280,9 @@ namespace Opkraevningstjek.Classes
         public static void SaveComment(BririZaDatabase db, int selskab, int ejendom, int? lejemaal, int? lejer, string kommentaraf, DateTime godkendtDt, string Kommentar, int aar, int maaned)
         {
             StringBuilder sql = new StringBuilder();
-            // The exists test does not filter on opkrtypenr, but the update only touches rows
-            // where it is null. If only charge-type rows match, the exists test is true and
-            // nothing is updated or inserted.
-            sql.AppendLine("  if (exists  (select * from DsLejeafstemKommentar LG (NOLOCK) where selskabnr= @parselskab AND EjendomNr = @parejendom AND LejemaalNr = @parlejemaal AND LejerNr = @parlejer and Aar = @paraar and maaned = @parmaaned))");
+            // Like the update, the exists test only looks at rows where opkrtypenr is null, so a
+            // charge-type comment on the same key does not stop the insert.
+            sql.AppendLine("  if (exists  (select * from DsLejeafstemKommentar LG (NOLOCK) where selskabnr= @parselskab AND EjendomNr = @parejendom AND LejemaalNr = @parlejemaal AND LejerNr = @parlejer and Aar = @paraar and maaned = @parmaaned and opkrtypenr is null))");
             sql.AppendLine("   begin");
             sql.AppendLine("   \t\t  Update DsLejeafstemKommentar");
             sql.AppendLine("\t\t  Set KommentarAf = @pargodkendtaf, KommentarDato = @pardato, KommentarTekst = @parkommentar");
@@ -443,18 +442,16 @@ namespace Opkraevningstjek.Classes
             finally { db.DbConnection.Close(); }
         }
         /// <summary>
-        /// Upserts the lease-level comment, where the tenant is null. opkrtypenr is not filtered,
-        /// so a lease-level charge-type row with a null tenant also satisfies the exists test and
-        /// is overwritten by the update.
+        /// Upserts the lease-level comment, where the tenant and the charge type are null.
         /// </summary>
         public static void SaveLejemaalComment(BririZaDatabase db, int selskab, int ejendom, int lejemaal, string kommentaraf, DateTime godkendtDt, string kommentar, int aar, int maaned)
         {
             StringBuilder sql = new StringBuilder();
-            sql.AppendLine("  if (exists  (select * from DsLejeafstemKommentar LG (NOLOCK) where selskabnr= @parselskab AND EjendomNr = @parejendom AND LejemaalNr = @parlejemaal AND LejerNr is null and Aar = @paraar and maaned = @parmaaned))");
+            sql.AppendLine("  if (exists  (select * from DsLejeafstemKommentar LG (NOLOCK) where selskabnr= @parselskab AND EjendomNr = @parejendom AND LejemaalNr = @parlejemaal AND LejerNr is null AND OpkrTypeNr is null and Aar = @paraar and maaned = @parmaaned))");
             sql.AppendLine("   begin");
             sql.AppendLine("   \t\t  Update DsLejeafstemKommentar");
             sql.AppendLine("\t\t  Set KommentarAf = @pargodkendtaf, KommentarDato = @pardato, KommentarTekst = @parkommentar");
-            sql.AppendLine("\t\t   where selskabnr= @parselskab AND EjendomNr = @parejendom AND LejemaalNr = @parlejemaal AND LejerNr is null and Aar = @paraar and maaned = @parmaaned");
+            sql.AppendLine("\t\t   where selskabnr= @parselskab AND EjendomNr = @parejendom AND LejemaalNr = @parlejemaal AND LejerNr is null AND OpkrTypeNr is null and Aar = @paraar and maaned = @parmaaned");
             sql.AppendLine("   end");
             sql.AppendLine("   else");
             sql.AppendLine("   begin");
