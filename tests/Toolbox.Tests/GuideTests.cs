@@ -1,11 +1,11 @@
 using System;
-using System.Data.SqlClient;
 using System.Linq;
 using KonvBririZaToolbox.BrReader;
 using KonvBririZaToolbox.ForretningsgangStatus;
 using KonvBririZaToolbox.Generel;
-using KonvToolbox;
+using Tests.Support;
 using Xunit;
+using static Toolbox.Tests.HostData;
 
 namespace Toolbox.Tests
 {
@@ -45,15 +45,26 @@ namespace Toolbox.Tests
         }
 
         [Fact]
-        public void EachNewReaderDecidesTheSharedConnection()
+        public void EachReaderKeepsItsOwnConnection()
         {
-            new BrReader("Data Source=a;Initial Catalog=x");
-            new BrReader("Data Source=b;Initial Catalog=x");
-            new ForrStat("Data Source=c;Initial Catalog=x");
-            new ForrStat("Data Source=d;Initial Catalog=x");
+            using (var first = new SqlServerHost())
+            using (var second = new SqlServerHost())
+            {
+                foreach (var (sql, text) in new[] { (first, "Emne=A\r\n"), (second, "Emne=B\r\n") })
+                    sql.Run("INSERT INTO ForrDef (ForrDefID, Navn, ForretningsGang, ForrDefArkiv) VALUES (1, 'Def', 235, @p0)\r\n" +
+                        "INSERT INTO ForrStat (ForrStatID, ForrDefId, ForretningsGang, TabelNavn, RecordId, ForrStatArkiv) VALUES (1, 1, 235, 'LEJER', 1, @p0)",
+                        Archive(Settings("Indstillinger", text)));
 
-            Assert.Equal("Data Source=b;Initial Catalog=x", IocHandler.Instance.GetIoC("BrReaderDB").Create<SqlConnection>().ConnectionString);
-            Assert.Equal("Data Source=d;Initial Catalog=x", IocHandler.Instance.GetIoC("DB").Create<SqlConnection>().ConnectionString);
+                var firstReader = new BrReader(first.ConnectionString);
+                var secondReader = new BrReader(second.ConnectionString);
+                var firstForrStat = new ForrStat(first.ConnectionString);
+                var secondForrStat = new ForrStat(second.ConnectionString);
+
+                Assert.Equal("Emne=A\r\n", firstReader.LoadById(1).Single()[0].Data);
+                Assert.Equal("Emne=B\r\n", secondReader.LoadById(1).Single()[0].Data);
+                Assert.Equal(Archive(Settings("Indstillinger", "Emne=A\r\n")), firstForrStat.LoadArchiveById(1));
+                Assert.Equal(Archive(Settings("Indstillinger", "Emne=B\r\n")), secondForrStat.LoadArchiveById(1));
+            }
         }
     }
 }

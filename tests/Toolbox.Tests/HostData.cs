@@ -5,8 +5,8 @@ using Microsoft.Win32;
 using Tests.Support;
 using Xunit;
 
-// The guides and their helpers share process-wide state (the named IoC containers, ForrStat's
-// connection string, the "Drift" profile, the navigation port setting), so tests run one at a time.
+// The guides and their helpers share process-wide state (the "Drift" profile, the navigation port
+// setting), so tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Toolbox.Tests

@@ -15,16 +15,12 @@ namespace KonvBririZaToolbox.BrReader
     {
         readonly IoC _ioccontainer;
         /// <summary>
-        /// The connection factory is registered on a shared named container, so constructing
-        /// another BrReader replaces the factory used by every instance holding the same container.
+        /// Each BrReader registers its connection factory on its own container, so every instance
+        /// connects to the server and database it was constructed with.
         /// </summary>
         public BrReader(string server, string database, string user, string psw,bool integrated = false)
         {
-            _ioccontainer = IocHandler.Instance.GetIoC("BrReaderDB");
-
-            // The existing registration is removed first so Register does not meet an entry
-            // already present under the same type.
-            _ioccontainer.UnRegister<SqlConnection>();
+            _ioccontainer = new IoC();
             _ioccontainer.Register<SqlConnection>(c =>
             {
                 return integrated ? new SqlConnection("Persist Security Info=False;Integrated Security=True;" + "Initial Catalog=" + database + ";Data Source=" + server ) : new SqlConnection("Persist Security Info=False;User ID=" + user + ";Password=" + psw + ";" + "Initial Catalog=" + database + ";Data Source=" + server);
@@ -32,9 +28,7 @@ namespace KonvBririZaToolbox.BrReader
         }
         public BrReader(string conectionstring )
         {
-            _ioccontainer = IocHandler.Instance.GetIoC("BrReaderDB");
-
-            _ioccontainer.UnRegister<SqlConnection>();
+            _ioccontainer = new IoC();
             _ioccontainer.Register<SqlConnection>(c =>
             {
                 return new SqlConnection(conectionstring);

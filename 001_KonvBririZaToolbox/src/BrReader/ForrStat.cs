@@ -17,17 +17,16 @@ namespace KonvBririZaToolbox.BrReader
 		public ForrStat(string server, string database, string user, string psw, bool integrated = false)
 		{
 			DoconnectionString(server, database, user, psw, integrated);
-			_ioccontainer = IocHandler.Instance.GetIoC("DB");
-			// The connection string is a static field. The last constructed instance decides the
-			// string used by every registration, including earlier ones, since the lambda reads
-			// the field at each resolve.
+			// Each instance has its own container and connection string, so it connects to the
+			// database it was constructed with.
+			_ioccontainer = new IoC();
 			_ioccontainer.Register(c => new SqlConnection(_connectionString));
 		}
 
 		public ForrStat(string connectionstring)
 		{
 			_connectionString = connectionstring;
-			_ioccontainer = IocHandler.Instance.GetIoC("DB");
+			_ioccontainer = new IoC();
 			_ioccontainer.Register(c => new SqlConnection(_connectionString));
 		}
 
@@ -55,10 +54,9 @@ namespace KonvBririZaToolbox.BrReader
 
 
 	    /// <summary>
-	    /// Static, so all ForrStat instances and the Koder instances created here share the most
-	    /// recently set connection string.
+	    /// This instance's connection string, also given to the Koder instances created here.
 	    /// </summary>
-	    private static string _connectionString = string.Empty;
+	    private string _connectionString = string.Empty;
 
 	    /// <summary>
 		/// Finder seneste skabelon for givet lejemål/lejer
@@ -751,7 +749,7 @@ namespace KonvBririZaToolbox.BrReader
 		                        throw new Exception(
 		                            $"Input Lejer er ikke den boende.: '{selskabNr}-{ejendomNr}-{lejemaalNr}-{oldlejernr}'");
 
-		                    // Koder is given the same static connection string, so it runs on its
+		                    // Koder is given this instance's connection string, so it runs on its
 		                    // own connection, outside this method's transaction.
 		                    var koder = new Kode.Koder(_connectionString);
 		                    var kode = koder.GetKoderByKodeId(oldlejerststus);
