@@ -66,6 +66,13 @@ namespace Toolbox.Tests
             Assert.Null(db.GetDataTable("select NoSuchColumn from HelperTest"));
         }
 
+        [Fact]
+        public void DayNumbersAreReadAsOleAutomationDates()
+        {
+            Assert.Equal(new DateTime(2024, 3, 15), BririZaDatabase.GetDatetimeValueFromInt(45366));
+            Assert.Null(BririZaDatabase.GetDatetimeValueFromInt(DBNull.Value));
+        }
+
         private static byte[] DelphiObject(params string[] strings)
         {
             // A stored Delphi object: signature and object type, then strings each with a 32-bit length.

@@ -548,9 +548,13 @@ END";
 			return Convert.IsDBNull(value) ? (DateTime?)null : Convert.ToDateTime(value);
 		}
 		
+		/// <summary>
+		/// The host stores such dates as a day number, read as an OLE Automation date like the
+		/// archive dates (45366 is 15-03-2024).
+		/// </summary>
 		public static DateTime? GetDatetimeValueFromInt(object value)
 		{		
-			return Convert.IsDBNull(value) ? (DateTime?)null : Convert.ToDateTime(value);
+			return Convert.IsDBNull(value) ? (DateTime?)null : DateTime.FromOADate(Convert.ToInt32(value));
 		}
 		
 		public static T GetValue<T>(object value, T defaultValue)
