@@ -243,9 +243,9 @@ namespace TalbeTix
                     }
                     else
                     {
-                        // Time of day in InputYear is kept, and TimeSpan.Days truncates toward
-                        // zero, so only whole-day differences match an offset.
-                        aDiff = InputYear - GetEastern(Year);
+                        // The time of day is dropped first: TimeSpan.Days truncates toward zero,
+                        // so 12:00 on Good Friday would count as -1 and not -2.
+                        aDiff = InputYear.Date - GetEastern(Year);
 
                         for (i = 0; i <= 6; i++)
                         {

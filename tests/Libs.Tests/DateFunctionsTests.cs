@@ -20,6 +20,9 @@ namespace Libs.Tests
             Assert.False(_dates.IsDKHolyDay(new DateTime(2025, 4, 22)));
             Assert.False(_dates.ErBankDag(new DateTime(2025, 4, 21)));
             Assert.True(_dates.ErBankDag(new DateTime(2025, 4, 22)));
+            // A time of day does not move the days before Easter.
+            Assert.False(_dates.ErBankDag(new DateTime(2025, 4, 18, 12, 0, 0)));
+            Assert.False(_dates.IsDKHolyDay(new DateTime(2025, 4, 16, 12, 0, 0)));
         }
 
         [Fact]
