@@ -2121,6 +2121,7 @@ namespace Opkraevningstjek
 						_valgtaar = sdt.ValgtAar.GetValueOrDefault();
 						maanededt.EditValue = sdt.ValgtMaaned;
 						_valgtmaaned = sdt.ValgtMaaned.GetValueOrDefault();
+						_displayData = sdt.Data;
 						CreateDisplayFields();
 						LavKolonner();
 						RefreshDisplayData();

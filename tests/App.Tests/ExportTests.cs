@@ -66,11 +66,11 @@ namespace App.Tests
             CommentClass.SaveOpkrtypeComment(unikdb, 1, 10, 1, 2, "1", "JENS", new DateTime(2024, 3, 5), "Husleje tjekket", 2024, 3, 3);
         }
 
-        /// <summary>The user picks March 2024 and fetches; waits until the screen shows rows.</summary>
-        private static void Hent(Form form)
+        /// <summary>The user picks March (or the given month) 2024 and fetches; waits until the screen shows rows.</summary>
+        private static void Hent(Form form, int maaned = 3)
         {
             Field<BarEditItem>(form, "aaredt").EditValue = 2024;
-            Field<BarEditItem>(form, "maanededt").EditValue = 3;
+            Field<BarEditItem>(form, "maanededt").EditValue = maaned;
             User.Hent(form);
             User.Wait(() => Table(form).Rows.Count > 0);
         }
@@ -173,14 +173,16 @@ namespace App.Tests
             });
         }
 
-        [Fact]
-        public void AlmenFormSavesTheShownDataToAFileAndLoadsItBack()
+        [Theory]
+        [InlineData("AlmenForm")]
+        [InlineData("PrivatForm")]
+        public void TheScreenSavesTheShownDataToAFileAndLoadsItBack(string screen)
         {
             var fil = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".dat");
             Run(() =>
             {
                 List<string> saved;
-                using (var form = Screens["AlmenForm"]())
+                using (var form = Screens[screen]())
                 {
                     Show(form);
                     Hent(form);
@@ -188,9 +190,12 @@ namespace App.Tests
                     Assert.Equal(new[] { "Gem data til fil" }, Answering(() => User.Click(form, "barButtonItem18"), f => User.ChooseFile(f, fil)));
                 }
                 Assert.Contains("<SelskabNr", File.ReadAllText(fil));
-                using (var form = Screens["AlmenForm"]())
+                using (var form = Screens[screen]())
                 {
+                    // February is shown when the saved March is loaded.
                     Show(form);
+                    Hent(form, 2);
+                    Assert.NotEqual(saved, Rows(form));
                     Assert.Equal(new[] { "Indlæs data fra fil" }, Answering(() => User.Click(form, "barButtonItem19"), f => User.ChooseFile(f, fil)));
                     Application.DoEvents();
                     Assert.Equal(saved, Rows(form));
