@@ -22,9 +22,9 @@ namespace Opkraevningstjek
             var ejendomProcedureHandling =   GetProcedureHandling(Ejendomstoredprocedurename, "P", "--Version012");
             var lejerProcedureHandling = GetProcedureHandling(Lejerstoredprocedurename, "P", LejerstoredprocedurenameVersion);
             var valdafenBeforeProcedureHandling = GetProcedureHandling(LejerSaldoBefore, "FN", "--Version003");
-            var varsletFunkProcedureHandling = GetProcedureHandling(VarsletFunk, "FN", "--Version012");
+            var varsletFunkProcedureHandling = GetProcedureHandling(VarsletFunk, "FN", "--Version013");
             var engangVarsletFunkProcedureHandling = GetProcedureHandling(VarsletEngangFunk, "FN", VarsletEngangFunkVersion);
-            var varsletLejerFunkProcedureHandling = GetProcedureHandling(VarsletLejerFunk, "FN", "--Version002");
+            var varsletLejerFunkProcedureHandling = GetProcedureHandling(VarsletLejerFunk, "FN", "--Version003");
             var varsletLejerEngangFunkProcedureHandling = GetProcedureHandling(VarsletLejerEngangFunk, "FN", VarsletLejerEngangFunkVersion);
             var engangFunkProcedureHandling = GetProcedureHandling(EngangFunk, "FN", "--Version009");
             var engangLejerFunkProcedureHandling = GetProcedureHandling(LejerEngangFunk, "FN", "--Version002");

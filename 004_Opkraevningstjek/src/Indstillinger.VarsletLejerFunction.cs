@@ -8,7 +8,7 @@ namespace Opkraevningstjek
 		private string GetVarsletLejerFunkSql()
 		{
 			StringBuilder sql = new StringBuilder();
-			sql.AppendLine("--Version002");
+			sql.AppendLine("--Version003");
 			sql.AppendLine("CREATE FUNCTION [dbo].[Dsfn_GetKunLejerVarling]");
 			sql.AppendLine("(@SelskabNr            INT, ");
 			sql.AppendLine("                                @EjendomNr            INT, ");
@@ -75,8 +75,7 @@ namespace Opkraevningstjek
 			sql.AppendLine("					ELSE 1");
 			sql.AppendLine("					END)");
 			sql.AppendLine("							 END");
-			// Move-in falls after the month start. A move-in on or after @tildato charges nothing,
-			// and a move-out before @tildato charges nothing either (the inner ELSE 0).
+			// Move-in falls after the month start. A move-in on or after @tildato charges nothing.
 			sql.AppendLine("								WHEN @IndflytDato > @fradato");
 			sql.AppendLine("								THEN  --indflyttet efter måned start");
 			sql.AppendLine("");
@@ -101,7 +100,22 @@ namespace Opkraevningstjek
 			sql.AppendLine("				THEN((DATEDIFF(day, @IndflytDato, @tildato) + 1) * 1.0) / ((DATEDIFF(day, @fradato, @tildato) + 1) * 1.0)");
 			sql.AppendLine("				ELSE 1");
 			sql.AppendLine("			END)");
-			sql.AppendLine("				 ELSE 0");
+			// A move-in after the month start and a move-out before @tildato: the days from the
+			// move-in to the move-out, both included.
+			sql.AppendLine("				 ELSE dbo.DSBolig_KunLejerOrdinaerPrDato(@SelskabNr, @EjendomNr, @LejemaalNr, @LejerNr, @fradato,@periodefradato, COALESCE(@OpkrStdAntalTerminer, 12), @OpkrTypeNr, NULL, @RealiseretJN) * (CASE COALESCE(");
+			sql.AppendLine("			 ( ");
+            sql.AppendLine("        coalesce((SELECT Kodetabelgruppe");
+            sql.AppendLine("				FROM Kode(NOLOCK)");
+            sql.AppendLine("				WHERE kodeid = @DageKonv),1)");
+			sql.AppendLine("			 ), 0)");
+			sql.AppendLine("				WHEN 1");
+			sql.AppendLine("				THEN 0.5");
+			sql.AppendLine("				WHEN 2");
+			sql.AppendLine("				THEN((DATEDIFF(day, @IndflytDato, @FraFlytFrigordato) + 1) * 1.0) / 30.0");
+			sql.AppendLine("				WHEN 8");
+			sql.AppendLine("				THEN((DATEDIFF(day, @IndflytDato, @FraFlytFrigordato) + 1) * 1.0) / ((DATEDIFF(day, @fradato, @tildato) + 1) * 1.0)");
+			sql.AppendLine("				ELSE 1");
+			sql.AppendLine("			END)");
 			sql.AppendLine("			 END");
 			// Unreached for non-NULL dates, because the two branches above cover <= and >. A NULL
 			// @IndflytDato fails every comparison and lands here, which charges the full month.

@@ -127,18 +127,37 @@ namespace App.Tests
         public void ATenantMovingInMidMonthIsNotifiedHisDaysOfTheMonth()
         {
             // Gitte moves in on 16 April 2025 (actual days) on her lease's 4,500 rent: 15 of April's 30 days.
+            // Hanne moves in on 16 April and out on 25 April on the same rent: 10 of April's 30 days.
             _app.Selskab(3, "Nordbo");
             _app.Ejendom(3, 50, "Egely");
             _app.Lejemaal(3, 50, 1);
+            _app.Lejemaal(3, 50, 2);
             var gitte = _app.Lejer(3, 50, 1, 2, "Gitte Lind", new System.DateTime(2025, 4, 16));
-            _app.Run("update Lejer set DageKonvention = (select min(KodeId) from Kode where KodeTabel = 'DAGEKONVENTION') where LejerID = @p0", gitte);
+            var hanne = _app.Lejer(3, 50, 2, 2, "Hanne Bech", new System.DateTime(2025, 4, 16), new System.DateTime(2025, 4, 25));
+            _app.Run("update Lejer set DageKonvention = (select min(KodeId) from Kode where KodeTabel = 'DAGEKONVENTION') where LejerID in (@p0, @p1)", gitte, hanne);
             _app.Opkrlin(3, 50, 1, "1", 4500m, new System.DateTime(2020, 1, 1));
+            _app.Opkrlin(3, 50, 2, "1", 4500m, new System.DateTime(2020, 1, 1));
             Assert.Empty(IVindue(() => new PrivatForm(AfstemningsLevel.Lejer), form =>
             {
                 Felt<BarEditItem>(form, "selskabCb").EditValue = 3;
                 Felt<BarEditItem>(form, "ejendomNrcb").EditValue = 50;
                 Hent(form, 2025, 4);
                 Assert.Equal(Beloeb(2250m), Raekke(Grid(form), 3, 50, 1, 2)["Felter - April25 Total"]);
+                Assert.Equal(Beloeb(1500m), Raekke(Grid(form), 3, 50, 2, 2)["Felter - April25 Total"]);
+
+                // The same with only the tenants' own notifications.
+                _app.Run("update DsLejeafstemSetting set VisKunLejersVarslingerJN = 1");
+                Program.ProgramIndstillinger = new Indstillinger();
+                try
+                {
+                    Hent(form, 2025, 4);
+                    Assert.Equal(Beloeb(1500m), Raekke(Grid(form), 3, 50, 2, 2)["Felter - April25 Total"]);
+                }
+                finally
+                {
+                    _app.Run("update DsLejeafstemSetting set VisKunLejersVarslingerJN = 0");
+                    Program.ProgramIndstillinger = new Indstillinger();
+                }
             }));
         }
 
