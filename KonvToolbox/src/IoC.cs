@@ -4,9 +4,8 @@ using System.Collections.Concurrent;
 namespace KonvToolbox
 {
     /// <summary>
-    /// A small container of factories, one per type. Register keeps an existing entry, so a caller
-    /// that wants its own factory calls UnRegister first; Create runs the factory on each call and
-    /// hands out a new instance.
+    /// A small container of factories, one per type. Register keeps an existing entry; Create runs
+    /// the factory on each call and hands out a new instance.
     /// </summary>
     public class IoC
     {
@@ -17,31 +16,11 @@ namespace KonvToolbox
             _factories.TryAdd(typeof(T), c => factory(c));
         }
 
-        public void UnRegister<T>()
-        {
-            _factories.TryRemove(typeof(T), out _);
-        }
-
         public T Create<T>()
         {
             if (!_factories.TryGetValue(typeof(T), out var factory))
                 throw new InvalidOperationException("Type '" + typeof(T).FullName + "' er ikke registreret");
             return (T)factory(this);
-        }
-    }
-
-    /// <summary>
-    /// Shared named containers: every caller asking for the same name gets the same IoC.
-    /// </summary>
-    public class IocHandler
-    {
-        public static IocHandler Instance { get; } = new IocHandler();
-
-        private readonly ConcurrentDictionary<string, IoC> _containers = new ConcurrentDictionary<string, IoC>();
-
-        public IoC GetIoC(string name)
-        {
-            return _containers.GetOrAdd(name, n => new IoC());
         }
     }
 }
