@@ -665,27 +665,30 @@ namespace TalbeTix
 
         /// <summary>
         /// Steps by 12 / aTermInYear whole months, so 4 terms a year gives 3-month steps and 5
-        /// gives 2-month steps. Zero throws DivideByZeroException. The result is the earliest term
-        /// date on or after aInputDate.
+        /// gives 2-month steps; more than 12 terms step by 365 / aTermInYear days. Each term date
+        /// is counted from aInitDate, so a start on the 31st keeps the month's last day. Zero
+        /// throws DivideByZeroException. The result is the earliest term date on or after
+        /// aInputDate.
         /// </summary>
         public DateTime GetNextTermin(DateTime aInitDate, DateTime aInputDate, int aTermInYear)
         {
             DateTime ResultDate;
+            int Termin = 0;
             if (aInputDate >= aInitDate)
             {
                 ResultDate = aInitDate;
                 while (ResultDate < aInputDate)
                 {
-                    ResultDate = ResultDate.AddMonths(12 / aTermInYear);
+                    ResultDate = TerminDato(aInitDate, ++Termin, aTermInYear);
                 }
             }
             else
             {
                 ResultDate = aInitDate;
                 // Stepping back stops at the last term date that is still on or after aInputDate.
-                while (ResultDate.AddMonths(-12 / aTermInYear) >= aInputDate)
+                while (TerminDato(aInitDate, Termin - 1, aTermInYear) >= aInputDate)
                 {
-                    ResultDate = ResultDate.AddMonths(-12 / aTermInYear);
+                    ResultDate = TerminDato(aInitDate, --Termin, aTermInYear);
                 }
             }
             return ResultDate;
@@ -698,12 +701,13 @@ namespace TalbeTix
         public DateTime GetLastTermin(DateTime aInitDate, DateTime aInputDate, int aTermInYear)
         {
             DateTime ResultDate;
+            int Termin = 0;
             if (aInputDate >= aInitDate)
             {
                 ResultDate = aInitDate;
-                while (ResultDate.AddMonths(12 / aTermInYear) <= aInputDate)
+                while (TerminDato(aInitDate, Termin + 1, aTermInYear) <= aInputDate)
                 {
-                    ResultDate = ResultDate.AddMonths(12 / aTermInYear);
+                    ResultDate = TerminDato(aInitDate, ++Termin, aTermInYear);
                 }
             }
             else
@@ -713,10 +717,16 @@ namespace TalbeTix
                 // aInputDate.
                 while (ResultDate > aInputDate)
                 {
-                    ResultDate = ResultDate.AddMonths(-12 / aTermInYear);
+                    ResultDate = TerminDato(aInitDate, --Termin, aTermInYear);
                 }
             }
             return ResultDate;
+        }
+
+        /// <summary>The term date aTermin steps from aInitDate.</summary>
+        private static DateTime TerminDato(DateTime aInitDate, int aTermin, int aTermInYear)
+        {
+            return aTermInYear > 12 ? aInitDate.AddDays(aTermin * (365 / aTermInYear)) : aInitDate.AddMonths(aTermin * (12 / aTermInYear));
         }
     }
 }

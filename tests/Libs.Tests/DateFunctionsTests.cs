@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Threading;
+using System.Threading.Tasks;
 using TalbeTix;
 using Xunit;
 
@@ -94,6 +95,16 @@ namespace Libs.Tests
             Assert.Equal(new DateTime(2025, 4, 1), _dates.GetLastTermin(init, new DateTime(2025, 5, 20), 4));
             Assert.Equal(new DateTime(2024, 10, 1), _dates.GetNextTermin(init, new DateTime(2024, 9, 2), 4));
             Assert.Equal(new DateTime(2024, 7, 1), _dates.GetLastTermin(init, new DateTime(2024, 9, 2), 4));
+            // A start on the 31st keeps the month's last day, past February.
+            var ultimo = new DateTime(2025, 1, 31);
+            Assert.Equal(new DateTime(2025, 4, 30), _dates.GetNextTermin(ultimo, new DateTime(2025, 4, 15), 12));
+            Assert.Equal(new DateTime(2025, 4, 30), _dates.GetLastTermin(ultimo, new DateTime(2025, 5, 30), 12));
+            Assert.Equal(new DateTime(2024, 1, 31), _dates.GetNextTermin(ultimo, new DateTime(2024, 1, 2), 4));
+            // Weekly terms step a week.
+            var ugentlig = Task.Run(() => _dates.GetNextTermin(init, new DateTime(2025, 1, 10), 52));
+            Assert.True(ugentlig.Wait(5000));
+            Assert.Equal(new DateTime(2025, 1, 15), ugentlig.Result);
+            Assert.Equal(new DateTime(2024, 12, 18), _dates.GetLastTermin(init, new DateTime(2024, 12, 20), 52));
         }
 
         [Fact]
