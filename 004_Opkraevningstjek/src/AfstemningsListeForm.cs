@@ -729,8 +729,8 @@ namespace Opkraevningstjek
         }
 
         /// <summary>
-        /// Clears the approval on every loaded entry for the same company and property, whatever
-        /// its year and month. The removal call receives the focused row's year and month.
+        /// Clears the approval on every loaded entry for the same company and property in the
+        /// focused row's year and month, which the removal call receives.
         /// </summary>
         private void Afgodkend()
         {
@@ -739,7 +739,7 @@ namespace Opkraevningstjek
             if (Dialogs.QuestionBox(string.Format("Ønsker du at fjerne opkrævningskontrol godkendelsen for selskab {0} ejendom {1}", currow.selskab, currow.ejendom), "Fjern opkrævningskontrol godkendelse", MessageBoxButtons.OKCancel,
                                     MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.OK)
             {
-                var egdl = _ejendomDisplayData.Where(ejd => ejd.selskab == currow.selskab && ejd.ejendom == currow.ejendom);
+                var egdl = _ejendomDisplayData.Where(ejd => ejd.selskab == currow.selskab && ejd.ejendom == currow.ejendom && ejd.aar == currow.aar && ejd.maaned == currow.maaned);
                 foreach (var i in egdl)
                 {
                     i.godkendt = null;
@@ -758,7 +758,7 @@ namespace Opkraevningstjek
             // The saved author and date are always the current user and today.
             var dlg = new GodkendDlg(currow.godkendtaf, currow.godkendt ?? DateTime.Today, currow.godkendttekst) {Text = "Rediger opkrævningskontrol godkendelse"};
             if (dlg.ShowDialog() != DialogResult.OK) return;
-            var egdl = _ejendomDisplayData.Where(ejd => ejd.selskab == currow.selskab && ejd.ejendom == currow.ejendom);
+            var egdl = _ejendomDisplayData.Where(ejd => ejd.selskab == currow.selskab && ejd.ejendom == currow.ejendom && ejd.aar == currow.aar && ejd.maaned == currow.maaned);
             foreach (var i in egdl)
             {
                 i.godkendt = DateTime.Today;
@@ -1004,7 +1004,7 @@ namespace Opkraevningstjek
             if (currow == null) return;
             var dlg = new GodkendDlg(currow.acceptaf, currow.accept ?? DateTime.Today, currow.accepttekst) { Text = "Rediger boligberegningskontrol godkendelse" };
             if (dlg.ShowDialog() != DialogResult.OK) return;
-            var egdl = _ejendomDisplayData.Where(ejd => ejd.selskab == currow.selskab && ejd.ejendom == currow.ejendom);
+            var egdl = _ejendomDisplayData.Where(ejd => ejd.selskab == currow.selskab && ejd.ejendom == currow.ejendom && ejd.aar == currow.aar && ejd.maaned == currow.maaned);
             foreach (var i in egdl)
             {
                 i.accept = DateTime.Today;
@@ -1020,7 +1020,7 @@ namespace Opkraevningstjek
             if (Dialogs.QuestionBox(string.Format("Ønsker du at fjerne boligberegningskontrol godkendelsen for selskab {0} ejendom {1}", currow.selskab, currow.ejendom), "Fjern boligberegningskontrol godkendelse", MessageBoxButtons.OKCancel,
                                     MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.OK)
             {
-                var egdl = _ejendomDisplayData.Where(ejd => ejd.selskab == currow.selskab && ejd.ejendom == currow.ejendom);
+                var egdl = _ejendomDisplayData.Where(ejd => ejd.selskab == currow.selskab && ejd.ejendom == currow.ejendom && ejd.aar == currow.aar && ejd.maaned == currow.maaned);
                 foreach (var i in egdl)
                 {
                     i.accept = null;

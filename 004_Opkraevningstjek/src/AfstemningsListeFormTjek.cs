@@ -647,9 +647,9 @@ namespace Opkraevningstjek
 
             if (Dialogs.QuestionBox($"Ønsker du at fjerne opkrævningskontrol godkendelsen for selskab {currow.selskab} ejendom {currow.ejendom}", "Fjern opkrævningskontrol godkendelse", MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.OK)
             {
-                // The change applies to every loaded group of the property across all months and
-                // statuses, while the database call removes only the focused row's year and month.
-                var sellist = _godkendelsesDisplayData.Where(ejd => ejd.selskab == currow.selskab && ejd.ejendom == currow.ejendom);
+                // The change applies to every loaded group of the property in the focused row's
+                // year and month, whatever its status, as the database call removes.
+                var sellist = _godkendelsesDisplayData.Where(ejd => ejd.selskab == currow.selskab && ejd.ejendom == currow.ejendom && ejd.aar == currow.aar && ejd.maaned == currow.maaned);
 
                 foreach (var se in sellist)
                 {
@@ -713,9 +713,9 @@ namespace Opkraevningstjek
                 GodkendDlg gdlg = new GodkendDlg(currow.godkendtaf,currow.godkendt??DateTime.Today,currow.godkendttekst) {Text = "Rediger opkrævningskontrol godkendelse" };
                 if (gdlg.ShowDialog()==DialogResult.OK)
                 {
-                    // Every loaded group of the same property gets the new approval, whatever its
-                    // month or status.
-                    var sellist = _godkendelsesDisplayData.Where(ejd => ejd.selskab == currow.selskab && ejd.ejendom == currow.ejendom);
+                    // Every loaded group of the same property and month gets the new approval,
+                    // whatever its status.
+                    var sellist = _godkendelsesDisplayData.Where(ejd => ejd.selskab == currow.selskab && ejd.ejendom == currow.ejendom && ejd.aar == currow.aar && ejd.maaned == currow.maaned);
 
                     foreach (var se in sellist)
                     {
@@ -796,7 +796,7 @@ namespace Opkraevningstjek
                 GodkendDlg gdlg = new GodkendDlg(currow.acceptaf, currow.accept ?? DateTime.Today, currow.accepttekst) { Text = "Rediger boligberegningskontrol godkendelse" };
                 if (gdlg.ShowDialog() == DialogResult.OK)
                 {
-                    var sellist = _godkendelsesDisplayData.Where(ejd => ejd.selskab == currow.selskab && ejd.ejendom == currow.ejendom);
+                    var sellist = _godkendelsesDisplayData.Where(ejd => ejd.selskab == currow.selskab && ejd.ejendom == currow.ejendom && ejd.aar == currow.aar && ejd.maaned == currow.maaned);
 
                     foreach (var se in sellist)
                     {
@@ -819,7 +819,7 @@ namespace Opkraevningstjek
 
             if (Dialogs.QuestionBox($"Ønsker du at fjerne boligberegningskontrol godkendelsen for selskab {currow.selskab} ejendom {currow.ejendom}", "Fjern boligberegningskontrol godkendelse", MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.OK)
             {
-                var sellist = _godkendelsesDisplayData.Where(ejd => ejd.selskab == currow.selskab && ejd.ejendom == currow.ejendom);
+                var sellist = _godkendelsesDisplayData.Where(ejd => ejd.selskab == currow.selskab && ejd.ejendom == currow.ejendom && ejd.aar == currow.aar && ejd.maaned == currow.maaned);
 
                 foreach (var se in sellist)
                 {

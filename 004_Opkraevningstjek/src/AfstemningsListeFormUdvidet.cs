@@ -318,7 +318,7 @@ namespace Opkraevningstjek
                 var aar = d.aar;
                 var maaned = d.maaned;
                 // Missing lease and tenant numbers become 0 here. These values are only used in
-                // the tenant lookup.
+                // the lease and tenant lookups.
                 var lml = d.lejemaal ?? 0;
                 var ljr = d.lejer ?? 0;
 
@@ -354,10 +354,9 @@ namespace Opkraevningstjek
 
                 if (data != null)
                 {
-                    // This looks up an existing lease node so that a tenant row can attach to it.
-                    // The lookup ignores the lease number, so it returns the first lease node in
-                    // the group that matches the opkrtype, year and month.
-                    var lml2 = data.opkrtypelejemaal.FirstOrDefault(se => (se.selskab == sel && se.ejendom == ejd && se.opkrtypenr == opkr && se.aar==aar && se.maaned == maaned));
+                    // This looks up the tenant row's lease node in the group, by lease number,
+                    // opkrtype, year and month, so that the tenant row can attach to it.
+                    var lml2 = data.opkrtypelejemaal.FirstOrDefault(se => (se.selskab == sel && se.ejendom == ejd && se.lejemål == lml && se.opkrtypenr == opkr && se.aar==aar && se.maaned == maaned));
 
                     // A lease-level row (lejemaal set, lejer null) always adds a new node and
                     // never merges with an existing one. Two such rows for the same lease

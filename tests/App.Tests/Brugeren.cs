@@ -23,8 +23,8 @@ namespace App.Tests
             UiThread.WaitUntil(klar, 10);
         }
 
-        /// <summary>Chooses the month (and company, property) in the ribbon, clicks "Hent" and waits for the new rows.</summary>
-        public static void Hent(Form form, int aar, int maaned, int? selskab = null, int? ejendom = null)
+        /// <summary>Chooses the month, null for all, (and company, property) in the ribbon, clicks "Hent" and waits for the new rows.</summary>
+        public static void Hent(Form form, int aar, int? maaned, int? selskab = null, int? ejendom = null)
         {
             if (selskab != null) UiThread.Field<BarEditItem>(form, "selskabCb").EditValue = selskab;
             if (ejendom != null) UiThread.Field<BarEditItem>(form, "ejendomNrcb").EditValue = ejendom;
@@ -66,6 +66,13 @@ namespace App.Tests
             var index = kolonner.Select(k => tabel.Columns.Cast<DataGridViewColumn>().OrderBy(c => c.HeaderText == k ? 0 : 1)
                 .First(c => c.HeaderText == k || (c.Tag as GridColumn)?.FieldName == k).Index).ToList();
             return Raekker(tabel, index.ToArray());
+        }
+
+        /// <summary>The rows of the form's master view as "value|value|..." of the fields named, read from the bound rows as the grid paints them.</summary>
+        public static string[] Felter(Form form, params string[] felter)
+        {
+            var view = UiThread.Field<GridView>(form, "view1");
+            return Enumerable.Range(0, view.RowCount).Select(i => string.Join("|", felter.Select(f => view.GetRowCellValue(i, f)))).ToArray();
         }
 
         /// <summary>The rows of a table as "value|value|..." in the columns at those positions.</summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
 using KonvBririZaToolbox.Db;
@@ -53,6 +54,15 @@ namespace App.Tests
 
                     Hent(form, 2024, 3);
                     Assert.Equal(new[] { "10||" }, Raekker(Tabeller(form)[0], "Ejendomnr", "Godkendt af", "Accept af"));
+
+                    // Over all months, removing March's approval leaves April's.
+                    AcceptClass.SaveAcceptance(_db, 1, 10, "ANNE", new DateTime(2024, 4, 2), "Tjekket", 2024, 3, 7);
+                    AcceptClass.SaveAcceptance(_db, 1, 10, "ANNE", new DateTime(2024, 5, 2), "Tjekket", 2024, 4, 7);
+                    Hent(form, 2024, null);
+                    var maaneder = Tabeller(form)[0];
+                    Klik(maaneder, Array.IndexOf(Raekker(maaneder, "Måned"), "marts"));
+                    Klik(form, "fjerngodkendbtn", Svar());
+                    Assert.Equal(new[] { "april|ANNE", "marts|" }, Felter(form, "maanedtekst", "godkendtaf").OrderBy(r => r));
                 }
             });
         }
@@ -147,6 +157,14 @@ namespace App.Tests
                     AcceptClass.SaveAcceptanceBefore(db, 1, 20, "ANNE", new DateTime(2024, 4, 3), "Beregnet", 2024, 3);
                     Hent(form, 2024, 3);
                     Assert.Contains("Godkendt til opkrævning og boligberegning.|20", Raekker(Tabeller(form)[0], "Godkendelsesstatus", "Ejendomnr"));
+
+                    // Over all months, removing March's approval leaves April's.
+                    AcceptClass.SaveAcceptance(db, 1, 20, "ANNE", new DateTime(2024, 5, 2), "April", 2024, 4, 7);
+                    Hent(form, 2024, null, 1, 20);
+                    tabel = Tabeller(form)[0];
+                    Klik(tabel, Array.IndexOf(Raekker(tabel, "Måned"), "marts"));
+                    Klik(form, "fjerngodkendbtn", Svar());
+                    Assert.Equal(new[] { "april|April", "marts|" }, Felter(form, "maanedtekst", "godkendttekst").OrderBy(r => r));
                 }
             });
         }
@@ -197,6 +215,16 @@ namespace App.Tests
                     Assert.Equal("1|1|2|JENS|Ny husleje for lejeren", _app.Rows(kommentarer)[2]);
                     Klik(form, "barButtonItem13", Svar());
                     Assert.Equal(new[] { "1|||ANNE|Husleje for ejendommen", "1|1||JENS|Ny husleje for lejemålet", "2|||ANNE|Varme for ejendommen" }, _app.Rows(kommentarer));
+
+                    // Each tenant is listed under his own lease.
+                    CommentClass.SaveOpkrtypeComment(db, 1, 10, 3, 0, "1", "ANNE", dato, "Husleje for lejemål 3", 2024, 3, 2);
+                    CommentClass.SaveOpkrtypeComment(db, 1, 10, 3, 4, "1", "ANNE", dato, "Husleje for lejer 4", 2024, 3, 3);
+                    Hent(form, 2024, 3);
+                    tabeller = Tabeller(form);
+                    Assert.Equal(new[] { "1", "3" }, Raekker(tabeller[1], "lejemål"));
+                    Assert.Empty(Raekker(tabeller[2], "lejer"));
+                    Klik(tabeller[1], 1);
+                    Assert.Equal(new[] { "4|Husleje for lejer 4" }, Raekker(Tabeller(form)[2], "lejer", "Kommentar"));
                 }
             });
         }

@@ -562,6 +562,13 @@ namespace DevExpress.XtraGrid.Views.Grid
                     if (!_filling && _grid.CurrentRow?.Tag is int handle && handle != _focused) SetFocusedRow(handle);
                 };
                 _grid.Enter += (s, e) => { if (GridControl != null) GridControl.FocusedView = this; };
+                // Each cell is painted from its row, so a row changed in place shows its new values at the next paint.
+                _grid.CellFormatting += (s, e) =>
+                {
+                    if (_filling || e.RowIndex < 0 || !(_grid.Rows[e.RowIndex].Tag is int handle) || handle >= _rows.Count || !(_grid.Columns[e.ColumnIndex].Tag is GridColumn column)) return;
+                    e.Value = column.DisplayFormat.Format(column.Value(_rows[handle]));
+                    e.FormattingApplied = true;
+                };
                 _grid.KeyDown += (s, e) => OnKeyDown(e);
                 _grid.MouseUp += (s, e) => { if (e.Button == MouseButtons.Right) ShowMenu(e.Location); };
                 _grid.ColumnWidthChanged += (s, e) => { if (!_filling && e.Column.Tag is GridColumn c) c.Apply(null, null, e.Column.Width); };
