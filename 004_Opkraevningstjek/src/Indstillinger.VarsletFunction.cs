@@ -84,12 +84,10 @@ namespace Opkraevningstjek
             // Moving in on or after @tildato gives 0 even when there is no move-out.
             sb.AppendLine(" WHEN @IndflytDato >= @tildato");
             sb.AppendLine("\t\t\t\t THEN 0");
-            // A move-in within the month with no move-out before @tildato is prorated from the
-            // move-in to @tildato. The factor comes from the same day-count group lookup as in the
-            // move-out branch.
-            sb.AppendLine("\t\t\t\t WHEN COALESCE(@FraFlytFrigordato, @tildato) >= @tildato");
-            sb.AppendLine("\t\t\t\t THEN --udflyttet efter måned slut");
-            sb.AppendLine("");
+            // A move-in within the month is prorated from the move-in to the move-out, or to
+            // @tildato when the tenant stays past it. The factor comes from the same day-count
+            // group lookup as in the move-out branch.
+            sb.AppendLine("\t\t\t\t ELSE");
             sb.AppendLine("\t\t\t dbo.DSBolig_LejerOrdinaerPrDato(@SelskabNr, @EjendomNr, @LejemaalNr, @LejerNr, @fradato,@periodefradato, COALESCE(@OpkrStdAntalTerminer, 12), @OpkrTypeNr, NULL, @RealiseretJN) * (CASE COALESCE(");
             sb.AppendLine("\t\t\t (");
             sb.AppendLine("        coalesce((SELECT Kodetabelgruppe");
@@ -99,25 +97,9 @@ namespace Opkraevningstjek
             sb.AppendLine("\t\t\t\tWHEN 1");
             sb.AppendLine("\t\t\t\tTHEN 0.5");
             sb.AppendLine("\t\t\t\tWHEN 2");
-            sb.AppendLine("\t\t\t\tTHEN ((DATEDIFF(day, @IndflytDato, @tildato) + 1) * 1.0) / 30.0");
+            sb.AppendLine("\t\t\t\tTHEN ((DATEDIFF(day, @IndflytDato, CASE WHEN @FraFlytFrigordato < @tildato THEN @FraFlytFrigordato ELSE @tildato END) + 1) * 1.0) / 30.0");
             sb.AppendLine("\t\t\t\tWHEN 8");
-            sb.AppendLine("\t\t\t\tTHEN((DATEDIFF(day, @IndflytDato, @tildato) + 1) * 1.0) / ((DATEDIFF(day, @fradato, @tildato) + 1) * 1.0)");
-            sb.AppendLine("\t\t\t\tELSE 1");
-            sb.AppendLine("\t\t\tEND)");
-            // A tenant who moves in after the month start and moves out before @tildato is
-            // prorated by the days from move-in to move-out, both included.
-            sb.AppendLine("\t\t\t\t ELSE dbo.DSBolig_LejerOrdinaerPrDato(@SelskabNr, @EjendomNr, @LejemaalNr, @LejerNr, @fradato,@periodefradato, COALESCE(@OpkrStdAntalTerminer, 12), @OpkrTypeNr, NULL, @RealiseretJN) * (CASE COALESCE(");
-            sb.AppendLine("\t\t\t (");
-            sb.AppendLine("        coalesce((SELECT Kodetabelgruppe");
-            sb.AppendLine("\t\t\t\t FROM Kode(NOLOCK)");
-            sb.AppendLine("\t\t\t\t WHERE kodeid = @DageKonv),1)");
-            sb.AppendLine("\t\t\t ), 0)");
-            sb.AppendLine("\t\t\t\tWHEN 1");
-            sb.AppendLine("\t\t\t\tTHEN 0.5");
-            sb.AppendLine("\t\t\t\tWHEN 2");
-            sb.AppendLine("\t\t\t\tTHEN ((DATEDIFF(day, @IndflytDato, @FraFlytFrigordato) + 1) * 1.0) / 30.0");
-            sb.AppendLine("\t\t\t\tWHEN 8");
-            sb.AppendLine("\t\t\t\tTHEN((DATEDIFF(day, @IndflytDato, @FraFlytFrigordato) + 1) * 1.0) / ((DATEDIFF(day, @fradato, @tildato) + 1) * 1.0)");
+            sb.AppendLine("\t\t\t\tTHEN((DATEDIFF(day, @IndflytDato, CASE WHEN @FraFlytFrigordato < @tildato THEN @FraFlytFrigordato ELSE @tildato END) + 1) * 1.0) / ((DATEDIFF(day, @fradato, @tildato) + 1) * 1.0)");
             sb.AppendLine("\t\t\t\tELSE 1");
             sb.AppendLine("\t\t\tEND)");
             sb.AppendLine("\t\t\t END");

@@ -82,9 +82,7 @@ namespace Opkraevningstjek
 			sql.AppendLine("			 CASE");
 			sql.AppendLine(" WHEN @IndflytDato >= @tildato");
 			sql.AppendLine("				THEN 0");
-			sql.AppendLine("				WHEN COALESCE(@FraFlytFrigordato, @tildato) >= @tildato");
-			sql.AppendLine("				THEN --udflyttet efter måned slut");
-			sql.AppendLine("");
+			sql.AppendLine("				ELSE");
 			sql.AppendLine("			 dbo.DSBolig_KunLejerOrdinaerPrDato(@SelskabNr, @EjendomNr, @LejemaalNr, @LejerNr, @fradato,@periodefradato, COALESCE(@OpkrStdAntalTerminer, 12), @OpkrTypeNr, NULL, @RealiseretJN) * (CASE COALESCE(");
 			sql.AppendLine("			 ( ");
             sql.AppendLine("        coalesce((SELECT Kodetabelgruppe");
@@ -94,26 +92,11 @@ namespace Opkraevningstjek
 			sql.AppendLine("				WHEN 1");
 			sql.AppendLine("				THEN 0.5");
 			sql.AppendLine("				WHEN 2");
-			// The days from the move-in to @tildato, both included.
-			sql.AppendLine("				THEN((DATEDIFF(day, @IndflytDato, @tildato) + 1) * 1.0) / 30.0");
+			// The days from the move-in to the move-out, or to @tildato when the tenant stays past
+			// it, both included.
+			sql.AppendLine("				THEN((DATEDIFF(day, @IndflytDato, CASE WHEN @FraFlytFrigordato < @tildato THEN @FraFlytFrigordato ELSE @tildato END) + 1) * 1.0) / 30.0");
 			sql.AppendLine("				WHEN 8");
-			sql.AppendLine("				THEN((DATEDIFF(day, @IndflytDato, @tildato) + 1) * 1.0) / ((DATEDIFF(day, @fradato, @tildato) + 1) * 1.0)");
-			sql.AppendLine("				ELSE 1");
-			sql.AppendLine("			END)");
-			// A move-in after the month start and a move-out before @tildato: the days from the
-			// move-in to the move-out, both included.
-			sql.AppendLine("				 ELSE dbo.DSBolig_KunLejerOrdinaerPrDato(@SelskabNr, @EjendomNr, @LejemaalNr, @LejerNr, @fradato,@periodefradato, COALESCE(@OpkrStdAntalTerminer, 12), @OpkrTypeNr, NULL, @RealiseretJN) * (CASE COALESCE(");
-			sql.AppendLine("			 ( ");
-            sql.AppendLine("        coalesce((SELECT Kodetabelgruppe");
-            sql.AppendLine("				FROM Kode(NOLOCK)");
-            sql.AppendLine("				WHERE kodeid = @DageKonv),1)");
-			sql.AppendLine("			 ), 0)");
-			sql.AppendLine("				WHEN 1");
-			sql.AppendLine("				THEN 0.5");
-			sql.AppendLine("				WHEN 2");
-			sql.AppendLine("				THEN((DATEDIFF(day, @IndflytDato, @FraFlytFrigordato) + 1) * 1.0) / 30.0");
-			sql.AppendLine("				WHEN 8");
-			sql.AppendLine("				THEN((DATEDIFF(day, @IndflytDato, @FraFlytFrigordato) + 1) * 1.0) / ((DATEDIFF(day, @fradato, @tildato) + 1) * 1.0)");
+			sql.AppendLine("				THEN((DATEDIFF(day, @IndflytDato, CASE WHEN @FraFlytFrigordato < @tildato THEN @FraFlytFrigordato ELSE @tildato END) + 1) * 1.0) / ((DATEDIFF(day, @fradato, @tildato) + 1) * 1.0)");
 			sql.AppendLine("				ELSE 1");
 			sql.AppendLine("			END)");
 			sql.AppendLine("			 END");
